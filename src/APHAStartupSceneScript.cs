@@ -28,7 +28,7 @@ public class APHAStartupSceneScript : MonoBehaviour
     [SerializeField]
     public Slider numTasksSlider = null;
 
-    [SerializeField] public EvnorioInputModule keyboardInput = null;
+    [SerializeField] public HeadappInputModule keyboardInput = null;
     [SerializeField] public RectTransform groupButtonsPanel = null;
     [SerializeField] public Text headlineText = null;
     [SerializeField] public Image iconImage = null;
@@ -121,8 +121,8 @@ public class APHAStartupSceneScript : MonoBehaviour
             // members must hold at least as many ';'-separated names as the module has groups, or
             // this index throws.
             string memberName = members[k];
-            EvnoRioButton.ButtonDescription bd= new EvnoRioButton.ButtonDescription(0, memberName, 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnGroupButtonClicked(k));
-            EvnoRioButton hab = HA_UI_Helpers.CreateEvnoRioButton(rt.gameObject, "Group" + i, bd, Vector2.zero, new Vector2(addDim.x, height));
+            HeadAppButton.ButtonDescription bd= new HeadAppButton.ButtonDescription(0, memberName, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () => OnGroupButtonClicked(k));
+            HeadAppButton hab = HA_UI_Helpers.CreateHeadAppButton(rt.gameObject, "Group" + i, bd, Vector2.zero, new Vector2(addDim.x, height));
             groupButtons.Add(hab);
             hab.MaxButtonTextFontSize = 26f;
 
@@ -147,8 +147,8 @@ public class APHAStartupSceneScript : MonoBehaviour
             RectTransform rt = HA_UI_Helpers.CreateRectTransform(groupButtonsPanel.gameObject, "Resume Button Panel", Vector2.zero, new Vector2(addDim.x, height));
             string buttonText = hasResumeGroup ? "Screening Recommendation" : "Resume";
             buttonText = tp.GetValueModuleGlobal(buttonText);
-            EvnoRioButton.ButtonDescription bd= new EvnoRioButton.ButtonDescription(0, buttonText, 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnGroupButtonClicked(-1));
-            EvnoRioButton hab = HA_UI_Helpers.CreateEvnoRioButton(rt.gameObject, "Resume Button", bd, Vector2.zero, new Vector2(addDim.x, height));
+            HeadAppButton.ButtonDescription bd= new HeadAppButton.ButtonDescription(0, buttonText, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () => OnGroupButtonClicked(-1));
+            HeadAppButton hab = HA_UI_Helpers.CreateHeadAppButton(rt.gameObject, "Resume Button", bd, Vector2.zero, new Vector2(addDim.x, height));
             groupButtons.Add(hab);
             hab.MaxButtonTextFontSize = 26f;
 
@@ -287,7 +287,7 @@ public class APHAStartupSceneScript : MonoBehaviour
 
         if (APHADataSaver.instance.showGiftPoints) {
             string message = string.Format(tp.GetValueModuleGlobal("GotGiftPoints"), APHADataSaver.instance.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] buttonChoice = { new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked) };
+            HeadAppButton.ButtonDescription[] buttonChoice = { new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked) };
             messagePanel.ShowMessage(message, true, buttonChoice, 0f, 0, 0, TextAlignmentOptions.Center);
             // The bonus message is shown once; the scene loads only after its button is clicked.
             APHADataSaver.instance.showGiftPoints = false;

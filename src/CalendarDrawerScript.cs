@@ -257,8 +257,8 @@ public static class CalendarDrawerScript
         Vector2 midPoint = start + differenceVector / 2 - sizeOfParent / 2;
 
         //Calculate the distance between the points
-        float lineDistance = EvnorioInputModule.CalculateDistance(start, end);
-        float lineAngle = EvnorioInputModule.CalculateAngle(start, end);
+        float lineDistance = HeadappInputModule.CalculateDistance(start, end);
+        float lineAngle = HeadappInputModule.CalculateAngle(start, end);
 
         Vector2 newLinesSizeDelta = new Vector2(lineDistance, width);
 

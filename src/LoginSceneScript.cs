@@ -17,7 +17,7 @@ using UnityEngine.Networking;
 
 public class LoginSceneScript : MonoBehaviour
 {
-    public EvnoRioButton eyeButton;
+    public HeadAppButton eyeButton;
     public TMP_InputField emailInputField;
     public TMP_InputField passwordInputField;
     public TMP_InputField emailRetypeInputField;
@@ -147,8 +147,8 @@ public class LoginSceneScript : MonoBehaviour
 
     private void ShowMessageAndQuit(string msg)
     {
-        EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-            new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate ()
             {
                 ApplicationQuit();
@@ -326,14 +326,14 @@ public class LoginSceneScript : MonoBehaviour
         {
             // we are on mobile, where agressive updating needs to be enforced; let the user update if they want to:
 
-            EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-                new EvnoRioButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("InstallSelfUpdateNow"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+            HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+                new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("InstallSelfUpdateNow"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate ()
                 {
                     SelfUpdater.StartUpdateInstaller ();
                     ApplicationQuit ();
                 }),
-                new EvnoRioButton.ButtonDescription (GlobalConst.PROHIBIT_ICON, TextParser.Instance.GetValue ("SkipSelfUpdate"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+                new HeadAppButton.ButtonDescription (GlobalConst.PROHIBIT_ICON, TextParser.Instance.GetValue ("SkipSelfUpdate"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate ()
                 {
                     SelfUpdater.UserWantsToSkipUpdate ();
@@ -463,8 +463,8 @@ public class LoginSceneScript : MonoBehaviour
         StartCoroutine (ObdaRo.General.SendPasswordResetEmail (email,
         delegate (bool doDisplayCustomTxtMsg, string customTxtMsg, bool openBrowser, string url)
         {
-            EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-                new EvnoRioButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+            HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+                new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate ()
                 {
                     if (openBrowser)
@@ -487,13 +487,13 @@ public class LoginSceneScript : MonoBehaviour
         },
         delegate ()
             {
-                EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-                    new EvnoRioButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+                HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+                    new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate ()
                     {
                         tmpMessagePanel.gameObject.SetActive (false);
                     }),
-                    new EvnoRioButton.ButtonDescription (GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+                    new HeadAppButton.ButtonDescription (GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate ()
                     {
                         this.OnRegisterButtonClicked ();
@@ -751,12 +751,12 @@ public class LoginSceneScript : MonoBehaviour
 
     private void ShowUnknownEmailMsg()
     {
-        EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-            new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 tmpMessagePanel.gameObject.SetActive (false);
             }),
-            new EvnoRioButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+            new HeadAppButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 this.OnRegisterButtonClicked ();
             })
@@ -766,12 +766,12 @@ public class LoginSceneScript : MonoBehaviour
     
     private void ShowWrongPasswordMsg()
     {
-        EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-            new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded,
+        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 tmpMessagePanel.gameObject.SetActive (false);
             }),
-            new EvnoRioButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+            new HeadAppButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TextParser.Instance.GetValue ("EmailPasswordRegister"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 this.OnRegisterButtonClicked ();
             })
@@ -781,8 +781,8 @@ public class LoginSceneScript : MonoBehaviour
 
     private void ShowLoginResult (string displayMsgTxt, string urlToOpen)
     {
-        EvnoRioButton.ButtonDescription[] ochList = new EvnoRioButton.ButtonDescription[] {
-            new EvnoRioButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded,
+        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate ()
             {
                 if (!String.IsNullOrEmpty (urlToOpen))

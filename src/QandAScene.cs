@@ -31,7 +31,7 @@ public class QandAScene : MonoBehaviour
     [SerializeField]
     private Button answerButtonPrefab;
     [SerializeField]
-    private EvnoRioButton continueButton;
+    private HeadAppButton continueButton;
     [SerializeField]
     private GridLayoutGroup cheatPanelLayout;
     [SerializeField]
@@ -43,7 +43,7 @@ public class QandAScene : MonoBehaviour
     [SerializeField]
     private PointsTextMover pointsTextMover;
     [SerializeField]
-    private EvnorioInputModule keyboardInput;
+    private HeadappInputModule keyboardInput;
 
     private List<Button> answerButtons;
     private int currentQuestionNo;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using HAExtensionMethods;
-using EvnoRio_UI_FSM.LowLevel;
 using Shapes2D;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -33,7 +32,7 @@ public class SceneFader : MonoBehaviour
 
 	public bool useCommonEscapeHandler = true;
 
-	private EvnorioInputModule inputModule;
+	private HeadappInputModule inputModule;
 	// need this flag to prevent double invocation of LoadSceneBefore (bugfix #1692).
 	// Do not extend this mechanism to every reaction of an object or we loose responsivity
 	private float allowNextReactionAtTime;
@@ -234,25 +233,25 @@ public class SceneFader : MonoBehaviour
                 TextParser.Instance.GetValueModuleGlobal("LeaveTrainingConfirmation"),
 				pos, msgDimensions, blackOutline: false, italic: false, fontSize: fontSize);
 			// yes button
-			EvnoRioButton.ButtonDescription buttonDescrYes = new EvnoRioButton.ButtonDescription (
+			HeadAppButton.ButtonDescription buttonDescrYes = new HeadAppButton.ButtonDescription (
                                                                  GlobalConst.HA_TrainModule.MODULE_UNDEFINED, 
                                                                  TextParser.Instance.GetValueModuleGlobal("YesAnswer"), 0,
-                                                                 EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
-                                                                 EvnoRioButton.ButtonDescription.Branding.Branded,
+                                                                 HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
+                                                                 HeadAppButton.ButtonDescription.Branding.Branded,
                                                                  () =>
 				{
 					InnerLoadSceneBefore();
 				});
 
-			HA_UI_Helpers.CreateEvnoRioButton (yesNoQuestionWindow.gameObject, "YesButton", buttonDescrYes, yesPos, buttonDimensions);
+			HA_UI_Helpers.CreateHeadAppButton (yesNoQuestionWindow.gameObject, "YesButton", buttonDescrYes, yesPos, buttonDimensions);
 
-			inputModule = FindObjectOfType<EvnorioInputModule>();
+			inputModule = FindObjectOfType<HeadappInputModule>();
 			// no button
-			EvnoRioButton.ButtonDescription buttonDescrNo = new EvnoRioButton.ButtonDescription (
+			HeadAppButton.ButtonDescription buttonDescrNo = new HeadAppButton.ButtonDescription (
                                                                 GlobalConst.HA_TrainModule.MODULE_UNDEFINED, 
                                                                 TextParser.Instance.GetValueModuleGlobal("NoAnswer"), 0,
-                                                                EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, 
-                                                                EvnoRioButton.ButtonDescription.Branding.Branded,
+                                                                HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, 
+                                                                HeadAppButton.ButtonDescription.Branding.Branded,
                                                                 () =>
 				{
 					// The auto fade must stop first, or it would later destroy an already removed
@@ -267,7 +266,7 @@ public class SceneFader : MonoBehaviour
 						inputModule.ReselectInitialButton();
 				});
 
-			EvnoRioButton buttonNo = HA_UI_Helpers.CreateEvnoRioButton (yesNoQuestionWindow.gameObject, "NoButton", 
+			HeadAppButton buttonNo = HA_UI_Helpers.CreateHeadAppButton (yesNoQuestionWindow.gameObject, "NoButton", 
                 buttonDescrNo, noPos, buttonDimensions);
 
 

@@ -11,7 +11,7 @@ public class TIMESelectLevelSceneScript : MonoBehaviour
 {
     [SerializeField] private Button levelSelectButtonPrefab;
     [SerializeField] private RectTransform levelSelectButtonsPanel;
-    [SerializeField] private EvnorioInputModule keyboardInput;
+    [SerializeField] private HeadappInputModule keyboardInput;
     [SerializeField] private Text headlineText;
 
     private Vector2 lastButtonPanelSize = Vector2.zero;

@@ -23,7 +23,7 @@ public class TIMEStartupSceneScript : MonoBehaviour
     public Slider countdownDurationSlider;
     public Text headlineText;
     public Text numStarsLabel;
-    public EvnorioInputModule keyboardInput;
+    public HeadappInputModule keyboardInput;
     public Button[] difficultyButtons;
 
     private Button resumeButton;
@@ -190,10 +190,10 @@ public class TIMEStartupSceneScript : MonoBehaviour
         if (DataSaver.showGiftPoints)
         {
             string txt = string.Format(Tp.GetValueModuleGlobal("GotGiftPoints"), DataSaver.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] butts = new EvnoRioButton.ButtonDescription[]
+            HeadAppButton.ButtonDescription[] butts = new HeadAppButton.ButtonDescription[]
             {
-            new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate,
-                EvnoRioButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked)
+            new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate,
+                HeadAppButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked)
             };
             messagePanel.ShowMessage(txt, true, butts, 0f, 0, 0, TextAlignmentOptions.Center);
             // Cleared here so the gift message appears only once.

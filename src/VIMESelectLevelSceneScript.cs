@@ -12,7 +12,7 @@ public class VIMESelectLevelSceneScript : MonoBehaviour {
   public Button levelSelectButtonPrefab;
   public RectTransform levelSelectButtonsPanel;
   private GridLayoutGroup levelSelectButtonsPanelGLG;
-  public EvnorioInputModule keyboardInput;
+  public HeadappInputModule keyboardInput;
   public Toggle durationToggle;
   public TextMeshProUGUI durationToggleLabel;
   public Slider durationSlider;
@@ -150,7 +150,7 @@ public class VIMESelectLevelSceneScript : MonoBehaviour {
         var giftPoints = VIMEDataSaver.instance.GiftGamePoints;
         var txtTooManyGiftPoints = TP.GetValueModuleGlobal("GotGiftPoints");
         var descTooManyGiftPoints = string.Format(txtTooManyGiftPoints, giftPoints);
-        instructionPanel.ShowInstructionText(descTooManyGiftPoints, InstructionPanelScript.HeadlineKind.HKinformation, new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button"), 10, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, () => {
+        instructionPanel.ShowInstructionText(descTooManyGiftPoints, InstructionPanelScript.HeadlineKind.HKinformation, new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button"), 10, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, () => {
           VIMEDataSaver.instance.showGiftPoints = false;
           SceneFader.instance.LoadScene("VIMETrainingScene");
         }));

@@ -13,12 +13,12 @@ public class VIMETrainingSceneScript : MonoBehaviour
     [SerializeField] private TextMeshProUGUI scoreTextLeft, scoreTextRight;
     [SerializeField] private TextMeshProUGUI headlineText;
     [SerializeField] private GameObject coinLeft, coinRight, leftPauseButtonPanel, rightPauseButtonPanel;
-    [SerializeField] private EvnoRioButton leftContinueButton, rightContinueButton;
+    [SerializeField] private HeadAppButton leftContinueButton, rightContinueButton;
     [SerializeField] private GameObject leftButtonsPanel, rightButtonsPanel;
     [SerializeField] private Button endPauseButton;
     [SerializeField] private Canvas myCanvas;
     [SerializeField] private UnsplashImageLoader unsplashImageLoader;
-    [SerializeField] private EvnorioInputModule keyboardInput;
+    [SerializeField] private HeadappInputModule keyboardInput;
     [SerializeField] private TMP_InputField levelInputField;
     [SerializeField] private GameObject restartLevelButton;
     [SerializeField] protected GameObject pointsTextMoverPrefab;
@@ -26,7 +26,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
     [SerializeField] private InstructionPanelScript messagePanel, instructionPanel;
     private bool trainingDurationIsOver;
     private DateTime pauseStartTime = DateTime.MinValue;
-    private EvnoRioButton continueButtonCurrent;
+    private HeadAppButton continueButtonCurrent;
     private TextMeshProUGUI scoreTextCurrent;
     private GameObject coinCurrent;
     private HA_VIME_Result currentResult;
@@ -123,27 +123,27 @@ public class VIMETrainingSceneScript : MonoBehaviour
                 {
                     msgMarker = "IdleFeedback2";
                 }
-                List<EvnoRioButton.ButtonDescription> buttonList = new List<EvnoRioButton.ButtonDescription>();
-                buttonList.Add(new EvnoRioButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
+                List<HeadAppButton.ButtonDescription> buttonList = new List<HeadAppButton.ButtonDescription>();
+                buttonList.Add(new HeadAppButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
                     TP.GetValueModuleGlobal("Continue Button"),
-                    10, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction,
-                    EvnoRioButton.ButtonDescription.Branding.Branded,
+                    10, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction,
+                    HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate{
                         messagePanel.gameObject.SetActive(false);
                     }));
-                buttonList.Add(new EvnoRioButton.ButtonDescription(GlobalConst.HELP_ICON,
+                buttonList.Add(new HeadAppButton.ButtonDescription(GlobalConst.HELP_ICON,
                     TP.GetValueModuleGlobal("Help Button"),
-                    0, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, 
-                    EvnoRioButton.ButtonDescription.Branding.Branded,
+                    0, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, 
+                    HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate
                     {
                         messagePanel.gameObject.SetActive(false);
                         OnHelpButtonClicked();
                     }));
-                buttonList.Add(new EvnoRioButton.ButtonDescription(GlobalConst.QUIT_ICON,
+                buttonList.Add(new HeadAppButton.ButtonDescription(GlobalConst.QUIT_ICON,
                     TP.GetValueModuleGlobal("Close Button"),
-                    0, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
-                    EvnoRioButton.ButtonDescription.Branding.Branded,
+                    0, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
+                    HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate
                     {
                         messagePanel.gameObject.SetActive(false);
@@ -614,9 +614,9 @@ public class VIMETrainingSceneScript : MonoBehaviour
         else
         {
             string instrText = TP.GetValue(levelDescription.memorizeCardsUpfront ? "Help02" : "Help01");
-            EvnoRioButton.ButtonDescription buttonDescription = new EvnoRioButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
+            HeadAppButton.ButtonDescription buttonDescription = new HeadAppButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
                 TP.GetValueModuleGlobal("ToExercise"),
-                10, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded,
+                10, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate
                 {
                     instructionPanel.gameObject.SetActive(false);
@@ -647,9 +647,9 @@ public class VIMETrainingSceneScript : MonoBehaviour
                 }
             }
 
-            EvnoRioButton.ButtonDescription buttonDescription = new EvnoRioButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
+            HeadAppButton.ButtonDescription buttonDescription = new HeadAppButton.ButtonDescription(GlobalConst.CONTINUE_ICON,
                 TP.GetValueModuleGlobal("ToExercise"),
-                10, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded,
+                10, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate
                 {
                     instructionPanel.gameObject.SetActive(false);
@@ -752,8 +752,8 @@ public class VIMETrainingSceneScript : MonoBehaviour
         if (showEndMessage)
         {
             messagePanel.ShowInstructionText(TP.GetValue(levelChangeMarker), headlineKind,
-                new EvnoRioButton.ButtonDescription(buttonIcon, tmpString,
-                20, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, EndEvalAction),
+                new HeadAppButton.ButtonDescription(buttonIcon, tmpString,
+                20, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, EndEvalAction),
                 true);
         }
         else
@@ -782,7 +782,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
     private void ShowFeedbackText(string marker)
     {
         string tmp = TP.GetValue(marker);
-        messagePanel.ShowInstructionText(tmp, InstructionPanelScript.HeadlineKind.HKgrading, (EvnoRioButton.ButtonDescription)null, true);
+        messagePanel.ShowInstructionText(tmp, InstructionPanelScript.HeadlineKind.HKgrading, (HeadAppButton.ButtonDescription)null, true);
     }
 
     private void showPoints(int pointsDifference)
@@ -833,7 +833,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
         if (currentEventSystem != null)
         {
             // Space or Return clicks the selected object, either a standard Button or a
-            // EvnoRioButton, and nothing else is handled in that frame.
+            // HeadAppButton, and nothing else is handled in that frame.
             if (Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return))
             {
                 GameObject SelectObj = currentEventSystem.currentSelectedGameObject;
@@ -842,7 +842,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
                     ButtonMonoBehaviour.onClick.Invoke();
                 else
                 {
-                    var evnorioButton = SelectObj.GetComponent<EvnoRioButton>();
+                    var evnorioButton = SelectObj.GetComponent<HeadAppButton>();
                     if (evnorioButton != null)
                         evnorioButton.onClick.Invoke();
                 }

@@ -14,7 +14,7 @@ public class VISASelectLevelSceneScript : MonoBehaviour
 {
 	public Button levelSelectButtonPrefab;
 	public RectTransform levelSelectButtonsPanel;
-	public EvnorioInputModule keyboardInput;
+	public HeadappInputModule keyboardInput;
 
 	public Toggle durationToggle;
 	public TMPro.TextMeshProUGUI durationToggleLabel;
@@ -173,8 +173,8 @@ public class VISASelectLevelSceneScript : MonoBehaviour
 				string infoText = string.Format(TP.GetValueModuleGlobal("GotGiftPoints", -1), VISADataSaver.instance.GiftGamePoints);
 
 				instructionPanel.ShowInstructionText(infoText, InstructionPanelScript.HeadlineKind.HKinformation,
-													  new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button", -1), 10,
-														  EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, () =>
+													  new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button", -1), 10,
+														  HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, () =>
 														  {
 															  // The flag is cleared only after the panel's
 															  // continue, so leaving earlier shows the points

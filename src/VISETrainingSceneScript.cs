@@ -22,7 +22,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
     [Header("Settings in Prefabs")]                         //---------------Prefabs---------------
     public GameObject searchArea;
     public GameObject starsPanel;
-    public EvnoRioButton puzzleButtonPrefab;
+    public HeadAppButton puzzleButtonPrefab;
     public Image starImagePrefab;
     public Image magnifyButtonImage;
     public Image enlargeImage;
@@ -52,7 +52,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
     public Button[] setImgToDiffBtns;
     public UnsplashImageLoader unsplashImageLoader;
 
-    public EvnorioInputModule keyboardInput;
+    public HeadappInputModule keyboardInput;
 
     public Sprite[] enlargeBtnSprites;
     public Sprite whiteCircle;
@@ -68,7 +68,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
 
     List<Sprite> gameStandardSprites = new List<Sprite>();
     List<Sprite> gameRotationSprites = new List<Sprite>();
-    List<EvnoRioButton> pieceButtons = new List<EvnoRioButton>();
+    List<HeadAppButton> pieceButtons = new List<HeadAppButton>();
     List<int> pieceNo = new List<int>();
     List<string> gameStrings;
 
@@ -339,12 +339,12 @@ public class VISETrainingSceneScript : MonoBehaviour {
 
         if (neglectSide == HA_NeglectSide.nsRight) {
             gameBackButtonCurrent = rightGameBackButton;
-            gameContinueButtonCurrent = (EvnoRioButton)leftGameContinueButton;
+            gameContinueButtonCurrent = (HeadAppButton)leftGameContinueButton;
             scoreTextCurrent = scoreTextLeft;
             coinCurrentRT = coinLeft.GetComponent<RectTransform>();
         } else {
             gameBackButtonCurrent = leftGameBackButton;
-            gameContinueButtonCurrent = (EvnoRioButton)rightGameContinueButton;
+            gameContinueButtonCurrent = (HeadAppButton)rightGameContinueButton;
             scoreTextCurrent = scoreTextRight;
             coinCurrentRT = coinRight.GetComponent<RectTransform>();
         }
@@ -1037,7 +1037,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
         pieceButtons.Clear();
         pieceButtonRotations = null;
         for (int j = 0; j < numBtns; j++) {
-            EvnoRioButton clone = Instantiate(puzzleButtonPrefab, searchAreaRT);
+            HeadAppButton clone = Instantiate(puzzleButtonPrefab, searchAreaRT);
             pieceButtons.Add(clone);
             BrandButtonColors(clone, HABranding.mainColor);
 
@@ -1177,7 +1177,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
     bool trainingDurationIsOver;
     bool canClick;
     Button gameBackButtonCurrent;
-    EvnoRioButton gameContinueButtonCurrent;
+    HeadAppButton gameContinueButtonCurrent;
     Text scoreTextCurrent;
     RectTransform coinCurrentRT;
     bool noImageTilesAvailable;
@@ -2388,7 +2388,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
         Vector3 dotPos2 = btn2.GetComponent<RectTransform>().localPosition;
         Vector3 lineCenter = dotPos1 + (dotPos2 - dotPos1) / 2;
         float distance = Mathf.Sqrt((dotPos2.x - dotPos1.x) * (dotPos2.x - dotPos1.x) + (dotPos2.y - dotPos1.y) * (dotPos2.y - dotPos1.y));
-        float rotation = EvnorioInputModule.CalculateAngle(dotPos1, dotPos2);
+        float rotation = HeadappInputModule.CalculateAngle(dotPos1, dotPos2);
         float length = distance - basicsDotSize;
         float lineHeight = searchAreaSize.y / 100;
         GameObject lineGO = new GameObject("Line");
