@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Shapes2D;
 using UnityEngine.Events;
 using HAExtensionMethods;
 

@@ -4,11 +4,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Shapes2D;
-using LorleZo;
 using HAExtensionMethods;
-using DG.Tweening;
-using RTE_EditAble;
 
 public class Area1Exercise1Script : CommonAreaExerciseScript
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using HAExtensionMethods;
-using Shapes2D;
 using UnityEngine.Events;
 
 public class Area1Exercise7Script : CommonAreaExerciseScript

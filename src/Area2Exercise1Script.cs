@@ -1,6 +1,3 @@
-using DG.Tweening;
-using HyperActive.Specific;
-using HyperActive.HACore;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Shapes2D;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-using DG.Tweening;
 using HAExtensionMethods;
-using Shapes2D;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

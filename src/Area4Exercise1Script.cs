@@ -4,7 +4,6 @@ using System.Linq;
 using HAExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
-using Shapes2D;
 using UnityEngine.Events;
 
 /// <summary>

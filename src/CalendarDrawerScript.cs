@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
-using Shapes2D;
 
 /// <summary>
 /// Builds calendar views out of uGUI objects under a parent panel; every draw first removes the

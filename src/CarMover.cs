@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using DG.Tweening;
 
 /// <summary>
 /// Builds a row of cars off the right edge of the panel and, after a delay, drives them left until

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HAExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
-using Shapes2D;
 using UnityEngine.Events;
 
 /// <summary>

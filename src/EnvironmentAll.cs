@@ -4,7 +4,6 @@ using System; // Exception
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 
 // Use this for cars on expressway with flashlight and sounds
 

@@ -1,5 +1,4 @@
 using System;
-using CyrotoBaseLib;
 using LitJson;
 using static ChangeTracked; // Import child classes here
 using UnityEngine;

@@ -1,4 +1,3 @@
-using CyrotoBaseLib;
 using ObdaRo;
 using LitJson;
 

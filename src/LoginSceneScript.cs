@@ -1,18 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using crosstales.RTVoice;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
 using TMPro;
-using crosstales.RTVoice.Tool;
 using UnityEngine.Events;
 using System.Globalization;
 using System.Threading;
-using AppleSignIn;
-using crosstales.RTVoice.Demo;
 using UnityEngine.Networking;
 
 public class LoginSceneScript : MonoBehaviour

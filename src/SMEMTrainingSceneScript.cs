@@ -7,7 +7,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using Shapes2D;
-using DG.Tweening;
 
 using HAExtensionMethods;
 using static ObdaRo;

@@ -1,7 +1,6 @@
 using EvnoRio;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 /// <summary>
 /// Lists the levels of the chosen difficulty as grid buttons, locking any level whose stored star

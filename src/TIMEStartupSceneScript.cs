@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using EvnoRio;
-using DG.Tweening;
 using TMPro;
 using UnityEngine.EventSystems;
 

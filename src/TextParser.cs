@@ -9,12 +9,8 @@ using System.IO;
 using TMPro;
 using Crosstales.RTVoice;
 using Crosstales.RTVoice.Model;
-using Crosstales.RTVoice.Model.Enum;
-using Crosstales.RTVoice.Util;
 using System.Text;
 using ObdaRo;
-using Crosstales.RTVoice.Tool;
-using Base64;
 using HAExtensionMethods;
 
 public class TextParser : MonoBehaviour

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Dreamteck.Splines;
 using System.Collections.Generic;
 using System.Diagnostics;
 using TMPro;

@@ -5,7 +5,6 @@ using UnityEngine;
 using Shapes2D = JesseStiller.Shapes2DExample.Shapes2D;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using DG.Tweening;
 using TMPro;
 using HAExtensionMethods;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using Shapes2D;
 using TMPro;
 
 public class VIMECardScript : MonoBehaviour

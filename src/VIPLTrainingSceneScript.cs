@@ -1,8 +1,5 @@
-using crosstales.RTVoice;
-using DG.Tweening;
 using HA;
 using HAExtensionMethods;
-using Shapes2D;
 using System;
 using System.Collections;
 using System.Collections.Generic;

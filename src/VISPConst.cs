@@ -1,6 +1,5 @@
 using UnityEngine;
 using LitJson;
-using Shapes2D;
 
 public static class VISPConst
 {

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using LitJson;
 using UnityEngine;
-using CT;
 using ObdaRo;
 using HAExtensionMethods;
 
