@@ -1,8 +1,17 @@
 // Stand-in for the game's own server. It keeps everything in memory on 127.0.0.1.
+using System;
+using System.Threading;
+
 public static class Program
 {
     public static int Main(string[] args)
     {
+        var server = GameServer.Start();
+        Console.WriteLine("server stand-in on 127.0.0.1, ports " + string.Join(", ", GameServer.DefaultPorts) + "; Ctrl+C stops it");
+        var stop = new ManualResetEventSlim();
+        Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+        stop.Wait();
+        server.Stop();
         return 0;
     }
 }

@@ -1,0 +1,100 @@
+// Stand-in for the game's image server (port 5000): a small in-memory list of labelled images, served as blank PNGs.
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+
+public static class Images
+{
+    /// <summary>The image list: one word per image; every tile of an image carries that word with its tile number.</summary>
+    public static readonly string[] Words = { "Apfel", "Baum", "Haus", "Hund", "Katze", "Auto", "Ball", "Blume", "Brot", "Tisch", "Stuhl", "Vogel" };
+
+    public static string[] DifficultyNames(string training) => training == "ATFO"
+        ? new[] { "D1", "D2", "D3", "D4", "D5", "D6", "D7", "D8" }
+        : new[] { "easy", "medium", "hard", "crazy" };
+
+    private static int TileCount(string training) => training == "VISE" ? 36 : 16;
+
+    public static string IdOf(int index) => "img" + index;
+
+    public static int IndexOf(string id) => int.TryParse(id?.Replace("img", ""), out int i) && i >= 0 && i < Words.Length ? i : -1;
+
+    public static JsonObject ImgList(string training)
+    {
+        var ids = new JsonObject();
+        var labelsOk = new JsonObject();
+        foreach (var name in DifficultyNames(training))
+        {
+            ids[name] = new JsonArray(Enumerable.Range(0, Words.Length).Select(i => (JsonNode)IdOf(i)).ToArray());
+            labelsOk[name] = new JsonArray(Words.Select(_ => (JsonNode)true).ToArray());
+        }
+        return new JsonObject { ["doKeepListOrdering"] = false, ["ids"] = ids, ["tileLblsOK"] = labelsOk };
+    }
+
+    public static JsonObject ImgListAPHA(JsonNode words)
+    {
+        var imgs = new JsonObject();
+        foreach (var word in words.AsArray().Select(w => (string)w))
+        {
+            int i = Array.FindIndex(Words, w => string.Equals(w, word, StringComparison.OrdinalIgnoreCase));
+            if (i >= 0 && !imgs.ContainsKey(word))
+                imgs[word] = new JsonArray(new JsonObject { ["id"] = IdOf(i), ["idx"] = 0 });
+        }
+        return new JsonObject { ["doKeepListOrdering"] = false, ["imgs4words"] = imgs };
+    }
+
+    /// <summary>Labels of every tile (index = tile number) and one URL per requested tile, in order.</summary>
+    public static JsonObject GetImg(string baseUrl, int index, string training, JsonNode tiles)
+    {
+        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(Words[index] + " " + t)).ToArray());
+        var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{IdOf(index)}/{(int)t}.png").ToArray());
+        return new JsonObject { ["tileLabels"] = labels, ["urls"] = urls };
+    }
+
+    /// <summary>A blank 8x8 PNG, its shade taken from the label, the label kept in a tEXt chunk.</summary>
+    public static byte[] Png(string label)
+    {
+        byte shade = (byte)(128 + label.Sum(c => c) % 120);
+        var raw = new MemoryStream();
+        for (int y = 0; y < 8; y++)
+        {
+            raw.WriteByte(0);
+            for (int x = 0; x < 8 * 3; x++)
+                raw.WriteByte(shade);
+        }
+        var packed = new MemoryStream();
+        using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true))
+            raw.WriteTo(z);
+        var png = new MemoryStream();
+        png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+        Chunk(png, "IHDR", new byte[] { 0, 0, 0, 8, 0, 0, 0, 8, 8, 2, 0, 0, 0 });
+        Chunk(png, "tEXt", Encoding.Latin1.GetBytes("Title\0" + label));
+        Chunk(png, "IDAT", packed.ToArray());
+        Chunk(png, "IEND", Array.Empty<byte>());
+        return png.ToArray();
+    }
+
+    private static void Chunk(Stream png, string type, byte[] data)
+    {
+        byte[] typeAndData = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+        WriteBigEndian(png, (uint)data.Length);
+        png.Write(typeAndData);
+        WriteBigEndian(png, Crc(typeAndData));
+    }
+
+    private static void WriteBigEndian(Stream s, uint v) => s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+
+    private static uint Crc(byte[] bytes)
+    {
+        uint crc = 0xFFFFFFFF;
+        foreach (byte b in bytes)
+        {
+            crc ^= b;
+            for (int k = 0; k < 8; k++)
+                crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+        }
+        return crc ^ 0xFFFFFFFF;
+    }
+}
