@@ -59,32 +59,32 @@ namespace ObdaRo
 
         public static string ClinicLogoServer()
         {
-            return PROD_CLINIC_LOGO_SERVER;
+            return _ClinicLogoServer;
         }
 
         public static string MemoImgUploadServer()
         {
-            return PROD_MEMO_IMG_UPLOAD_SERVER;
+            return _MemoImgUploadServer;
         }
 
         public static string UserDataServer()
         {
-            return PROD_USER_DATA_SERVER;
+            return _UserDataServer;
         }
 
         public static string ImageServer()
         {
-            return PROD_IMAGE_SERVER;
+            return _ImageServer;
         }
 
         public static string VISCResultImageServer()
         {
-            return PROD_VISC_RESULT_IMAGE_SERVER;
+            return _ViscResultImageServer;
         }
 
         public static string VISCResultEMailServer()
         {
-            return PROD_VISC_RESULT_EMAIL_SERVER;
+            return _ViscResultEmailServer;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace ObdaRo
                     var levelData = jsonData["PuzzleLevelStars"];
 
                     callback(
-                        new HA_SMEM_Param(jsonData["Param"], SMEM_GameMode.gmStandard, patient),
+                        new HA_SMEM_Param(jsonData["Param"], HA_SMEM_Param.TrainModule2SMEMGameMode(train), patient),
                         gamePoints,
                         new SMEM_PuzzleLevelStars(levelData)
                         );
