@@ -1,0 +1,70 @@
+// Stands in for the Unity engine: Component and Behaviour.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject owner;
+        public GameObject gameObject { get => owner; internal set => owner = value; }
+        public Transform transform => owner?.transform;
+        public override string name { get => owner != null ? owner.name : base.name; set { if (owner != null) owner.name = value; else base.name = value; } }
+        public string tag { get => owner.tag; set => owner.tag = value; }
+        public bool CompareTag(string tag) => owner.CompareTag(tag);
+
+        public T GetComponent<T>() => owner.GetComponent<T>();
+        public Component GetComponent(Type type) => owner.GetComponent(type);
+        public Component GetComponent(string type) => owner.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
+        public T[] GetComponents<T>() => owner.GetComponents<T>();
+        public Component[] GetComponents(Type type) => owner.GetComponents(type);
+        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
+        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type) => owner.GetComponentInChildren(type);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => owner.GetComponentInChildren(type, includeInactive);
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => owner.GetComponentsInChildren(type, includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => owner.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type type) => owner.GetComponentInParent(type);
+        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => owner.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName) => owner.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => owner.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.BroadcastMessage(methodName, parameter, options);
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            if (this is Transform) { owner.DestroyNow(); return; }
+            if (this is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.RunDisable(); mb.RunDestroy(); }
+            destroyed = true;
+            owner?.components.Remove(this);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        bool enabledFlag = true;
+        public bool enabled
+        {
+            get => enabledFlag;
+            set
+            {
+                if (enabledFlag == value) return;
+                enabledFlag = value;
+                if (this is MonoBehaviour mb && gameObject != null && gameObject.activeInHierarchy && mb.awoken)
+                {
+                    if (value) mb.RunEnable(); else mb.RunDisable();
+                }
+            }
+        }
+        public bool isActiveAndEnabled => enabledFlag && gameObject != null && gameObject.activeInHierarchy;
+    }
+}
