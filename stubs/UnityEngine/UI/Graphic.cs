@@ -1,0 +1,86 @@
+// Stands in for the Unity engine's UI: Graphic, the base of everything that would be drawn (nothing is drawn).
+using System.Collections;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        [SerializeField] bool m_RaycastTarget = true;
+        Coroutine m_Fade;
+
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
+        public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
+
+        public CanvasRenderer canvasRenderer
+        {
+            get
+            {
+                CanvasRenderer renderer;
+                if (!TryGetComponent(out renderer)) renderer = gameObject.AddComponent<CanvasRenderer>();
+                return renderer;
+            }
+        }
+
+        public virtual void SetNativeSize() { }
+
+        // The fades tween the CanvasRenderer's colour over simulated time, as the engine does.
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            Color current = canvasRenderer.GetColor();
+            CrossFade(new Color(current.r, current.g, current.b, alpha), duration, ignoreTimeScale);
+        }
+
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        {
+            if (!useAlpha) targetColor.a = canvasRenderer.GetColor().a;
+            CrossFade(targetColor, duration, ignoreTimeScale);
+        }
+
+        void CrossFade(Color target, float duration, bool ignoreTimeScale)
+        {
+            if (m_Fade != null) StopCoroutine(m_Fade);
+            m_Fade = null;
+            if (duration <= 0 || !isActiveAndEnabled)
+                canvasRenderer.SetColor(target);
+            else
+                m_Fade = StartCoroutine(Fade(canvasRenderer.GetColor(), target, duration, ignoreTimeScale));
+        }
+
+        IEnumerator Fade(Color start, Color target, float duration, bool ignoreTimeScale)
+        {
+            for (float elapsed = 0; elapsed < duration; )
+            {
+                elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+                canvasRenderer.SetColor(Color.Lerp(start, target, elapsed / duration));
+                yield return null;
+            }
+            m_Fade = null;
+        }
+    }
+
+    // The layout sizes a fitter or layout group reads from a component.
+    public interface ILayoutElement
+    {
+        float preferredWidth { get; }
+        float preferredHeight { get; }
+    }
+
+    // A rough size of a text, from its length and font size, as nothing is laid out.
+    static class TextSize
+    {
+        static readonly System.Text.RegularExpressions.Regex Tags = new System.Text.RegularExpressions.Regex("<[^>]*>");
+
+        public static Vector2 Preferred(string text, float fontSize, bool richText)
+        {
+            string plain = richText ? Tags.Replace(text ?? "", "") : (text ?? "");
+            string[] lines = plain.Split('\n');
+            int longest = 0;
+            foreach (string line in lines)
+                longest = Mathf.Max(longest, line.Length);
+            return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
+        }
+    }
+}
