@@ -34,7 +34,8 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public static void ForceUpdateCanvases() { }
+        // The layout pass: the content size fitters set their sizes.
+        public static void ForceUpdateCanvases() => UI.ContentSizeFitter.UpdateAll();
         public static event Action willRenderCanvases;
         public RenderMode renderMode { get; set; }
         public float scaleFactor { get; set; } = 1f;

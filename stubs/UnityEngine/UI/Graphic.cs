@@ -26,35 +26,36 @@ namespace UnityEngine.UI
 
         public virtual void SetNativeSize() { }
 
-        // The fades tween the CanvasRenderer's colour over simulated time, as the engine does.
+        // The fades tween the CanvasRenderer's alpha or colour over simulated time, as the engine does.
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            Color current = canvasRenderer.GetColor();
-            CrossFade(new Color(current.r, current.g, current.b, alpha), duration, ignoreTimeScale);
+            CanvasRenderer renderer = canvasRenderer;
+            float start = renderer.GetAlpha();
+            CrossFade(t => renderer.SetAlpha(Mathf.Lerp(start, alpha, t)), duration, ignoreTimeScale);
         }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
-            if (!useAlpha) targetColor.a = canvasRenderer.GetColor().a;
-            CrossFade(targetColor, duration, ignoreTimeScale);
+            CanvasRenderer renderer = canvasRenderer;
+            Color start = renderer.GetColor();
+            if (!useAlpha) targetColor.a = start.a;
+            CrossFade(t => renderer.SetColor(Color.Lerp(start, targetColor, t)), duration, ignoreTimeScale);
         }
 
-        void CrossFade(Color target, float duration, bool ignoreTimeScale)
+        void CrossFade(System.Action<float> apply, float duration, bool ignoreTimeScale)
         {
             if (m_Fade != null) StopCoroutine(m_Fade);
             m_Fade = null;
-            if (duration <= 0 || !isActiveAndEnabled)
-                canvasRenderer.SetColor(target);
-            else
-                m_Fade = StartCoroutine(Fade(canvasRenderer.GetColor(), target, duration, ignoreTimeScale));
+            if (duration <= 0 || !isActiveAndEnabled) apply(1);
+            else m_Fade = StartCoroutine(Fade(apply, duration, ignoreTimeScale));
         }
 
-        IEnumerator Fade(Color start, Color target, float duration, bool ignoreTimeScale)
+        IEnumerator Fade(System.Action<float> apply, float duration, bool ignoreTimeScale)
         {
             for (float elapsed = 0; elapsed < duration; )
             {
                 elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-                canvasRenderer.SetColor(Color.Lerp(start, target, elapsed / duration));
+                apply(Mathf.Clamp01(elapsed / duration));
                 yield return null;
             }
             m_Fade = null;
