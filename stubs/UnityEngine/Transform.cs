@@ -131,7 +131,17 @@ namespace UnityEngine
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get => sizeDeltaValue; set => sizeDeltaValue = value; }
+        public Vector2 sizeDelta
+        {
+            get => sizeDeltaValue;
+            set
+            {
+                if (sizeDeltaValue == value) return;
+                sizeDeltaValue = value;
+                // As the engine does, the UI components of the object hear that its size changed.
+                if (gameObject != null && gameObject.activeInHierarchy) gameObject.SendMessage("OnRectTransformDimensionsChange", null, SendMessageOptions.DontRequireReceiver);
+            }
+        }
         public Vector2 anchoredPosition
         {
             get => new Vector2(localPosition.x, localPosition.y);

@@ -78,7 +78,6 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Content;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public float horizontalNormalizedPosition { get; set; }
         public float verticalNormalizedPosition { get; set; } = 1;
     }
 }
