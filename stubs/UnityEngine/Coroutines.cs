@@ -32,7 +32,7 @@ namespace UnityEngine
             if (endOfFrame) return false;
             switch (waitingOn)
             {
-                case WaitForSeconds _: return Time.time >= resumeTime && Time.frameCount > yieldFrame;
+                case WaitForSeconds _: return Time.time + EngineHost.TimeTolerance >= resumeTime && Time.frameCount > yieldFrame;
                 case Coroutine c: return c.finished;
                 case AsyncOperation op: return op.isDone;
                 default: return Time.frameCount > yieldFrame;
@@ -102,7 +102,7 @@ namespace UnityEngine
             get
             {
                 if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < until) return true;
+                if (Time.realtimeSinceStartup + EngineHost.TimeTolerance < until) return true;
                 until = -1f;
                 return false;
             }

@@ -39,6 +39,8 @@ namespace UnityEngine
         internal static string pendingScene;
         internal static AsyncOperation pendingSceneOperation;
 
+        internal const float TimeTolerance = 1e-4f;   // simulated time adds up in float steps: a wait of n steps ends after n frames
+
         public static Action<string> SceneLoader { get; set; }
         public static bool QuitRequested { get; private set; }
         public static IEnumerable<GameObject> RootObjects => GameObject.all.Where(g => !g.destroyed && g.transform.parent == null).ToArray();
@@ -59,7 +61,7 @@ namespace UnityEngine
             foreach (PendingInvoke inv in invokes.ToArray())
             {
                 if (inv.cancelled || !inv.owner) { invokes.Remove(inv); continue; }
-                if (Time.time < inv.due) continue;
+                if (Time.time + TimeTolerance < inv.due) continue;
                 if (inv.repeatRate > 0f) inv.due += inv.repeatRate;
                 else { invokes.Remove(inv); inv.owner.invokes.Remove(inv); }
                 if (inv.owner.gameObject.activeInHierarchy || inv.repeatRate <= 0f) inv.owner.CallMessage(inv.methodName);
@@ -67,7 +69,7 @@ namespace UnityEngine
             ForEachRunning("LateUpdate");
             StepCoroutines(true);
             foreach (var d in destroys.ToArray())
-                if (Time.time >= d.due) { destroys.Remove(d); if (d.target) d.target.DestroyNow(); }
+                if (Time.time + TimeTolerance >= d.due) { destroys.Remove(d); if (d.target) d.target.DestroyNow(); }
             if (pendingScene != null)
             {
                 string scene = pendingScene;
