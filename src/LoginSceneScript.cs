@@ -92,7 +92,7 @@ public class LoginSceneScript : MonoBehaviour
         changeServerButton.SetActive (false);
 		applePanel.SetActive(false);
 
-		TextParser.Instance.InitalizeScene ("EvnoRio", true, TextParser.TTSButtonKind.Visible);
+		TextParser.Instance.InitalizeScene ("HeadApp", true, TextParser.TTSButtonKind.Visible);
 		SceneFader.instance.ForgetScenesToReturn ();
 
         // don't break login by waiting for answer:
@@ -285,19 +285,19 @@ public class LoginSceneScript : MonoBehaviour
             UserDataSaver.instance.MemorizedLoginToken = rememberMeCheckbox.isOn ? ObdaRo.General.LoginToken : null;
 
             UserDataSaver.instance.loggedinUser = loggedinUser;
-            if (loggedinUser.userKind == HA_User.UserKind.therapist)
+            if (loggedinUser.userKind == HA_UserKind.ukPatient)
             {
-                // initially, chosen user is the registered therapist himself:
+                // a patient trains himself: he is the chosen user
                 UserDataSaver.instance.choosenUser = loggedinUser;
             }
 
             if (UserDataSaver.instance.loggedinUser.userHasAcceptedTermsOfService || isSelfTrainingLogin)
             {
-                if (loggedinUser.userKind == HA_User.UserKind.therapist)
+                if (loggedinUser.userKind == HA_UserKind.ukPatient)
                 {
                     SceneFader.instance.LoadScene("ModuleChoiceScene");
                 }
-                else             // user is patient
+                else             // user is therapist
                 {
                     SelfTrainingPrefs.HandleTherapistLogin (loggedinUser);
 
@@ -572,7 +572,7 @@ public class LoginSceneScript : MonoBehaviour
                 UserDataSaver.instance.SaveLoggedinUser(
                     delegate (ObdaRo.SaveUserSuccessResult ignored)
                     {
-                        if (UserDataSaver.instance.loggedinUser.userKind == HA_User.UserKind.therapist)
+                        if (UserDataSaver.instance.loggedinUser.userKind == HA_UserKind.ukPatient)
                         {
                             SceneFader.instance.LoadScene ("ModuleChoiceScene");
                         }
@@ -679,11 +679,11 @@ public class LoginSceneScript : MonoBehaviour
             SceneFader.instance.HideLoadingPanel ();
             
             string homeVersionText3Monthes = String.Format (TextParser.Instance.GetValue ("Costs Home 3 Month"), 
-                PurchasePrices.GetEvnoRioPrice (true, PurchasePrices.GetCurrency ()));
+                PurchasePrices.GetHeadAppPrice (true, PurchasePrices.GetCurrency ()));
             homeVersionButtonText.text = String.Format (TextParser.Instance.GetValue ("Home Version Button Text"),
                 homeVersionText3Monthes);
             proVersionButtonText.text = String.Format (TextParser.Instance.GetValue ("Pro Version Button Text"),
-                String.Format (TextParser.Instance.GetValue ("Costs Pro"), PurchasePrices.GetEvnoRioPrice (isHome: false, currency: PurchasePrices.GetCurrency ())));
+                String.Format (TextParser.Instance.GetValue ("Costs Pro"), PurchasePrices.GetHeadAppPrice (isHome: false, currency: PurchasePrices.GetCurrency ())));
 
             twoButtonPanel.SetActive (true);
             areYouSurePanel.SetActive (false);
