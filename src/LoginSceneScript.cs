@@ -679,11 +679,11 @@ public class LoginSceneScript : MonoBehaviour
             SceneFader.instance.HideLoadingPanel ();
             
             string homeVersionText3Monthes = String.Format (TextParser.Instance.GetValue ("Costs Home 3 Month"), 
-                PurchasePrices.GetHeadAppPrice (true, PurchasePrices.GetCurrency ()));
+                PurchasePrices.GetHeadAppPrice (true, PurchasePrices.GetCurrency (), false, InAppPurchase.ProductKind.HeadApp));
             homeVersionButtonText.text = String.Format (TextParser.Instance.GetValue ("Home Version Button Text"),
                 homeVersionText3Monthes);
             proVersionButtonText.text = String.Format (TextParser.Instance.GetValue ("Pro Version Button Text"),
-                String.Format (TextParser.Instance.GetValue ("Costs Pro"), PurchasePrices.GetHeadAppPrice (isHome: false, currency: PurchasePrices.GetCurrency ())));
+                String.Format (TextParser.Instance.GetValue ("Costs Pro"), PurchasePrices.GetHeadAppPrice (homeVersion: false, currency: PurchasePrices.GetCurrency (), invoiceCharge: false, productKind: InAppPurchase.ProductKind.HeadApp)));
 
             twoButtonPanel.SetActive (true);
             areYouSurePanel.SetActive (false);
