@@ -520,7 +520,7 @@ public class TextParser : MonoBehaviour
         }
 
         StreamWriter sw = File.CreateText(saveFileName);
-        sw.Write(aPool.ToString());
+        sw.Write(aPool.ExportToString());
         sw.Close();
     }
 
