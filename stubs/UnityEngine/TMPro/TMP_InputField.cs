@@ -28,7 +28,12 @@ namespace TMPro
 
         public string text { get { return m_Text; } set { SetText(value); } }
 
-        public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+        public TMP_Text textComponent
+        {
+            get { if (m_TextComponent == null && (m_TextComponent = SceneParts.Make<TextMeshProUGUI>(this, "Text")) != null) UpdateLabel(); return m_TextComponent; }
+            set { m_TextComponent = value; UpdateLabel(); }
+        }
+
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; UpdateLabel(); } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text); } }

@@ -28,7 +28,11 @@ namespace UnityEngine.UI
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+        public Text captionText
+        {
+            get { if (m_CaptionText == null && (m_CaptionText = SceneParts.Make<Text>(this, "Label")) != null) RefreshShownValue(); return m_CaptionText; }
+            set { m_CaptionText = value; RefreshShownValue(); }
+        }
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 

@@ -69,6 +69,16 @@ namespace UnityEngine.UI
         float preferredHeight { get; }
     }
 
+    // On an object the Player made in place of scene content, a part that the scene would have wired in
+    // (an input field's text, a dropdown's caption, a scroll view's content) is made on first use.
+    static class SceneParts
+    {
+        public static T Make<T>(Component owner, string name) where T : Component
+        {
+            return owner.gameObject.sceneContent ? EngineHost.MakeMissingChild(owner.transform, name).gameObject.AddComponent<T>() : null;
+        }
+    }
+
     // A rough size of a text, from its length and font size, as nothing is laid out.
     static class TextSize
     {

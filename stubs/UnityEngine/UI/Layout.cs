@@ -77,7 +77,11 @@ namespace UnityEngine.UI
     {
         [SerializeField] RectTransform m_Content;
 
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public RectTransform content
+        {
+            get { if (m_Content == null) m_Content = SceneParts.Make<RectTransform>(this, "Content"); return m_Content; }
+            set { m_Content = value; }
+        }
         public float verticalNormalizedPosition { get; set; } = 1;
     }
 }
