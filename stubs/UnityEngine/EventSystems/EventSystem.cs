@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's UI: EventSystem, which holds the selection and drives the input module.
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -46,10 +47,36 @@ namespace UnityEngine.EventSystems
             alreadySelecting = false;
         }
 
-        // Nothing is drawn, so no pointer is over anything.
+        // The pointer hits every active raycast target whose rect holds its position, the top-most
+        // (the one drawn last, later in the hierarchy) first.
         public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            Vector2 p = eventDataCurrentPosition.position;
+            Vector3[] corners = new Vector3[4];
+            foreach (GameObject root in EngineHost.RootObjects)
+            {
+                foreach (GameObject go in root.Tree())
+                {
+                    Graphic graphic;
+                    if (!go.activeInHierarchy || !go.TryGetComponent(out graphic) || !graphic.enabled || !graphic.raycastTarget || BlocksNoRaycasts(go.transform)) continue;
+                    ((RectTransform)go.transform).GetWorldCorners(corners);
+                    if (p.x >= corners[0].x && p.x <= corners[2].x && p.y >= corners[0].y && p.y <= corners[2].y)
+                        raycastResults.Insert(0, new RaycastResult { gameObject = go });
+                }
+            }
+        }
+
+        static bool BlocksNoRaycasts(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                CanvasGroup group;
+                if (!t.TryGetComponent(out group) || !group.enabled) continue;
+                if (!group.blocksRaycasts) return true;
+                if (group.ignoreParentGroups) break;
+            }
+            return false;
         }
 
         protected override void OnEnable()
