@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Shapes2D = JesseStiller.Shapes2DExample.Shapes2D;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
