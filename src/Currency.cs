@@ -1,0 +1,1 @@
+public enum Currency { EUR, USD }

@@ -1,0 +1,1 @@
+public enum HA_Gender { gMale, gFemale, gOther }

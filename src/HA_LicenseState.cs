@@ -1,0 +1,1 @@
+public enum HA_LicenseState { lsLicenseOK, lsTrainingIsLicensed, lsNumPatsRunoutSoon, lsNumPatsIsRunout, lsTotalRunoutSoon, lsTotalIsRunout, lsGroupNotLicensed }

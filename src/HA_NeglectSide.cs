@@ -1,0 +1,1 @@
+public enum HA_NeglectSide { nsWithout, nsLeft, nsRight }

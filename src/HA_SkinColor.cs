@@ -1,0 +1,1 @@
+public enum HA_SkinColor { MiddleAfrican, NorthAfrican, SouthEuropean, MiddleEuropean, NorthEuropean, Asian }

@@ -1,0 +1,1 @@
+public enum SMEM_AphasiaMode { amImageImage, amImageWord, amWordImage, amWordWord }

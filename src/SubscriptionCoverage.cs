@@ -1,0 +1,1 @@
+public enum SubscriptionCoverage { PatientAtClinic, PatientAtClinicAndHome, FutureValue }

@@ -1,0 +1,1 @@
+public enum SubscriptionInterval { Monthly, PerQuartal, Annual }
