@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using LitJson;
 
-using WWWTypes;
-using WWWConnect;
 
 /// <summary>
 /// Patient profile whose setters raise a changed flag only when the value really differs, so
@@ -759,11 +757,11 @@ public class HA_Patient : IEquatable<HA_Patient>
 		}
 
 		/// <summary>
-		/// Walks every module from ATFO up to, but not including, MAX_MODULES.
+		/// Walks every module from ATFO up to, but not including, Unknown.
 		/// </summary>
 		public bool AllModulesAccessible()
 		{
-				for (GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.MAX_MODULES; module++)
+				for (GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.Unknown; module++)
 				{
 						if (!IsInAccessibleModules(module))
 								return false;
@@ -812,7 +810,7 @@ public class HA_Patient : IEquatable<HA_Patient>
 		/// </summary>
 		public HA_Patient(HA_User aParent) : this()
 		{
-				if (aParent.userKind != GlobalConst.HA_UserKind.Patient)
+				if (aParent.userKind != HA_UserKind.ukPatient)
 						throw new Exception("you can't attach a patient object to a therapist");
 
 				parentUser = aParent;
@@ -849,6 +847,7 @@ public class HA_Patient : IEquatable<HA_Patient>
 				bool theTherapistsAreIdentical = (therapistUserIDs == other.therapistUserIDs);
 				if (!theTherapistsAreIdentical && (therapistUserIDs.Count == other.therapistUserIDs.Count))
 				{
+						theTherapistsAreIdentical = true;
 						for (int i = 0; i < therapistUserIDs.Count; i++)
 						{
 								theTherapistsAreIdentical = (therapistUserIDs[i] == other.therapistUserIDs[i]);

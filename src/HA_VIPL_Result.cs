@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using LitJson;
 using ChangeTracked;
-using HAVital.PureData;
-using HAVital.HAData;
-using HAVital;
 
 // VIPs Training in HA Vital
 // -------------------------

@@ -1,6 +1,6 @@
 using System;
 using LitJson;
-using static ChangeTracked; // Import child classes here
+using ChangeTracked; // Import child classes here
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using ObdaRo;
-using ObdaRo.Purchases;
+using static ObdaRo.Purchases;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -110,7 +110,7 @@ public class PurchasePrices {
             priceString = string.Format("{0:0.00}", (headAppPrice / 100.0f));
         }
 
-        if (currency == Currency.Eur) {
+        if (currency == Currency.EUR) {
             return priceString + " €";
         }
         // Every currency other than euro is shown as US dollars.

@@ -1,6 +1,4 @@
 using System;
-using WWWConnect;
-using WWWTypes;
 
 public static class SelfTrainingPrefs
 {

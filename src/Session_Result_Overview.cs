@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using LitJson;
 
-using WWWTypes;
-using WWWConnect;
 
 /// <summary>
 /// Use for fetching session result dates (DT) from a web service

@@ -1,7 +1,5 @@
 using System;
 using LitJson;
-using WWWTypes;
-using WWWConnect;
 
 /// <summary>
 /// Use for fetching session results within an app

@@ -11,6 +11,11 @@ public class TherapistPatientCounters
     public int UsingLicense { get; private set; }
     public int OutOfTherapy { get; private set; }
     public int AtHome { get; private set; }
+
+    /// <summary>
+    /// All counters zero, until the therapist's patients are counted.
+    /// </summary>
+    public TherapistPatientCounters() { }
                 
     public TherapistPatientCounters (List<HA_User> patients, HA_User therapist)
     {

@@ -58,64 +58,31 @@ public class TrainingResultContainer<ResultType,ParamType,ConstructorExtraArgsTy
         {
             ResultType res = Results[i];
 
-            if (!res.IsSaved())
-            {              
-                // Created ahead of the request so the response callback can record errors into it;
-                // it is thrown only once the request has finished.
-                var ex = new TrainingResultContainerHelper.Exception("Result Container failed to serialize too (unit tests will give a hint what is wrong (test SaveToJson)");        
-               
-                // The result is serialised with an empty data ID, and the session ID comes back
-                // from the server.
-                JsonData json_Finish = res.SaveToJSON(currentSessionsTotalGamePoints, new HA_DataID());
-                if (json_Finish == null)
+            if (res.NeedsSaving())
+            {
+                HA_Patient patient = UserDataSaver.instance.choosenUser.patient;
+                ParamType param = res.GetParam();
+                // The param is saved first, so that the result refers to a saved param ID.
+                if (param.NeedsSaving())
                 {
-                    // In parallel scheduler mode the session is reset before throwing, so the next
-                    // save starts a fresh session.
-                    if(UserDataSaver.instance.Active_Training_Is_Scheduler_Parallel)
-                    {
-                        sessionID  = new HA_DataID();
-                    }
-
-                    throw new Exception("Unknown Result to Json");
+                    yield return new WWWHelperType().SaveParam(param, trainAPIApiNameHint, param.SetIDAfterSave);
                 }
-                string url_To_Call_Finish_With_Current_Param_LOL = null;//null so load the unparameterized php which has to support unauthentificated clients and stuff
-
-                // Yielding the request makes the loop wait for the response before checking ex.
-                yield return new WWWHelperType().Call_trainFin("json=" + json_Finish.ToJson(), url_To_Call_Finish_With_Current_Param_LOL, delegate (long responseCode, string content, bool goodData, JsonData jsonData, bool BadParallelSessionDetected)
+                // The first result saved starts the server session; the session's game points go
+                // with it. A failed request leaves the result unsaved for the next pass.
+                if (sessionID.IsUnset())
                 {
-                    if (BadParallelSessionDetected)
+                    yield return new WWWHelperType().SaveNewSession(res, currentSessionsTotalGamePoints, patient, trainAPIApiNameHint, (HA_DataID newSessionID, HA_DataID newResultID, bool badParallelSession) =>
                     {
-                        ex.BadParallelSessionDetected = true;
-                    }
-                    if (!goodData)
-                    {
-                        ex.Error2("train fin responseCode:" + responseCode + ", " + content);                        
-                    }
-                    else
-                    {
-                        // Only a 200 response with good data stores the server IDs; once
-                        // SetIDAfterSave has run, the result should no longer count as unsaved on
-                        // the next pass.
-                        if (responseCode == 200 )
-                        {
-                            //at start of session the id of the formerly calulate session is transmitted by server back as the SessionID at end of the session
-                            sessionID = ObdaRo.JSON.GetDataID(jsonData, "SessionID");
-
-                            //and for each field of the result like log id and so on
-                            HA_DataID newResultID = ObdaRo.JSON.GetDataID(jsonData, "ResultID");
-                            res.SetIDAfterSave(newResultID, sessionID);                            
-                        }
-                        else 
-                        {
-                            ex.Error2("train fin responsecode:" + responseCode + ", " + content);
-                        }
-                    }
+                        sessionID = newSessionID;
+                        res.SetIDAfterSave(newResultID, sessionID);
+                    });
                 }
-                );
-
-                if (ex.IsSet())
+                else
                 {
-                    throw ex;
+                    yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint, (HA_DataID newResultID, bool badParallelSession) =>
+                    {
+                        res.SetIDAfterSave(newResultID, sessionID);
+                    });
                 }
             }
             else
@@ -126,13 +93,6 @@ public class TrainingResultContainer<ResultType,ParamType,ConstructorExtraArgsTy
 
         }
         InSaveAll = false;
-
-        // In parallel scheduler mode every finished save pass ends the session, so the next result
-        // opens a new one.
-        if (UserDataSaver.instance.Active_Training_Is_Scheduler_Parallel)
-        {
-            sessionID = new HA_DataID();
-        }
 
         yield return null;
 }
