@@ -62,7 +62,7 @@ namespace UnityEngine.UI
         }
     }
 
-    // The layout sizes a fitter or layout group reads from a component.
+    // The preferred size that a ContentSizeFitter reads from a component.
     public interface ILayoutElement
     {
         float preferredWidth { get; }
