@@ -19,8 +19,8 @@ public class WMG_Axis
     public WMG_List<string> axisLabels = new WMG_List<string>();
     public bool hideTicks;
     public float AxisMinValue;
-    public float AxisMaxValue = 100f;
-    public int AxisNumTicks = 5;
+    public float AxisMaxValue;
+    public int AxisNumTicks;
     public GameObject AxisLine;
 
     /// <summary>The axis line as the graph's prefab holds it, with its arrow child.</summary>
