@@ -51,7 +51,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledFlag = true;
+        internal bool enabledFlag = true;
         public bool enabled
         {
             get => enabledFlag;

@@ -221,6 +221,7 @@ namespace UnityEngine
                     clone.components.Add(copy);
                 }
                 copy.name = name;
+                if (c is Behaviour b) ((Behaviour)copy).enabledFlag = b.enabledFlag;
                 map[c] = copy;
                 pairs.Add((c, copy));
             }

@@ -105,6 +105,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject clone = source.CloneTree(map, parent);
             clone.name = source.name + "(Clone)";
+            if (instantiateInWorldSpace && parent != null) clone.transform.position = source.transform.position;
             clone.RunAwakeAndEnableTree();
             return map[original];
         }
