@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The brand's look, shared by every scene.
@@ -6,4 +7,22 @@ using UnityEngine;
 public static class HABranding
 {
     public static Color mainColor = new Color32(232, 170, 40, 255);
+
+    /// <summary>A selectable shows the brand colour when highlighted or selected.</summary>
+    public static void BrandSelectable(Selectable selectable)
+    {
+        ColorBlock colors = selectable.colors;
+        colors.highlightedColor = mainColor;
+        colors.selectedColor = mainColor;
+        selectable.colors = colors;
+    }
+
+    /// <summary>Brands every selectable of the scene, hidden ones too.</summary>
+    public static void BrandScene()
+    {
+        foreach (Selectable selectable in HAExtensionMethods.HAExtensions.FindObjectsOfTypeAll<Selectable>())
+        {
+            BrandSelectable(selectable);
+        }
+    }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace HAExtensionMethods
 {
@@ -21,6 +22,44 @@ namespace HAExtensionMethods
                     object o = other[i]; other[i] = other[j]; other[j] = o;
                 }
             }
+        }
+    
+        /// <summary>
+        /// Every object of type T in the loaded scenes, inactive ones too (the engine's
+        /// FindObjectsOfTypeAll also returns assets and prefabs, which are left out).
+        /// </summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : UnityEngine.Component
+        {
+            return UnityEngine.Resources.FindObjectsOfTypeAll<T>().Where(c => c.gameObject.scene.IsValid()).ToArray();
+        }
+
+        /// <summary>
+        /// The marker names an object's name may stand for, the best first: the name itself, and
+        /// with shortForms also the name without a "(Clone)" and without a trailing " Text",
+        /// " Label" or " TMP".
+        /// </summary>
+        public static IEnumerable<string> GetTextMarkerVariants(string name, bool shortForms)
+        {
+            List<string> variants = new List<string> { name };
+            if (!shortForms)
+            {
+                return variants;
+            }
+            string shortName = name.Replace("(Clone)", "").Trim();
+            variants.Add(shortName);
+            foreach (string suffix in new[] { " Text", " Label", " TMP" })
+            {
+                if (shortName.EndsWith(suffix))
+                {
+                    variants.Add(shortName.Substring(0, shortName.Length - suffix.Length));
+                }
+            }
+            return variants.Distinct();
+        }
+
+        public static bool IsInBounds<T>(this T[] array, int index)
+        {
+            return array != null && index >= 0 && index < array.Length;
         }
     }
 }
