@@ -250,28 +250,38 @@ namespace UnityEngine
                     {
                         if (f.Name == "children" || f.Name == "parentTransform") continue;
                     }
-                    f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    f.SetValue(to, CopyValue(f.GetValue(from), map, 0));
                 }
             }
         }
 
-        static object CopyValue(object value, Dictionary<Object, Object> map)
+        // Serializable classes are copied as the engine copies them (to a depth of 10); objects outside the cloned tree stay shared.
+        static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
         {
             switch (value)
             {
                 case null: return null;
+                case object plain when depth < 10 && plain.GetType().IsClass && plain.GetType().IsSerializable && !(plain is Object) && !(plain.GetType().Namespace ?? "").StartsWith("System")
+                    && !(plain is Delegate) && !(plain is IList) && !(plain is Events.UnityEventBase) && plain.GetType().GetConstructor(Type.EmptyTypes) != null:
+                    {
+                        object copy = Activator.CreateInstance(plain.GetType());
+                        foreach (FieldInfo f in plain.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                            if (!f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+                                f.SetValue(copy, CopyValue(f.GetValue(plain), map, depth + 1));
+                        return copy;
+                    }
                 case Object o: return map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case Events.UnityEventBase e: return Activator.CreateInstance(e.GetType());
                 case Array a:
                     {
                         Array copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                        for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map), i);
+                        for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
                         return copy;
                     }
                 case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
                     {
                         var copy = (IList)Activator.CreateInstance(value.GetType());
-                        foreach (object item in list) copy.Add(CopyValue(item, map));
+                        foreach (object item in list) copy.Add(CopyValue(item, map, depth + 1));
                         return copy;
                     }
                 default: return value;
