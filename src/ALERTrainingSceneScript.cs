@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using HAMaskAssets;
-using HAToolsAssets;
 using UnityEngine;
 using UnityEngine.UI;
 using HAExtensionMethods;
-using HAUIExtensionAssets;
 using TMPro;
 
 public class ALERTrainingSceneScript : MonoBehaviour 

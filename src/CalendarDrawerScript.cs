@@ -44,10 +44,10 @@ public static class CalendarDrawerScript
         vlg.padding.left = vlg.padding.right = vlg.padding.top = vlg.padding.bottom = 2;
         int numWeeks = aCal.NumCalendarWeeks;
 
-        Image head = HA_UI_Helpers.CreateImage(aParent, "HeadlineImage", stdImageName, Vector2.zero, Vector2.one);
+        Image head = HA_UI_Helpers.CreateImage(aParent, "HeadlineImage", stdImageName, Vector2.zero, Vector2.one, Color.white, false);
         head.gameObject.AddComponent<LayoutElement>().flexibleHeight = 1.0f;
 
-        Text t = HA_UI_Helpers.CreateText(head.gameObject, "HeadlineText", aCal.headline, Vector2.zero, Vector2.one, false, false, stdFontHeight / 24);
+        Text t = HA_UI_Helpers.CreateText(head.gameObject, "HeadlineText", aCal.headline, Vector2.zero, Vector2.one, false, false, stdFontHeight / 24, TextAnchor.MiddleCenter);
         texts.Add(t);
         // With fewer than four weeks only the headline stays, and the returned null makes the
         // caller skip later font rescaling.
@@ -69,17 +69,17 @@ public static class CalendarDrawerScript
             hlg.childControlWidth = true;
             hlg.childControlHeight = true;
 
-            Image cwPanel = HA_UI_Helpers.CreateImage(week.gameObject, "cwPanel" + i, stdImageName, Vector2.zero, Vector2.one);
+            Image cwPanel = HA_UI_Helpers.CreateImage(week.gameObject, "cwPanel" + i, stdImageName, Vector2.zero, Vector2.one, Color.white, false);
             // The width weights of 1 and 5 give the week-number cell one part and each of the
             // seven days five parts, so 36 parts per row.
             cwPanel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 1f;
-            Text tcw = HA_UI_Helpers.CreateText(cwPanel.gameObject, "cwText", string.Format(TextParser.Instance.GetValue("CalendarWeekShort"), i), Vector2.zero, Vector2.one, false, false, stdFontHeight / 48);
+            Text tcw = HA_UI_Helpers.CreateText(cwPanel.gameObject, "cwText", string.Format(TextParser.Instance.GetValue("CalendarWeekShort"), i), Vector2.zero, Vector2.one, false, false, stdFontHeight / 48, TextAnchor.MiddleCenter);
             texts.Add(tcw);
 
             DateTime dateOfCW = aCal.FirstDateOfCW(i);
             for (int j = 0; j < 7; j++)
             {
-                Image dayPanel = HA_UI_Helpers.CreateImage(week.gameObject, "DayPanel" + j, stdImageName, Vector2.zero, Vector2.one);
+                Image dayPanel = HA_UI_Helpers.CreateImage(week.gameObject, "DayPanel" + j, stdImageName, Vector2.zero, Vector2.one, Color.white, false);
                 dayPanel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 5f;
                 VerticalLayoutGroup vlgDays = dayPanel.gameObject.AddComponent<VerticalLayoutGroup>();
                 vlgDays.padding.left = vlgDays.padding.right = vlgDays.padding.top = vlgDays.padding.bottom = 4;

@@ -212,6 +212,7 @@ public class EYEWDataSaver : MonoBehaviour
     public void HandleLogout()
     {
         aEYEW_Result_Collection = new HA_EYEW_Result_Container();
+        LastPatientID = new HA_DataID();
 
         CurrentResult = null;
         CurrentParam = null;

@@ -190,7 +190,7 @@ public class EYEWStartupSceneScript : MonoBehaviour
         // loading a scene.
         if (!ESCpressed)
         {
-            EYEWDataSaver.instance.LoadRandomEnvironment(EYEWDataSaver.instance.difficulty);
+            EYEWDataSaver.instance.LoadRandomEnvironment(EYEWDataSaver.instance.difficulty, false);
         }
         else
         {

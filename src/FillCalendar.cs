@@ -473,8 +473,7 @@ public class FillCalendar : MonoBehaviour {
                 }
             }
 
-            // Duration.Minutes is the minutes part only, so a session of 1 h 5 min shows 5.
-            txtDay.text += string.Format("{0}: {1}min", resultBarNames[2], data[0].Duration.Minutes);
+            txtDay.text += string.Format("{0}: {1}min", resultBarNames[2], (int)data[0].Duration.TotalMinutes);
         }
         else
         {

@@ -307,8 +307,8 @@ public class TIMEDataSaver : MonoBehaviour
                         levelChanged = HA_LevelChangeKind.lckMinReached;
                         liPuzzleLevelStarCount = 0;
                         // make a bit easier - mostly for very low level
-                        current_TIME_Param =
-                            current_TIME_Param.CloneAndChangeTimeUntilCountdownEnds(current_TIME_Param.TimeUntilCountdownEnds + 1);
+                        UpdateCurrentParam(
+                            current_TIME_Param.CloneAndChangeTimeUntilCountdownEnds(current_TIME_Param.TimeUntilCountdownEnds + 1));
                     }
                 }
             }

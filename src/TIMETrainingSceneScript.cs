@@ -546,10 +546,10 @@ public class TIMETrainingSceneScript : MonoBehaviour
 			levelChangeKind = DataSaver.SwitchDifficulies_SaveResult(currentResult);
 		}
 
-		// Kinds ordered below lckLevelUp count as no level change. The exercise waits for the
+		// Kinds ordered below lckLevelUpNum count as no level change. The exercise waits for the
 		// continue button, with a shorter auto-continue delay after a correct answer (3 s) than
 		// after a wrong one (15 s).
-		if( levelChangeKind < HA_LevelChangeKind.lckLevelUp) {
+		if( levelChangeKind < HA_LevelChangeKind.lckLevelUpNum) {
 			currentTrainingState = TrainingState.TS_ExerciseIsFinished;
 			StartCoroutine(
 				EnableContinueButton(currentResult.wasCorrect ? 3 : 15)
@@ -852,7 +852,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
 				OnCountdownStopButtonClicked();
 			}
 		}
-		if (Input.GetKeyDown(KeyCode.Keypad9) || Input.GetKeyDown(KeyCode.Minus)) {
+		if (Input.GetKeyDown(KeyCode.KeypadMinus) || Input.GetKeyDown(KeyCode.Minus)) {
 			if (pauseStartTime == DateTime.MinValue)
 				OnPauseButtonClick();
 			else
