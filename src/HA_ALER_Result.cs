@@ -164,7 +164,3 @@ public class ALER_ResultFactory : TrainingResultFactory<HA_ALER_Result, HA_ALER_
         return new HA_ALER_Result(aPatient, aParam, extraArgs.CurrentDifficulty, extraArgs.CurrentLevel, extraArgs.FinishedLevel);
     }
 }
-
-public class HA_ALER_Result_Container : TrainingResultContainer<HA_ALER_Result, HA_ALER_Param, ALER_ResultConstructorArgs, ALER_ResultFactory, ObdaRo.ALER, int, ALERTrainNameReturner, int>
-{
-}

@@ -134,7 +134,3 @@ public class TIME_ResultFactory : TrainingResultFactory<HA_TIME_Result, HA_TIME_
         return new HA_TIME_Result(aPatient, aParam, extraArgs.CurrentDifficulty, extraArgs.CurrentLevel, extraArgs.PuzzleLevelStars);
     }
 }
-
-public class HA_TIME_Result_Container : TrainingResultContainer<HA_TIME_Result, HA_TIME_Param, TIME_ResultConstructorArgs, TIME_ResultFactory, ObdaRo.TIME, int, TIMETrainNameReturner, int>
-{
-}
