@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A Button that also holds picture data for its word.
 /// </summary>
-public class APHAPictureButton : Button
+public class APHAPictureButton : HeadAppButton
 {
     public string pictureName;
     public ObdaRo.ImgTilesForWord pictures;

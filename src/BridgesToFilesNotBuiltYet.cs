@@ -8,6 +8,7 @@ public class UserDataSaver : MonoBehaviour
 {
     public static UserDataSaver instance;
     public HA_User choosenUser;
+    public GlobalConst.HA_TrainModule currentTrainModule;
 }
 
 /// <summary>
@@ -26,4 +27,15 @@ public class SMEMDataSaver : MonoBehaviour
 {
     public static SMEMDataSaver instance;
     public object imgPool;
+}
+
+/// <summary>
+/// APHATrainingSceneScript.cs (issue 13): HA_UI_Helpers stops the training's hint animation when a
+/// picture is enlarged; this stand-in has no hint running.
+/// </summary>
+public class APHATrainingSceneScript : MonoBehaviour
+{
+    public void StopHintAnimation()
+    {
+    }
 }

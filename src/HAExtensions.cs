@@ -61,5 +61,24 @@ namespace HAExtensionMethods
         {
             return array != null && index >= 0 && index < array.Length;
         }
-    }
+    
+        /// <summary>
+        /// Fades the group's alpha to the given value over duration seconds; a coroutine to yield on.
+        /// </summary>
+        public static IEnumerator CRCrossFadeAlpha(this UnityEngine.CanvasGroup group, float alpha, float duration, bool ignoreTimeScale = false)
+        {
+            float from = group.alpha;
+            float passed = 0f;
+            while (passed < duration && group != null)
+            {
+                passed += ignoreTimeScale ? UnityEngine.Time.unscaledDeltaTime : UnityEngine.Time.deltaTime;
+                group.alpha = UnityEngine.Mathf.Lerp(from, alpha, passed / duration);
+                yield return null;
+            }
+            if (group != null)
+            {
+                group.alpha = alpha;
+            }
+        }
+}
 }

@@ -827,7 +827,7 @@ public static class HA_UI_Helpers
         Vector2 topLeft,
         Vector2 aSize,
         Color aColor,
-        bool simple,
+        bool simple = false,
         Shape.UserProps shapeProps = null
     )
     {
@@ -1019,7 +1019,7 @@ public static class HA_UI_Helpers
         bool shaddow,
         Sprite aSprite,
         UnityAction onButtonClick,
-        string aPictureName
+        string aPictureName = null
     )
     {
         if (aSprite == null)
@@ -1066,8 +1066,7 @@ public static class HA_UI_Helpers
             btn.onClick.AddListener(onButtonClick);
         }
 
-        // With a picture name the component is an APHAPictureButton, and this cast succeeds only
-        // if that type is a HeadAppButton.
+        // With a picture name the component is an APHAPictureButton, which is a HeadAppButton too.
         return (HeadAppButton)(object)btn;
     }
 

@@ -141,7 +141,7 @@ public class SceneFader : MonoBehaviour
 		return scenesWhereICameFrom [scenesWhereICameFrom.Count - 1];
 	}
 
-	public void LoadSceneBefore(Button backButton, bool invokeMessagePanelButton = true)
+	public void LoadSceneBefore(Button backButton = null, bool invokeMessagePanelButton = true)
 	{
 		// hack for a switch to prevent double invocation (bugfix #1692)
 		if (allowNextReactionAtTime > Time.time)                { return;  }
@@ -209,7 +209,7 @@ public class SceneFader : MonoBehaviour
             yesNoWindowDesign.outlineColor = Color.gray;
             yesNoWindowDesign.fillColor = Color.white;
             yesNoQuestionWindow = HA_UI_Helpers.CreateImage(rtTrigger.GetCanvas().gameObject, "YesNoQuestionWindow",
-                TextParser.Instance.evnoRioBgElements, pos, size, Color.white, flipped: false, shapeProps: yesNoWindowDesign);
+                TextParser.Instance.headAppBgElements, pos, size, Color.white, simple: false, shapeProps: yesNoWindowDesign);
 			yesNoQuestionWindow.gameObject.GetComponent<RectTransform>().SetPosition(pos, CoordinateSystem.AsChildOfCanvas);
 			CanvasGroup cg = yesNoQuestionWindow.gameObject.AddComponent<CanvasGroup>();
 			// Kept in a field so the timed fade can re-enable this button if neither answer is
@@ -231,10 +231,10 @@ public class SceneFader : MonoBehaviour
 			int fontSize = 25;
 			HA_UI_Helpers.CreateText(yesNoQuestionWindow.gameObject, "QuerstionText",
                 TextParser.Instance.GetValueModuleGlobal("LeaveTrainingConfirmation"),
-				pos, msgDimensions, blackOutline: false, italic: false, fontSize: fontSize);
+				pos, msgDimensions, false, false, fontSize, TextAnchor.MiddleCenter);
 			// yes button
 			HeadAppButton.ButtonDescription buttonDescrYes = new HeadAppButton.ButtonDescription (
-                                                                 GlobalConst.HA_TrainModule.MODULE_UNDEFINED, 
+                                                                 0, 
                                                                  TextParser.Instance.GetValueModuleGlobal("YesAnswer"), 0,
                                                                  HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
                                                                  HeadAppButton.ButtonDescription.Branding.Branded,
@@ -248,7 +248,7 @@ public class SceneFader : MonoBehaviour
 			inputModule = FindObjectOfType<HeadappInputModule>();
 			// no button
 			HeadAppButton.ButtonDescription buttonDescrNo = new HeadAppButton.ButtonDescription (
-                                                                GlobalConst.HA_TrainModule.MODULE_UNDEFINED, 
+                                                                0, 
                                                                 TextParser.Instance.GetValueModuleGlobal("NoAnswer"), 0,
                                                                 HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, 
                                                                 HeadAppButton.ButtonDescription.Branding.Branded,
