@@ -59,6 +59,66 @@ public class HA_VISC_Result_Container
 
 //##########################################################
 //##########################################################
+//################## HA_VISC_Result
+/// <summary>
+/// The result of one screening run: which screening, with which param, when it began. It is saved
+/// once; the server answers with its ResultID (a screening has no session, so SetIDAfterSave takes
+/// one ID). The screening scenes that would measure more are not in the project.
+/// </summary>
+public class HA_VISC_Result
+{
+  private HA_DataID ResultID;
+  private HA_DataID PatientID;
+  private HA_VISC_Param Param;
+  public VISCConst.VISCScreenings CurrentScreening { get; private set; }
+  public DateTime StartDT { get; private set; }
+  public DateTime EndDT { get; private set; }
+
+  static HA_VISC_Result()
+  {
+    LitJson.JsonMapper.RegisterExporter<HA_VISC_Result>(
+      (res, writer) => {
+        writer.WriteObjectStart();
+        writer.WritePropertyName("ResultID");
+        writer.Write(res.ResultID.ToJsonValue());
+        writer.WritePropertyName("ParamID");
+        writer.Write(res.Param.ParamID.ToJsonValue());
+        writer.WritePropertyName("StartDT");
+        writer.Write(res.StartDT.ToString("o"));
+        writer.WritePropertyName("EndDT");
+        writer.Write(res.EndDT.ToString("o"));
+        writer.WriteObjectEnd();
+      });
+  }
+
+  public HA_VISC_Result(HA_Patient aPatient, HA_VISC_Param aParam, VISCConst.VISCScreenings aSelectedScreening)
+  {
+    ResultID = new HA_DataID();
+    PatientID = aPatient.patientID;
+    Param = aParam;
+    CurrentScreening = aSelectedScreening;
+    StartDT = DateTime.Now;
+    EndDT = StartDT;
+  }
+
+  public HA_VISC_Param GetParam()
+  {
+    return Param;
+  }
+
+  public bool NeedsSaving()
+  {
+    return ResultID.IsUnset();
+  }
+
+  public void SetIDAfterSave(HA_DataID newResultID)
+  {
+    ResultID = newResultID;
+  }
+}
+
+//##########################################################
+//##########################################################
 //################## HA_VISC_Param
 /// <summary>
 /// Parameterset used for running a game of VISC.
