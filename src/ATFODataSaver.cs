@@ -264,7 +264,7 @@ public class ATFODataSaver : MonoBehaviour
                 }
 
                 //if reached level up
-                if (numStars == current_ATFO_Param.StarsPerLevel)
+                if (numStars >= current_ATFO_Param.StarsPerLevel)
                 {
                     // On reaching StarsPerLevel the count restarts at 0, and the speed check comes
                     // first. With a 2000 ms limit and a 2200 ms median, 2090 > 2000, so the level
@@ -373,7 +373,7 @@ public class ATFODataSaver : MonoBehaviour
         // Analytics are sent only for level, difficulty and time-limit changes, never for single
         // star changes. lastTimeOfLevelChange is updated even when offline, so "duration" always
         // counts from the previous change.
-        if (lckRetValue != HA_LevelChangeKind.lckNotValid
+        if (lckRetValue != HA_LevelChangeKind.lckStay
             && lckRetValue != HA_LevelChangeKind.lckStarUp && lckRetValue != HA_LevelChangeKind.lckStarDown)
         {
             if (GlobalConst.IsInternetAvailable)

@@ -130,7 +130,7 @@ public class ATFOSelectLevelSceneScript : MonoBehaviour
             {
                 // The last unlocked button in loop order ends up with keyboard focus and is the
                 // one that jumps.
-                highestButtonWithStars = levelImages[levelIndex].transform.parent.gameObject.GetComponent<Button>();
+                highestButtonWithStars = levelButtons[levelIndex];
             }
         }
         keyboardInput.SelectButton(highestButtonWithStars);
@@ -227,7 +227,7 @@ public class ATFOSelectLevelSceneScript : MonoBehaviour
             float sizeHorizonal = gridPanelSize.x * 0.9f / glg.constraintCount - glg.spacing.x;
             int rowsVertical = (levelSelectButtonsPanel.childCount) / glg.constraintCount;
             float sizeVertical = gridPanelSize.y * 0.9f / rowsVertical;
-            float squareSize = Mathf.Min(sizeHorizonal, sizeHorizonal);
+            float squareSize = Mathf.Min(sizeHorizonal, sizeVertical);
             glg.cellSize = new Vector2(squareSize, squareSize);
         }
     }

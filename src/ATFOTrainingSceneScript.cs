@@ -354,13 +354,13 @@ public class ATFOTrainingSceneScript : MonoBehaviour
 		// indexes always get ImageLabelStatus.All.
 		if (diffInd < 2)
 			imgLabelState = (CurrentParam.AphasiaMode == ATFO_AphasiaMode.amImageImage) ?
-				ObdaRo.ImageLabelStatus.WithoutText :
+				ObdaRo.ImageLabelStatus.WithoutCompleteLabels :
 				ObdaRo.ImageLabelStatus.All;
 		else if (diffInd == 2)
 		{
 			imgLabelState =
 				(CurrentParam.AphasiaMode == ATFO_AphasiaMode.amImageImage) ?
-				ObdaRo.ImageLabelStatus.SwitchBetweenImageOrText :
+				ObdaRo.ImageLabelStatus.All :
 				ObdaRo.ImageLabelStatus.All;
 		}
 
@@ -450,9 +450,9 @@ public class ATFOTrainingSceneScript : MonoBehaviour
 			button.gameObject.SetActive(true);
 			var pieceImage = button.transform.Find("Puzzle Image").gameObject.GetComponent<Image>();
 			pieceImages.Add(pieceImage);
-			// This relies on the order of the ATFO_AphasiaMode enum. Modes below amImageText show
+			// This relies on the order of the ATFO_AphasiaMode enum. Modes below amWordImage show
 			// sprites on tiles, and modes above amImageImage show labels.
-			if (CurrentParam.AphasiaMode < ATFO_AphasiaMode.amImageText)
+			if (CurrentParam.AphasiaMode < ATFO_AphasiaMode.amWordImage)
 				pieceImage.sprite = gamePuzzleSprites[i];
 			else
 				pieceImage.sprite = null;
@@ -1030,7 +1030,7 @@ public class ATFOTrainingSceneScript : MonoBehaviour
 			CoordinateSystem.IgnoreAnchorsAndPivot
 		);
 		var pieceImage = magnifiedChoosenButton.transform.Find("Puzzle Image").gameObject.GetComponent<Image>();
-		if (CurrentParam.AphasiaMode < ATFO_AphasiaMode.amImageText)
+		if (CurrentParam.AphasiaMode < ATFO_AphasiaMode.amWordImage)
 			pieceImage.sprite = gamePuzzleSprites[selectIndex];
 		else
 			pieceImage.sprite = null;

@@ -179,10 +179,10 @@ public class HA_SMEM_Result : TrainingResult<HA_SMEM_Param, SMEM_GameMode> {
     public string TaskImgId { get; private set; }
     public SMEM_PuzzleLevelStars PuzzleLevelStars { get; private set; }
     /// <summary>
-    /// Two puzzle difficulty counts are possible: amWordWord gives 4, and every other mode gives 2.
+    /// Two puzzle difficulty counts are possible: amImageImage gives 4, and every other mode gives 2.
     /// </summary>
     public int numPuzzDiff { get {
-            return ((Param.AphasiaMode == SMEM_AphasiaMode.amWordWord) ? 4 : 2);
+            return ((Param.AphasiaMode == SMEM_AphasiaMode.amImageImage) ? 4 : 2);
         }
     }
 
@@ -201,7 +201,9 @@ public class HA_SMEM_Result : TrainingResult<HA_SMEM_Param, SMEM_GameMode> {
         this.acquisitionTime = 0;
         this.TaskImgId = aTaskImg.GetId();
         this.pauseDuration = 0;
-        this.PuzzleLevelStars = aPuzzleLevelStars;
+        // Each result keeps its own copy, so a queued result still serializes its own stars.
+        this.PuzzleLevelStars = new SMEM_PuzzleLevelStars();
+        this.PuzzleLevelStars.SetAllValues(aPuzzleLevelStars);
         
         // A new result counts as changed, but NeedsSaving still waits for at least one turn.
         DataSetChanged = true;

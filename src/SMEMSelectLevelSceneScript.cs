@@ -30,7 +30,7 @@ public class SMEMSelectLevelSceneScript : MonoBehaviour
     void Awake()
     {
         string basePath;
-        if (SMEMDataSaver.instance.current_SMEM_Param.GameMode == SMEM_GameMode.SMEM)
+        if (SMEMDataSaver.instance.current_SMEM_Param.GameMode == SMEM_GameMode.gmStandard)
             basePath = "SMEM_IconBW";
         else
             basePath = "CMEM_IconBW";
@@ -105,7 +105,7 @@ public class SMEMSelectLevelSceneScript : MonoBehaviour
             if (numLevelsPerDifficulty >= 0)
             {
                 // Because the loop goes upward, this ends up as the highest unlocked level.
-                highestButtonWithStars = levelImages[i].transform.parent.gameObject.GetComponent<Button>();
+                highestButtonWithStars = levelButtons[i];
 
             }
         }

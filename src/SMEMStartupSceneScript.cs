@@ -112,7 +112,7 @@ public class SMEMStartupSceneScript : MonoBehaviour {
     durationSlider.value = Mathf.Abs(aParam.TrainDuration / 5);
     OnLimitDurationToggleChange(limitDurationToggle.isOn);
     auditiveModeToggle.isOn = tp.IsTTSAvailable && aParam.AuditiveMode;
-    auditiveModeToggle.gameObject.SetActive(tp.IsTTSAvailable && (aParam.AphasiaMode==SMEM_AphasiaMode.amImageWord || SMEMDataSaver.instance.current_SMEM_Param.AphasiaMode == SMEM_AphasiaMode.amWordWord));
+    auditiveModeToggle.gameObject.SetActive(tp.IsTTSAvailable && (aParam.AphasiaMode==SMEM_AphasiaMode.amImageWord || aParam.AphasiaMode == SMEM_AphasiaMode.amWordWord));
     // The aphasia mode enum value doubles as the index into aphasiaModeToogle, so both must keep
     // the same order.
     aphasiaModeToogle[(int) aParam.AphasiaMode].isOn = true;
@@ -260,7 +260,7 @@ public class SMEMStartupSceneScript : MonoBehaviour {
   public void OnAModeToggleClicked(bool isOn) {
     for (int i = 0; i < aphasiaModeToogle.Length; i++) {
       if (aphasiaModeToogle[i].isOn) {
-        if (SMEMDataSaver.instance.current_SMEM_Param.GameMode == HA_SMEM_Param.SMEMGameMode.FlipIt) {
+        if (SMEMDataSaver.instance.current_SMEM_Param.GameMode == SMEM_GameMode.gmStandard) {
           aphasaModeImage.sprite = aphasiaModeSpritesFlipIt[i];
         } else {
           aphasaModeImage.sprite = aphasiaModeSpritesPairIt[i];

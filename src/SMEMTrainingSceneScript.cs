@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using Shapes2D;
 
 using HAExtensionMethods;
-using static ObdaRo;
+using ObdaRo;
 
 using static SMEMConst;
 
@@ -270,7 +270,7 @@ public class SMEMTrainingSceneScript : MonoBehaviour
             dloadImgs = CurrentParam.GameMode == SMEM_GameMode.gmClassic ? numberOfImages / 2 : numberOfImages;
         }
 
-        ImageLabelStatus wantedLabelStatus = (CurrentParam.AphasiaMode == SMEM_AphasiaMode.amImageImage) ? ImageLabelStatus.ilAvailableAndNonEmpty : ImageLabelStatus.ilNonEmpty;
+        ImageLabelStatus wantedLabelStatus = (CurrentParam.AphasiaMode == SMEM_AphasiaMode.amImageImage) ? ImageLabelStatus.All : ImageLabelStatus.WithCompleteLabels;
         string patientSpeech = CurrentPatient.speech;
         // The loading panel appears only when tiles must be downloaded first.
         if (data.imgPool.DownloadNeededForGetImageTiles(numberOfPairs, data.difficulty, wantedLabelStatus, patientSpeech)) {
@@ -300,11 +300,14 @@ public class SMEMTrainingSceneScript : MonoBehaviour
 	}
 
     private void ShowEmptyPoolMessage() {
+        noImageTilesAvailable = true;
         messagePanel.ShowMessage(
             tp.GetValueModule("ATFOTrainingScene", "MsgNoTileAvailable", "HeadApp"),
             true, null, 0,0,0,
             TextAlignmentOptions.Center
         );
+        continueButton.gameObject.SetActive(true);
+        keyboardInput.SelectButton(continueButton);
     }
 
 	public void OnGameSpritesReady(List<ImgTile> imgTiles)

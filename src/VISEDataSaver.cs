@@ -266,14 +266,14 @@ public class VISEDataSaver : MonoBehaviour
             if (OldStarCountOnThisLevel >= maxStarNumber)
             {
                 // Levels run 0 to 7; after level 7 the next difficulty starts at level 0, and at
-                // High the patient stays put.
+                // Crazy the patient stays put.
                 if (currentResult.CurrentLevel < 7)
                 {
                     levChKind = HA_LevelChangeKind.lckLevelUpNum;
                     this.level++;
                     OldStarCountOnThisLevel = 0;
                 }
-                else if ((int)currentResult.CurrentDifficulty < (int)VISEConst.VISE_Difficulty.High)
+                else if ((int)currentResult.CurrentDifficulty < (int)VISEConst.VISE_Difficulty.Crazy)
                 {
                     levChKind = HA_LevelChangeKind.lckDiffUp;
                     this.difficulty = this.difficulty + 1;

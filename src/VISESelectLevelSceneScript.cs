@@ -113,7 +113,7 @@ public class VISESelectLevelSceneScript : MonoBehaviour
             {
                 // The last unlocked level in index order is the one kept, so keyboard focus starts
                 // on the highest unlocked level.
-                this.highestButtonWithStars = this.levelImages[i].transform.parent.gameObject.GetComponent<Button>();
+                this.highestButtonWithStars = this.levelButtons[i];
             }
         }
 

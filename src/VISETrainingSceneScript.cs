@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using EventSystem = UnityEngine.EventSystems.EventSystem;
 using Random = UnityEngine.Random;
 using static HAExtensionMethods.HAExtensions;
-using static ObdaRo;
+using ObdaRo;
 
 /// <summary>
 /// Scene controller for the pair-matching and dot-connecting training. Regular difficulties lay out
@@ -137,7 +137,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
     }
 
     void Start() {
-        TextParser.Instance.InitalizeScene("EvnoRio", false, TextParser.TTSButtonKind.Visible);
+        TextParser.Instance.InitalizeScene("HeadApp", false, TextParser.TTSButtonKind.Visible);
         VISEDataSaver.instance.lastTimeOfLevelChange = System.DateTime.Now;
         for (int i = 0; i < setImgToDiffBtns.Length; i++) {
             setImgToDiffBtns[i].gameObject.SetActive(false);
@@ -747,6 +747,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
     }
 
     private void ShowEmptyPoolMessage() {
+        noImageTilesAvailable = true;
         TextParser.Instance.SetTextToMarker(messageText, "MsgNoTileAvailable", "ATFOTrainingScene");
         messagePanel.SetActive(true);
         gameContinueButtonCurrent.gameObject.SetActive(true);
@@ -1495,7 +1496,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
         if (!trainingDurationIsOver) {
             // A message appears only when the level change waits longer than "stay", or for
             // Basics. A plain stay loads the next puzzle at once.
-            if (AUTOCLICK_CONT_SEC[(int)levelChange] > AUTOCLICK_CONT_SEC[(int)HA_LevelChangeKind.lcStay] || currentResult.CurrentDifficulty == VISEConst.VISE_Difficulty.Basics) {
+            if (AUTOCLICK_CONT_SEC[(int)levelChange] > AUTOCLICK_CONT_SEC[(int)HA_LevelChangeKind.lckStay] || currentResult.CurrentDifficulty == VISEConst.VISE_Difficulty.Basics) {
                 messagePanel.SetActive(true);
                 magnifyButtonImage.transform.parent.gameObject.SetActive(false);
                 enlargeButtonPanel.SetActive(false);

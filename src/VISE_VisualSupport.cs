@@ -80,7 +80,13 @@ public enum VISEMoneyOperation
 { // arithmetic operation for Mathematical Tasks
     VMOOadd, // not used
     VMOOsub,
-    VMOOshowNotes
+    VMOOshowNotes,
+    VMOOshowValue,
+    VMOOshowAlternateNotes,
+    VMOOshowWithAdd,
+    VMOOshowWithSub,
+    VMOOshowWithMulti,
+    VMOOshowWithDiv
 };
 
 
