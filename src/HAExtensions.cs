@@ -57,6 +57,15 @@ namespace HAExtensionMethods
             return variants.Distinct();
         }
 
+        /// <summary>
+        /// The mouse position in the screen units of the RectTransform Global* values (the root
+        /// canvas's bottom-left corner is 0,0).
+        /// </summary>
+        public static UnityEngine.Vector2 LocalMousePos(this UnityEngine.Canvas canvas)
+        {
+            return UnityEngine.Input.mousePosition;
+        }
+
         public static bool IsInBounds<T>(this T[] array, int index)
         {
             return array != null && index >= 0 && index < array.Length;
