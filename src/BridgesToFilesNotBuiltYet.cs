@@ -2,11 +2,13 @@
 using UnityEngine;
 
 /// <summary>
-/// UserDataSaver.cs (issue 4): the user chosen for training, read by HA_User.GetChoosen.
+/// UserDataSaver.cs (issue 4): the user chosen for training, read by HA_User.GetChoosen, and the
+/// logged-in therapist, read by ObdaRo.General.
 /// </summary>
 public class UserDataSaver : MonoBehaviour
 {
     public static UserDataSaver instance;
+    public HA_User loggedinUser;
     public HA_User choosenUser;
     public GlobalConst.HA_TrainModule currentTrainModule;
 }
@@ -37,5 +39,81 @@ public class APHATrainingSceneScript : MonoBehaviour
 {
     public void StopHintAnimation()
     {
+    }
+}
+
+/// <summary>
+/// HighScoreSceneScript.cs (issue 6): the name and points of a high-score entry (ObdaRo.General.ReadHighscoreLists).
+/// </summary>
+public class HighScoreSceneScript : MonoBehaviour
+{
+    public class NameAndPoints
+    {
+        public string name;
+        public int points;
+
+        public NameAndPoints(string aName, int aPoints)
+        {
+            name = aName;
+            points = aPoints;
+        }
+    }
+}
+
+/// <summary>
+/// PatientEditSceneScript.cs (issue 4): whether the server allows inviting a therapist (ObdaRo.General's server config).
+/// </summary>
+public class PatientEditSceneScript : MonoBehaviour
+{
+    public static bool allowTherapistInvite;
+}
+
+/// <summary>
+/// TrainingRecommendation.cs (needs every module's param factory): the recommended module and its
+/// merged reasons (ObdaRo.General.GetTrainingRecommendations).
+/// </summary>
+public class TrainingRecommendation
+{
+    public GlobalConst.HA_TrainModule Recommended { get; private set; }
+    private readonly System.Collections.Generic.List<LitJson.JsonData> reasons = new System.Collections.Generic.List<LitJson.JsonData>();
+
+    public TrainingRecommendation(LitJson.JsonData json)
+    {
+        Recommended = ObdaRo.JSON.GetEnumVal<GlobalConst.HA_TrainModule>(json, "Recommended", GlobalConst.HA_TrainModule.Unknown);
+        reasons.Add(json);
+    }
+
+    public void AddMoreReasons(TrainingRecommendation other)
+    {
+        reasons.AddRange(other.reasons);
+    }
+}
+
+/// <summary>
+/// Session_Result_Overview.cs (needs TextParser, issue 4, and APHAConst, issue 13): a session of a
+/// module's overview as ObdaRo.AnyTrain reads it, ordered by start.
+/// </summary>
+public class Session_Result_Overview : System.IComparable<Session_Result_Overview>
+{
+    public int GamePoints { get; private set; }
+    public System.DateTime StartDT { get; private set; }
+    public System.DateTime EndDT { get; private set; }
+    public float CorrectPercent { get; private set; }
+    public int Level { get; private set; }
+    public GlobalConst.HA_TrainModule TrainModule { get; private set; }
+
+    public Session_Result_Overview(LitJson.JsonData json, GlobalConst.HA_TrainModule aTrainModule)
+    {
+        GamePoints = ObdaRo.JSON.GetInt(json, "GamePoints");
+        StartDT = ObdaRo.JSON.GetDateTime(json, "StartDT");
+        EndDT = ObdaRo.JSON.GetDateTime(json, "EndDT");
+        CorrectPercent = (float)(100.0 * ObdaRo.JSON.GetDouble(json, "SumCorrectPercent") / ObdaRo.JSON.GetInt(json, "NumResultsOfSession"));
+        Level = json.Keys.Contains("Level") ? ObdaRo.JSON.GetInt(json, "Level") : -1;
+        TrainModule = aTrainModule;
+    }
+
+    public int CompareTo(Session_Result_Overview other)
+    {
+        return StartDT.CompareTo(other.StartDT);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using PuzzleLevelStars = System.Collections.Generic.List<System.Collections.Generic.List<System.Collections.Generic.List<SMEM_Stars>>>;
 // SMEM: [Step][NumCards][LetterNum]
 
 

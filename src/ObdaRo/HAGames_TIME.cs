@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using PuzzleLevelStars = System.Collections.Generic.List<System.Collections.Generic.List<TIME_Stars>>;
 // [Step][PuzzleIndex]
 
 

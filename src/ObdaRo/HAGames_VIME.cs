@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using LevelAvailable = System.Collections.Generic.List<HAStripeTopQuantity_Property>;
 // boolean not necessary, because tracked and visualized parameters are identical. However, change that as soon as they differ
 
 namespace ObdaRo

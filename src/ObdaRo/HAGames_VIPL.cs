@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using FinishedLevel = System.Collections.Generic.List<System.Collections.Generic.List<VIPL_Stars>>;
 // [ColorCountIndex][PatternIndex]
 
 

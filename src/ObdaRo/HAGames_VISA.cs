@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using LevelAvailable = System.Collections.Generic.List<HAStripeTopQuantity_Property>;
 // each ringset can be played nominal or reverse; the program will unlock them pairwise, e.g. if user could play 1,2 on nominal 
 // and 1 on reverse, current unlocked - LevelAvailable - will be 1,2,1 (not 1,1,2). !! -> this equals "HAStripeTopQuantity_Property"
 

@@ -1,0 +1,107 @@
+// The server API client (src/ObdaRo) against the server stand-in, through the address typed in the login scene.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using ObdaRo;
+using UnityEngine;
+using Xunit;
+
+[Collection("server stand-in")]
+public class ServerApiTests : IDisposable
+{
+    private readonly GameServer server;
+    private readonly UserDataSaver saver;
+
+    public ServerApiTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
+        EngineHost.Reset();
+        server = GameServer.Start();
+        APIServerAddrs.SwitchToThis("127.0.0.1");
+        General.LogoutUser().MoveNext();
+        saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
+        UserDataSaver.instance = saver;
+    }
+
+    public void Dispose() => server.Stop();
+
+    private void Run(IEnumerator routine, Func<bool> done)
+    {
+        saver.StartCoroutine(routine);
+        Assert.True(EngineHost.RunUntil(done, 120));
+    }
+
+    private HA_User CreateTherapist(string email, string password)
+    {
+        var therapist = new HA_User(HA_UserKind.ukTherapist);
+        therapist.SetUserEmail(email);
+        therapist.SetUserPassword(password);
+        SaveUserSuccessResult saved = null;
+        Run(General.SaveUser(therapist, null, saver, r => saved = r, () => { }), () => saved != null);
+        therapist.SetUserID(saved.userID);
+        return therapist;
+    }
+
+    private LoginResult Login(string email, string password)
+    {
+        LoginResult result = null;
+        Run(General.LoginUser(email, password, saver, r => result = r), () => result != null);
+        return result;
+    }
+
+    [Fact]
+    public void TherapistIsCreatedLogsInThroughTheTypedAddressAndIsReadBack_WrongPasswordIsRefused()
+    {
+        CreateTherapist("thera@example.org", " secret ");
+
+        LoginResult wrong = Login("thera@example.org", "guess");
+        Assert.Equal(LoginResultStatus.WrongPassword, wrong.status);
+        Assert.Equal(LoginResultStatus.UnknownEMail, Login("nobody@example.org", "secret").status);
+
+        LoginResult login = Login("thera@example.org", "secret");
+        Assert.Equal(LoginResultStatus.Success, login.status);
+        Assert.Equal("thera@example.org", login.user.userEmail);
+        Assert.Equal(HA_UserKind.ukTherapist, login.user.userKind);
+    }
+
+    [Fact]
+    public void PatientCreatedByTherapistIsListedAndItsVimeResultComesBackInTheOverview()
+    {
+        var therapist = CreateTherapist("thera@example.org", "secret");
+        Assert.Equal(LoginResultStatus.Success, Login("thera@example.org", "secret").status);
+
+        var patientUser = new HA_User(HA_UserKind.ukPatient);
+        var patient = new HA_Patient(patientUser);
+        SaveUserSuccessResult saved = null;
+        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
+        patientUser.SetUserID(saved.userID);
+        patient.SetPatientID(saved.patientID);
+
+        List<HA_User> clients = null;
+        Run(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list), () => clients != null);
+        Assert.Equal(saved.patientID, Assert.Single(clients).patient.patientID);
+
+        saver.choosenUser = patientUser;
+        var container = new HA_VIME_Result_Container();
+        var result = container.CreateAndAppendResult(patient, new HA_VIME_Param_Factory().BuildForPatient(patient, 0), new VIME_ResultConstructorArgs(2, new VIME_LevelAvailable()));
+        result.NumRotates = 10;
+        result.NumErrorsCategoryMatch = 2;
+        result.DoSave = true;
+        bool savedAll = false;
+        Run(Saving(container.SaveAlleUnsaved(40, 0), () => savedAll = true), () => savedAll);
+
+        List<Session_Result_Overview> sessions = null;
+        int numOnServer = 0;
+        Run(VIME.GetSessionsOverview(patient, 5, 0, GlobalConst.HA_TrainModule.VIME, 0, (n, list) => { numOnServer = n; sessions = list; }), () => sessions != null);
+        Assert.Equal(1, numOnServer);
+        Assert.Equal(2, Assert.Single(sessions).Level);
+        Assert.Equal(80f, sessions[0].CorrectPercent);
+    }
+
+    private static IEnumerator Saving(IEnumerator save, Action done)
+    {
+        yield return save;
+        done();
+    }
+}
