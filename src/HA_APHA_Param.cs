@@ -65,8 +65,7 @@ public class HA_APHA_Param : TrainingParam<int>
         }
         if (json.Keys.Contains("ShowImages"))
         {
-            // Stored as an integer, where any nonzero value means true.
-            ShowImages = ObdaRo.JSON.GetInt(json, "ShowImages") != 0;
+            ShowImages = ObdaRo.JSON.GetBool(json, "ShowImages");
         }
     }
     public HA_DataID ParamID { get; private set; }
