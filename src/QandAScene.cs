@@ -68,7 +68,7 @@ public class QandAScene : MonoBehaviour
 
     // Start is called before the first frame update
     void Start() {
-        TextParser.Instance.InitalizeScene( "EvnoRio", true, TextParser.TTSButtonKind.Visible );
+        TextParser.Instance.InitalizeScene( "HeadApp", true, TextParser.TTSButtonKind.Visible );
         SceneFader.instance.ReplaceSceneToReturn( "EYEWStartupScene" );
         if( DataSaver == null || QandAs.Count == 0 ) {
             questionText.text = "no questions in list, error in programming";
