@@ -88,32 +88,3 @@ public class TrainingRecommendation
         reasons.AddRange(other.reasons);
     }
 }
-
-/// <summary>
-/// Session_Result_Overview.cs (needs TextParser, issue 4, and APHAConst, issue 13): a session of a
-/// module's overview as ObdaRo.AnyTrain reads it, ordered by start.
-/// </summary>
-public class Session_Result_Overview : System.IComparable<Session_Result_Overview>
-{
-    public int GamePoints { get; private set; }
-    public System.DateTime StartDT { get; private set; }
-    public System.DateTime EndDT { get; private set; }
-    public float CorrectPercent { get; private set; }
-    public int Level { get; private set; }
-    public GlobalConst.HA_TrainModule TrainModule { get; private set; }
-
-    public Session_Result_Overview(LitJson.JsonData json, GlobalConst.HA_TrainModule aTrainModule)
-    {
-        GamePoints = ObdaRo.JSON.GetInt(json, "GamePoints");
-        StartDT = ObdaRo.JSON.GetDateTime(json, "StartDT");
-        EndDT = ObdaRo.JSON.GetDateTime(json, "EndDT");
-        CorrectPercent = (float)(100.0 * ObdaRo.JSON.GetDouble(json, "SumCorrectPercent") / ObdaRo.JSON.GetInt(json, "NumResultsOfSession"));
-        Level = json.Keys.Contains("Level") ? ObdaRo.JSON.GetInt(json, "Level") : -1;
-        TrainModule = aTrainModule;
-    }
-
-    public int CompareTo(Session_Result_Overview other)
-    {
-        return StartDT.CompareTo(other.StartDT);
-    }
-}

@@ -510,6 +510,9 @@ public class GameServer
         var patient = ByPatientID(Str(body, "PatientID"));
         if (!CanAccess(actor, patient))
             return Status(403);
+        // The four APHA modules share the name APHA; a request or its result names the module (APH0..APH3).
+        if (module == "APHA")
+            module = body["Module"] != null ? Str(body, "Module") : Str(body["Result"], "Module");
         var ofPatient = sessions.Where(s => s.PatientID == patient.PatientID && s.Module == module).ToList();
         switch (call)
         {
@@ -568,7 +571,7 @@ public class GameServer
                     ["GamePoints"] = ofPatient.Sum(s => s.GamePoints),
                     ["Param"] = parameters.GetValueOrDefault(Str(latest, "ParamID"))?.DeepClone() ?? new JsonObject { ["ParamID"] = Str(latest, "ParamID") },
                 };
-                foreach (var key in new[] { "LevelAvailable", "PuzzleLevelStars", "FinishedLevel" })
+                foreach (var key in new[] { "LevelAvailable", "PuzzleLevelStars", "FinishedLevel", "Group", "Exercise" })
                     if (latest.ContainsKey(key))
                         reply[key] = latest[key].DeepClone();
                 return Ok(reply);
