@@ -89,5 +89,23 @@ namespace HAExtensionMethods
                 group.alpha = alpha;
             }
         }
+
+        /// <summary>
+        /// Fades the group's alpha to the given value over duration seconds, started on host after
+        /// delay seconds.
+        /// </summary>
+        public static void CrossFadeAlpha(this UnityEngine.CanvasGroup group, float alpha, float duration, bool ignoreTimeScale, UnityEngine.MonoBehaviour host, float delay = 0f)
+        {
+            host.StartCoroutine(CRCrossFadeAlphaAfter(group, alpha, duration, ignoreTimeScale, delay));
+        }
+
+        private static IEnumerator CRCrossFadeAlphaAfter(UnityEngine.CanvasGroup group, float alpha, float duration, bool ignoreTimeScale, float delay)
+        {
+            if (delay > 0f)
+            {
+                yield return new UnityEngine.WaitForSeconds(delay);
+            }
+            yield return group.CRCrossFadeAlpha(alpha, duration, ignoreTimeScale);
+        }
 }
 }

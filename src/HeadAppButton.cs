@@ -39,6 +39,8 @@ public class HeadAppButton : Button
 
     public ButtonDescription.AutoContinueKind autoContinueKind = ButtonDescription.AutoContinueKind.AKnone;
     public float AutoContinueDuration = 20f;
+    /// <summary>Whether the auto-continue countdown shows a button that stops it.</summary>
+    public bool AutoContinueWithStopButton;
 
     public ButtonDescription buttonDescription
     {
