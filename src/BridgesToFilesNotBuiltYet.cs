@@ -1,17 +1,8 @@
 // Stands in for the members the built files use of classes whose own files are still on the <Compile Remove> list; delete a class here when its file comes into the build.
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
-
-/// <summary>
-/// UserDataSaver.cs (issue 4): the user chosen for training, read by HA_User.GetChoosen, and the
-/// logged-in therapist, read by ObdaRo.General.
-/// </summary>
-public class UserDataSaver : MonoBehaviour
-{
-    public static UserDataSaver instance;
-    public HA_User loggedinUser;
-    public HA_User choosenUser;
-    public GlobalConst.HA_TrainModule currentTrainModule;
-}
 
 /// <summary>
 /// ATFODataSaver.cs (issue 10): the image pool a theme change drops (HA_Patient.SetThemeChoice).
@@ -20,6 +11,7 @@ public class ATFODataSaver : MonoBehaviour
 {
     public static ATFODataSaver instance;
     public object imgPool;
+    public void HandleLogout() { }
 }
 
 /// <summary>
@@ -29,6 +21,7 @@ public class SMEMDataSaver : MonoBehaviour
 {
     public static SMEMDataSaver instance;
     public object imgPool;
+    public void HandleLogout() { }
 }
 
 /// <summary>
@@ -61,16 +54,8 @@ public class HighScoreSceneScript : MonoBehaviour
 }
 
 /// <summary>
-/// PatientEditSceneScript.cs (issue 4): whether the server allows inviting a therapist (ObdaRo.General's server config).
-/// </summary>
-public class PatientEditSceneScript : MonoBehaviour
-{
-    public static bool allowTherapistInvite;
-}
-
-/// <summary>
-/// TrainingRecommendation.cs (needs every module's param factory): the recommended module and its
-/// merged reasons (ObdaRo.General.GetTrainingRecommendations).
+/// TrainingRecommendation.cs (needs every module's param factory): the recommended module, its
+/// merged reasons (ObdaRo.General.GetTrainingRecommendations) and their newest screening date.
 /// </summary>
 public class TrainingRecommendation
 {
@@ -86,5 +71,81 @@ public class TrainingRecommendation
     public void AddMoreReasons(TrainingRecommendation other)
     {
         reasons.AddRange(other.reasons);
+    }
+
+    /// <summary>The newest screening date of the reasons (UserDataSaver.UseScreeningRecommendation).</summary>
+    public System.DateTime MaxScreeningDate
+    {
+        get
+        {
+            System.DateTime max = System.DateTime.MinValue;
+            foreach (LitJson.JsonData json in reasons)
+            {
+                for (int i = 0; i < json["ScreeningDate"].Count; i++)
+                {
+                    System.DateTime date = ObdaRo.JSON.GetDateTime((string)json["ScreeningDate"][i]);
+                    max = date > max ? date : max;
+                }
+            }
+            return max;
+        }
+    }
+}
+
+/// <summary>
+/// SMEMDataSaver.cs, ATFODataSaver.cs (issue 10) and EYEWDataSaver.cs (issue 12): what the login
+/// scene's logout asks of them (their instance stays null until their file is built).
+/// </summary>
+public class EYEWDataSaver : MonoBehaviour
+{
+    public static EYEWDataSaver instance;
+    public void HandleLogout() { }
+}
+
+/// <summary>
+/// ModuleButtonScript.cs (issue 5): the module icon sprite sheets PatientEditModulePanelScript loads.
+/// </summary>
+public class ModuleButtonScript : MonoBehaviour
+{
+    public static string MODULE_SPRITE_RES_USED = "Sprites/Main/Elements/HeadAppModuleIconsBW";
+    public static string MODULE_SPRITE_RES_USED2 = "Sprites/Main/Elements/HeadAppModuleIcons2BW";
+}
+
+namespace ObdaRo
+{
+    /// <summary>Names the bridged trainings below in the server's endpoint paths.</summary>
+    public class BridgedTrainName : TrainApiNameReturner<string>
+    {
+        public string GetTrainAPIName(string name) => name;
+    }
+
+    /// <summary>
+    /// ObdaRo/ATFO.cs, EYEW.cs, MEMO.cs, HAGames_SMEM_CMEM.cs and API_VISC.cs (they wait for their
+    /// modules' param and result classes), ObdaRo.ALER and ObdaRo.APHA (issues 12, 13): the session
+    /// overviews UserDataSaver reads, through AnyTrain's request.
+    /// </summary>
+    public class ATFO { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "ATFO", cb); }
+    public class EYEW { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "EYEW", cb); }
+    public class VISE { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "VISE", cb); }
+    public class VISP { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "VISP", cb); }
+    public class ALER { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "ALER", cb); }
+    public class APHA { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "APHA", cb); }
+    public class SMEM_CMEM { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, SMEM_GameMode mode, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, mode == SMEM_GameMode.gmStandard ? "SMEM" : "CMEM", cb); }
+    public class BridgedTrain : AnyTrain<object, object, BridgedTrainName, string> { }
+
+    public class VISC
+    {
+        public static IEnumerator GetSessionsOverview(HA_Patient patient, Action<VISC_AllSessionsOverview> callback)
+        {
+            yield return JSON.wwwJSONRequestJSONResponse(
+                APIServerAddrs.UserDataServer() + "api/screening/getVISCSessionsOverview",
+                new { PatientID = patient.patientID.ToJsonValue(), LoginToken = General.LoginToken, clientVer = ClientVer.v },
+                (LitJson.JsonData jsonData) =>
+                {
+                    General.UpdateLoginDataAfterAPICall(jsonData);
+                    callback(new VISC_AllSessionsOverview(jsonData["Results"], jsonData["NormNames"], (bool)jsonData["ClientMustSort"]));
+                },
+                JSON.DefaultErrorHandler);
+        }
     }
 }

@@ -478,13 +478,14 @@ public class PatientEditSceneScript : MonoBehaviour
                     // successful login swaps in the server's user.
                     StartCoroutine(General.LoginUser(user.userEmail, passwordInputField.text.Trim(), this,
                         loginResult => {
-                            if (loginResult.status == LoginResult.ResultStatus.srsSuccess)
+                            if (loginResult.status == LoginResultStatus.Success)
                             {
                                 // Drops the locally built copy so the collection does not keep an
                                 // entry next to the logged-in user.
                                 UserDataSaver.instance.hA_User_Collection.hA_Users.Remove(user);
                                 user = loginResult.user;
                                 UserDataSaver.instance.loggedinUser = user;
+                                UserDataSaver.instance.choosenUser = user;
                                 UserDataSaver.instance.MemorizeLogin = true;
                                 UserDataSaver.instance.MemorizedLoginToken = General.LoginToken;
                                 SceneFader.instance.LoadScene("ModuleChoiceScene");
@@ -501,7 +502,7 @@ public class PatientEditSceneScript : MonoBehaviour
                     SceneFader.instance.LoadScene("ModuleChoiceScene");
                 }
             });
-        }, HandleEmailAddressAlreadyInUse, abortCB: () => {
+        }, HandleEmailAddressAlreadyInUse, noSaveNeededCallback: () => {
             SceneFader.instance.LoadSceneBefore();
         });
     }
@@ -717,10 +718,10 @@ public class PatientEditSceneScript : MonoBehaviour
     public void OnModuleButtonClicked()
     {
         // An empty module list means all modules, so it is first filled with every module from
-        // ATFO up to num_t_modules.
+        // ATFO up to the last module (Unknown follows it).
         if (String.IsNullOrEmpty(UserDataSaver.instance.choosenUser.patient.AccessibleModules))
         {
-            for (GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.num_t_modules; ++module)
+            for (GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.Unknown; ++module)
             {
                 UserDataSaver.instance.choosenUser.patient.AddAccessibleModule(module);
             }

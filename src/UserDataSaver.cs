@@ -51,11 +51,11 @@ public class UserDataSaver : MonoBehaviour
     private bool doAutoLogin = true;
 
     // Listen für die Resultate nach Trainingsmodul
-    private List<Session_Result_Overview>[] listSessionResults = new List<Session_Result_Overview>[(int)GlobalConst.HA_TrainModule.NumElements];
+    private List<Session_Result_Overview>[] listSessionResults = new List<Session_Result_Overview>[(int)GlobalConst.HA_TrainModule.Unknown];
     // Anzahl der aufzurufenden Resultate nach Trainingsmodul
-    private int[] numSessionsOnServer = new int[(int)GlobalConst.HA_TrainModule.NumElements];
+    private int[] numSessionsOnServer = new int[(int)GlobalConst.HA_TrainModule.Unknown];
     // Anzahl der in der Server-Abfrage vorhandenen Resultate nach Trainingsmodul
-    private int[] numRemainingSessionsOnServer = new int[(int)GlobalConst.HA_TrainModule.NumElements];
+    private int[] numRemainingSessionsOnServer = new int[(int)GlobalConst.HA_TrainModule.Unknown];
 
     // Toggles zur Bearbeitung der Fake-Data
     public bool useFakeResults = false;
@@ -438,12 +438,12 @@ public class UserDataSaver : MonoBehaviour
                     yield return ObdaRo.EYEW.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, myCallback);
                     break;
                 case GlobalConst.HA_TrainModule.SMEM:
-                    yield return ObdaRo.SMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmStandard, myCallback);
+                    yield return ObdaRo.SMEM_CMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmStandard, myCallback);
                     break;
                 case GlobalConst.HA_TrainModule.CMEM:
                     // CMEM uses the SMEM helper in classic game mode, while SMEM uses standard
                     // mode.
-                    yield return ObdaRo.SMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmClassic, myCallback);
+                    yield return ObdaRo.SMEM_CMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmClassic, myCallback);
                     break;
                 case GlobalConst.HA_TrainModule.VISE:
                     yield return ObdaRo.VISE.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, myCallback);
@@ -502,7 +502,7 @@ public class UserDataSaver : MonoBehaviour
         bool continueDownload = false;
         
         // Sessions vom Server holen mit Live-Update nach der Queue
-        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.NumElements; module++)
+        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.Unknown; module++)
         {
             GlobalConst.HA_TrainModule whichModule = (GlobalConst.HA_TrainModule)module;
 
@@ -541,7 +541,7 @@ public class UserDataSaver : MonoBehaviour
             // sessions left. If the server returns fewer than it reports, this never ends.
             continueDownload = false;
 
-            for (int module = 0; module < (int)GlobalConst.HA_TrainModule.NumElements; module++)
+            for (int module = 0; module < (int)GlobalConst.HA_TrainModule.Unknown; module++)
             {
                 if (numRemainingSessionsOnServer[module] > 0)
                 {
@@ -581,7 +581,7 @@ public class UserDataSaver : MonoBehaviour
         List<Session_Result_Overview> sessionsMixed = new List<Session_Result_Overview>();
         // This loop relies on ATFO being the first enum value and on the values running without
         // gaps up to NumElements.
-        for(GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.NumElements; ++module)
+        for(GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.Unknown; ++module)
         {
             if(!GlobalConst.IsScreeningModule(module) && GetShowResultKind(module))
             {
@@ -645,7 +645,7 @@ public class UserDataSaver : MonoBehaviour
                 {
                     // The int Range excludes NumElements and LERN is drawn again, so every enum
                     // module except LERN can come up, including screening ones.
-                    fakeResult.trainModule = (GlobalConst.HA_TrainModule)UnityEngine.Random.Range(0, (int)GlobalConst.HA_TrainModule.NumElements);
+                    fakeResult.trainModule = (GlobalConst.HA_TrainModule)UnityEngine.Random.Range(0, (int)GlobalConst.HA_TrainModule.Unknown);
                 } while (fakeResult.trainModule == GlobalConst.HA_TrainModule.LERN);
 
                 // max level allowed
@@ -800,7 +800,7 @@ public class UserDataSaver : MonoBehaviour
         {
             return false;
         }
-        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.NumElements; module++)
+        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.Unknown; module++)
         {
             // Treats trainingResultsSummary as having at least one entry per module.
             if ((trainingResultsSummary[module] != null) && (trainingResultsSummary[module].NumSessions>0))
@@ -826,7 +826,7 @@ public class UserDataSaver : MonoBehaviour
             return false;
         }
 
-        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.NumElements; module++)
+        for (int module = 0; module < (int)GlobalConst.HA_TrainModule.Unknown; module++)
         {
             if ((trainingResultsSummary[module] != null) && (trainingResultsSummary[module].HighestGamePointsAchieved > 0))
             {
@@ -854,7 +854,7 @@ public class UserDataSaver : MonoBehaviour
         HA_User.SubscriptionManager subsManager = HA_User.SubscriptionManager.ZOHO;
 
         // Beim Login sind beim loggedinUser noch nicht self-signup und Co vorhanden. 
-        return (loggedinUser.UserSubscriptionManager == HA_User.SubscriptionManager.NOT_APPLICABLE || loggedinUser.UserSubscriptionManager == subsManager);
+        return (loggedinUser.UserSubscriptionManager == HA_User.SubscriptionManager.NoSubscription || loggedinUser.UserSubscriptionManager == subsManager);
     }
 
 }

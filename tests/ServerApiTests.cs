@@ -21,7 +21,6 @@ public class ServerApiTests : IDisposable
         APIServerAddrs.SwitchToThis("127.0.0.1");
         General.LogoutUser().MoveNext();
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
-        UserDataSaver.instance = saver;
     }
 
     public void Dispose() => server.Stop();
