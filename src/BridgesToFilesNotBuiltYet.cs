@@ -120,14 +120,12 @@ namespace ObdaRo
     }
 
     /// <summary>
-    /// ObdaRo/EYEW.cs, MEMO.cs and API_VISC.cs (they wait for their
-    /// modules' param and result classes) and ObdaRo.APHA (issue 13): the session
-    /// overviews UserDataSaver reads, through AnyTrain's request.
+    /// ObdaRo/EYEW.cs and API_VISC.cs (they wait for their modules' param and result classes):
+    /// the session overviews UserDataSaver reads, through AnyTrain's request.
     /// </summary>
     public class EYEW { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "EYEW", cb); }
     public class VISE { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "VISE", cb); }
     public class VISP { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, int hint, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "VISP", cb); }
-    public class APHA { public static IEnumerator GetSessionsOverview(HA_Patient p, int n, int skip, GlobalConst.HA_TrainModule m, Action<int, List<Session_Result_Overview>> cb) => BridgedTrain.GetSessionsOverview(p, n, skip, m, "APHA", cb); }
     public class BridgedTrain : AnyTrain<object, object, BridgedTrainName, string> { }
 
     public class VISC
