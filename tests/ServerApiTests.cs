@@ -98,6 +98,45 @@ public class ServerApiTests : IDisposable
         Assert.Equal(80f, sessions[0].CorrectPercent);
     }
 
+    [Fact]
+    public void AphaResultIsSavedForItsModuleAndTheNextStartResumesAtItsGroupAndExercise()
+    {
+        var therapist = CreateTherapist("thera@example.org", "secret");
+        Assert.Equal(LoginResultStatus.Success, Login("thera@example.org", "secret").status);
+        var patientUser = new HA_User(HA_UserKind.ukPatient);
+        var patient = new HA_Patient(patientUser);
+        SaveUserSuccessResult saved = null;
+        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
+        patientUser.SetUserID(saved.userID);
+        patient.SetPatientID(saved.patientID);
+        saver.choosenUser = patientUser;
+
+        var container = new HA_APHA_Result_Container();
+        var param = new HA_APHA_Param_Factory().BuildForPatient(patient, 0).CloneAndChangeShowImages(false);
+        var result = container.CreateAndAppendResult(patient, param, new APHA_ResultConstructorArgs(GlobalConst.HA_TrainModule.APH2, 1, 3));
+        result.StartDT = DateTime.Now;
+        result.numTasks++;
+        result.CorrectPercent = 50;
+        result.numTasks++;
+        result.CorrectPercent = 100;
+        bool savedAll = false;
+        Run(Saving(container.SaveAlleUnsaved(20, 0), () => savedAll = true), () => savedAll);
+
+        HA_APHA_Param readParam = null;
+        int group = -1, exercise = -1;
+        Run(APHA.GetTrainingContinueData(patient, GlobalConst.HA_TrainModule.APH2, (p, points, g, e) => { readParam = p; group = g; exercise = e; }), () => readParam != null);
+        Assert.Equal((1, 3), (group, exercise));
+        Assert.False(readParam.ShowImages);
+
+        List<Session_Result_Overview> aph2 = null, aph0 = null;
+        Run(APHA.GetSessionsOverview(patient, 5, 0, GlobalConst.HA_TrainModule.APH2, (n, list) => aph2 = list), () => aph2 != null);
+        Run(APHA.GetSessionsOverview(patient, 5, 0, GlobalConst.HA_TrainModule.APH0, (n, list) => aph0 = list), () => aph0 != null);
+        Assert.Empty(aph0);
+        Assert.Equal(75f, Assert.Single(aph2).CorrectPercent);
+        APHAConst.GroupExerciseFromLevel(2, aph2[0].Level, out group, out exercise);
+        Assert.Equal((1, 3), (group, exercise));
+    }
+
     private static IEnumerator Saving(IEnumerator save, Action done)
     {
         yield return save;
