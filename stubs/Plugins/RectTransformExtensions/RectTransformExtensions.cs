@@ -1,4 +1,4 @@
-// Stands in for the RectTransform extension asset (GetSize/SetSize/GetPosition/SetPosition... with CoordinateSystem): real arithmetic on anchors, pivot, sizeDelta, anchoredPosition and scale; x right, y up.
+// Stands in for the RectTransform extension asset (GetSize/SetSize/GetPosition/SetPosition/FitParent... with CoordinateSystem): real arithmetic on anchors, pivot, sizeDelta, anchoredPosition and scale; x right, y up.
 using UnityEngine;
 
 /// <summary>
@@ -49,6 +49,15 @@ public static class RectTransformExtensions
     {
         rt.SetSize(size);
         rt.SetPosition((ParentSize(rt) - size) / 2);
+    }
+
+    /// <summary>Stretches the element over its parent.</summary>
+    public static void FitParent(this RectTransform rt)
+    {
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
     }
 
     /// <summary>The outermost canvas the element is in.</summary>
