@@ -17,8 +17,8 @@ public class ServerApiTests : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        server = GameServer.Start();
-        APIServerAddrs.SwitchToThis("127.0.0.1");
+        server = GameServer.Start("127.0.0.2");
+        APIServerAddrs.SwitchToThis("127.0.0.2");
         General.LogoutUser().MoveNext();
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
     }

@@ -60,7 +60,10 @@ public class GameServer
     private readonly HashSet<string> imageTokens = new HashSet<string>();
     private string replyToken;
 
-    public static GameServer Start(params int[] ports)
+    public static GameServer Start(params int[] ports) => Start("127.0.0.1", ports);
+
+    /// <summary>On another loopback address (tests use 127.0.0.2), so that a server the Player uses can run beside it.</summary>
+    public static GameServer Start(string host, params int[] ports)
     {
         var server = new GameServer();
         if (ports.Length == 0)
@@ -68,10 +71,10 @@ public class GameServer
         for (int i = 0; i < ports.Length; i++)
         {
             var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{ports[i]}/");
+            string baseUrl = $"http://{host}:{ports[i]}/", role = Roles[i];
+            listener.Prefixes.Add(baseUrl);
             listener.Start();
             server.listeners.Add(listener);
-            string role = Roles[i], baseUrl = $"http://127.0.0.1:{ports[i]}/";
             Task.Run(() => server.Serve(listener, role, baseUrl));
         }
         return server;
