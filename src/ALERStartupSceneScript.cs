@@ -308,12 +308,12 @@ public class ALERStartupSceneScript : MonoBehaviour
 
             HeadAppButton.ButtonDescription[] buttons = {
                 new HeadAppButton.ButtonDescription(
-                    sprite: GlobalConst.CHECK_ICON,
-                    tipId: null,
-                    timeoutSeconds: 20,
-		    akind: HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate,
-                    bkind: HeadAppButton.ButtonDescription.Branding.Branded,
-                    onTap: OnMessagePanelButtonClicked
+                    buttonImage: GlobalConst.CHECK_ICON,
+                    buttonText: null,
+                    coolDownTime: 20,
+		    autoContinueKind: HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate,
+                    branding: HeadAppButton.ButtonDescription.Branding.Branded,
+                    onClickCallback: OnMessagePanelButtonClicked
                 )
             };
 

@@ -73,6 +73,9 @@ public class TrainingRecommendation
         reasons.AddRange(other.reasons);
     }
 
+    /// <summary>The reasons as the TIME and ALER savers read them; the bridge parses none (their params need every module's factory).</summary>
+    public System.Collections.Generic.List<RecommedationReason> Reasons { get; } = new System.Collections.Generic.List<RecommedationReason>();
+
     /// <summary>The newest screening date of the reasons (UserDataSaver.UseScreeningRecommendation).</summary>
     public System.DateTime MaxScreeningDate
     {

@@ -66,6 +66,32 @@ namespace HAExtensionMethods
             return UnityEngine.Input.mousePosition;
         }
 
+        public static UnityEngine.Color SetAlpha(this UnityEngine.Color c, float alpha)
+        {
+            return ColorCalc.SetAlpha(c, alpha);
+        }
+
+        /// <summary>
+        /// The first object named name among the object's descendants, depth first (inactive ones
+        /// only when onlyActive is false), else what transform.Find gives; withSelf also checks the
+        /// object itself first.
+        /// </summary>
+        public static UnityEngine.GameObject FindAnObject(this UnityEngine.GameObject go, string name, bool onlyActive = false, bool withSelf = false)
+        {
+            if (withSelf && go.name == name)
+                return go;
+            foreach (UnityEngine.Transform child in go.transform)
+            {
+                if (onlyActive && !child.gameObject.activeSelf)
+                    continue;
+                UnityEngine.GameObject found = FindAnObject(child.gameObject, name, onlyActive, true);
+                if (found != null)
+                    return found;
+            }
+            UnityEngine.Transform t = go.transform.Find(name);
+            return t == null ? null : t.gameObject;
+        }
+
         public static bool IsInBounds<T>(this T[] array, int index)
         {
             return array != null && index >= 0 && index < array.Length;
