@@ -1499,11 +1499,12 @@ public class TextParser : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs only once per app run, and only after a locale has been chosen.
+    /// Runs only once per app run, only after a locale has been chosen, and only when the global
+    /// texts name the logo addresses.
     /// </summary>
     void DownloadSeasonalLogos()
     {
-        if (sceneLocaleIdx > -1 && logoDownloadStarted == false)
+        if (sceneLocaleIdx > -1 && logoDownloadStarted == false && GlobalTextPool.GetMarker(GLOBAL_SCENE_NAME, "HeadAppLogoLargeURL") != null)
         {
             logoDownloadStarted = true;
 
