@@ -6,8 +6,9 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        var server = GameServer.Start();
-        Console.WriteLine("server stand-in on 127.0.0.1, ports " + string.Join(", ", GameServer.DefaultPorts) + "; Ctrl+C stops it");
+        string host = args.Length > 0 ? args[0] : "127.0.0.1";
+        var server = GameServer.Start(host);
+        Console.WriteLine("server stand-in on " + host + ", ports " + string.Join(", ", GameServer.DefaultPorts) + "; Ctrl+C stops it");
         var stop = new ManualResetEventSlim();
         Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
         stop.Wait();
