@@ -20,7 +20,7 @@ public class GameServer
     /// <summary>The ports APIServerAddrs gives a typed host: user data, images, memo upload, VISC result image, VISC result e-mail.</summary>
     public static readonly int[] DefaultPorts = { 8000, 5000, 8002, 8003, 8005 };
     private static readonly string[] Roles = { "user", "image", "memo", "viscimage", "viscmail" };
-    private const int GraceDaysWithoutEmailConfirm = 14;
+    private const int GraceDaysWithoutEmailConfirm = 2;
 
     private class Account
     {
