@@ -5,26 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// ATFODataSaver.cs (issue 10): the image pool a theme change drops (HA_Patient.SetThemeChoice).
-/// </summary>
-public class ATFODataSaver : MonoBehaviour
-{
-    public static ATFODataSaver instance;
-    public object imgPool;
-    public void HandleLogout() { }
-}
-
-/// <summary>
-/// SMEMDataSaver.cs (issue 10): the image pool a theme change drops (HA_Patient.SetThemeChoice).
-/// </summary>
-public class SMEMDataSaver : MonoBehaviour
-{
-    public static SMEMDataSaver instance;
-    public object imgPool;
-    public void HandleLogout() { }
-}
-
-/// <summary>
 /// APHATrainingSceneScript.cs (issue 13): HA_UI_Helpers stops the training's hint animation when a
 /// picture is enlarged; this stand-in has no hint running.
 /// </summary>
@@ -73,7 +53,7 @@ public class TrainingRecommendation
         reasons.AddRange(other.reasons);
     }
 
-    /// <summary>The reasons as the TIME and ALER savers read them; the bridge parses none (their params need every module's factory).</summary>
+    /// <summary>The reasons as the TIME, ALER, ATFO and SMEM savers read them; the bridge parses none (their params need every module's factory).</summary>
     public System.Collections.Generic.List<RecommedationReason> Reasons { get; } = new System.Collections.Generic.List<RecommedationReason>();
 
     /// <summary>The newest screening date of the reasons (UserDataSaver.UseScreeningRecommendation).</summary>
@@ -96,7 +76,7 @@ public class TrainingRecommendation
 }
 
 /// <summary>
-/// SMEMDataSaver.cs, ATFODataSaver.cs (issue 10) and EYEWDataSaver.cs (issue 12): what the login
+/// EYEWDataSaver.cs (issue 12): what the login
 /// scene's logout asks of them (their instance stays null until their file is built).
 /// </summary>
 public class EYEWDataSaver : MonoBehaviour

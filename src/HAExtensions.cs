@@ -18,7 +18,8 @@ namespace HAExtensionMethods
                 T tmp = list[i]; list[i] = list[j]; list[j] = tmp;
                 foreach (IList other in sameOrderLists)
                 {
-                    if (other == null) continue;
+                    // An empty list goes along unshuffled (SMEM's card names in image-image mode).
+                    if (other == null || other.Count == 0) continue;
                     object o = other[i]; other[i] = other[j]; other[j] = o;
                 }
             }
