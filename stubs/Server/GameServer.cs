@@ -20,7 +20,8 @@ public class GameServer
     /// <summary>The ports APIServerAddrs gives a typed host: user data, images, memo upload, VISC result image, VISC result e-mail.</summary>
     public static readonly int[] DefaultPorts = { 8000, 5000, 8002, 8003, 8005 };
     private static readonly string[] Roles = { "user", "image", "memo", "viscimage", "viscmail" };
-    private const int GraceDaysWithoutEmailConfirm = 2;
+    /// <summary>Days a new account may log in before its e-mail address is confirmed ($EMAIL_CONFIRM_GRACE_DAYS; a test may set it).</summary>
+    public static int GraceDaysWithoutEmailConfirm = int.TryParse(Environment.GetEnvironmentVariable("EMAIL_CONFIRM_GRACE_DAYS"), out int days) ? days : 2;
 
     private class Account
     {
@@ -231,7 +232,8 @@ public class GameServer
             if (ByEmail(email) != null)
                 return Status(409);
             account = new Account { UserID = NewId("U"), EmailConfirmDeadline = DateTime.UtcNow.AddDays(GraceDaysWithoutEmailConfirm) };
-            do account.ShortID = new string(Enumerable.Range(0, 4).Select(_ => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[random.Next(32)]).ToArray());
+            // four hex digits, as the login scene's self-training ID field takes them
+            do account.ShortID = new string(Enumerable.Range(0, 4).Select(_ => "0123456789ABCDEF"[random.Next(16)]).ToArray());
             while (accounts.Any(a => a.ShortID == account.ShortID));
             string therapistId = Str(body, "TherapistID");
             if (therapistId != "")
