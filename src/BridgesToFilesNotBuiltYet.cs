@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -56,6 +57,10 @@ public class TrainingRecommendation
     /// <summary>The reasons as the TIME, ALER, ATFO and SMEM savers read them; the bridge parses none (their params need every module's factory).</summary>
     public System.Collections.Generic.List<RecommedationReason> Reasons { get; } = new System.Collections.Generic.List<RecommedationReason>();
 
+    /// <summary>Orders by the lowest percentage rank of the reasons, ascending (the module choice's sort).</summary>
+    public int CompareTo(TrainingRecommendation other) => MinPercentageRank.CompareTo(other.MinPercentageRank);
+    private float MinPercentageRank => reasons.SelectMany(j => Enumerable.Range(0, j["PercentageRank"].Count).Select(i => (float)ObdaRo.JSON.GetDouble(j["PercentageRank"], i))).DefaultIfEmpty(float.MaxValue).Min();
+
     /// <summary>The newest screening date of the reasons (UserDataSaver.UseScreeningRecommendation).</summary>
     public System.DateTime MaxScreeningDate
     {
@@ -83,15 +88,6 @@ public class EYEWDataSaver : MonoBehaviour
 {
     public static EYEWDataSaver instance;
     public void HandleLogout() { }
-}
-
-/// <summary>
-/// ModuleButtonScript.cs (issue 5): the module icon sprite sheets PatientEditModulePanelScript loads.
-/// </summary>
-public class ModuleButtonScript : MonoBehaviour
-{
-    public static string MODULE_SPRITE_RES_USED = "Sprites/Main/Elements/HeadAppModuleIconsBW";
-    public static string MODULE_SPRITE_RES_USED2 = "Sprites/Main/Elements/HeadAppModuleIcons2BW";
 }
 
 namespace ObdaRo

@@ -8,6 +8,9 @@ public static class HABranding
 {
     public static Color mainColor = new Color32(232, 170, 40, 255);
 
+    /// <summary>The brand's vertical logo (the module choice shows the advert tab beside it).</summary>
+    public static string verticalLogoName = "/HeadAppLogoTopDown";
+
     /// <summary>A selectable shows the brand colour when highlighted or selected.</summary>
     public static void BrandSelectable(Selectable selectable)
     {

@@ -307,9 +307,9 @@ public class ModuleButtonScript : MonoBehaviour
         {
             Sprite[] moduleLogoSprites = Resources.LoadAll<Sprite>(MODULE_SPRITE_RES_USED);
             Sprite packLogoSprite = Resources.Load<Sprite>(HEADAPP_ICON_SPRITE);
-            // Relies on the enum ordering: modules numbered from CognitiveSelection to Speed use
+            // Relies on the enum ordering: modules numbered from VISC to VISP use
             // the second icon sheet and pack logo.
-            if ( ( (int)module >= (int)GlobalConst.HA_TrainModule.CognitiveSelection ) && ( (int)module <= (int)GlobalConst.HA_TrainModule.Speed ) ) // from CognitiveSelection to Speed
+            if ( ( (int)module >= (int)GlobalConst.HA_TrainModule.VISC ) && ( (int)module <= (int)GlobalConst.HA_TrainModule.VISP ) ) // from VISC to VISP
             {
                 moduleLogoSprites = Resources.LoadAll<Sprite>(MODULE_SPRITE_RES_USED2);
                 packLogoSprite = Resources.Load<Sprite>(VITALIS_ICON_SPRITE);

@@ -263,7 +263,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 				{
 					if ((loggedinUser.CreateRuntimePlatform == "Android" || loggedinUser.CreateRuntimePlatform == "IPhonePlayer"))
 					{ // only personal headapps have been licensed via InAppPurchase
-						if (loggedinUser.UserPaymentType == HA_UserPaymentType.ptAppStore)
+						if (loggedinUser.UserSubscriptionManager == HA_User.SubscriptionManager.iOSStore || loggedinUser.UserSubscriptionManager == HA_User.SubscriptionManager.GooglePlayStore)
 						{
 							message = TP.GetValue("ErrorDoubleUserAtAppstore") + "\n\n" + message;
 						}
@@ -709,7 +709,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 		groupTabButtonImages = new List<Image>();
 
 	
-		for (int i = 0; i < (int)GlobalConst.HA_ModuleGroups.COUNT; i++)
+		for (int i = 0; i < (int)GlobalConst.HA_ModuleGroups.Unknown; i++)
 		{
 			var group = (GlobalConst.HA_ModuleGroups)i;
 			if (GlobalConst.MODULE_GROUP_MEMBERS[i].Count != 0)
@@ -743,7 +743,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 			GameObject groupTabButtonObject = Instantiate(groupTabPanelPrefab, largeButtonsTabsPanel);
 			groupTabButtonObject.SetActive(true);
 			ModuleButtonScript moduleButtonScript = groupTabButtonObject.GetComponent<ModuleButtonScript>();
-			moduleButtonScript.UpdateButtonContentGarsaVo();
+			moduleButtonScript.UpdateButtonContentNovaVision();
 			moduleButtonScript.SetLicenseEndDate(DateTime.Now.AddDays(100),false);
 			groupTabButtonImages.Add(moduleButtonScript.theButton.gameObject.GetComponent<Image>());
 			moduleButtonScript.OnButtonClicked = () => { OnGroupButtonClicked(GlobalConst.HA_ModuleGroups.Unknown); };
@@ -829,7 +829,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 			if (HaPlayerPrefs.HasKey(MODULECHOICE_ACTIVE_GROUP))
 			{
 				int last = HaPlayerPrefs.GetInt(MODULECHOICE_ACTIVE_GROUP);
-				if ((last < 0) || (last >= (int)GlobalConst.HA_ModuleGroups.COUNT) || (GlobalConst.MODULE_GROUP_MEMBERS[last].Count == 0))
+				if ((last < 0) || (last >= (int)GlobalConst.HA_ModuleGroups.Unknown) || (GlobalConst.MODULE_GROUP_MEMBERS[last].Count == 0))
 				{
 					last = 0;
 				}
@@ -864,7 +864,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 		{
 			List<GlobalConst.HA_TrainModule> licensed = new List<GlobalConst.HA_TrainModule>();
 			List<GlobalConst.HA_TrainModule> notLicensed = new List<GlobalConst.HA_TrainModule>();
-			for (int i = 0; i < (int)GlobalConst.HA_ModuleGroups.COUNT; i++)
+			for (int i = 0; i < (int)GlobalConst.HA_ModuleGroups.Unknown; i++)
 			{
 				for (int j = 0; j < GlobalConst.MODULE_GROUP_MEMBERS[i].Count; j++)
 				{

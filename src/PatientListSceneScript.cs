@@ -208,8 +208,8 @@ public class PatientListSceneScript : MonoBehaviour
         // sort before adding to display them sorted
         SortPatlistKind sortCriteria = SortPatlistBy;
         // Entries with a null patient compare as equal to everything, so their position after the
-        // sort is not defined. The sort runs in place on myPatList, so the index k used below
-        // matches the sorted order.
+        // sort is not defined. The sort runs in place on myPatList, so the buttons below
+        // follow the sorted order.
         myPatList.Sort((user1, user2) =>
         {
             if (user1.patient == null || user2.patient == null)
@@ -276,9 +276,8 @@ public class PatientListSceneScript : MonoBehaviour
                 ChoosenUser = pat;
                 TextParser.Instance.SetTextToValue(currentPatientLabelText, string.Format(TextParser.Instance.GetValue("Current Patient Label"), pat.userCode));
                 FillIADLInfo();
-                // This stores k, the index in myPatList, but later it is used as an index into
-                // patButtonList, which holds only the patients that passed the search filter.
-                lastTreatedPatIdx = k;
+                // The index into patButtonList, which holds only the patients that passed the search filter.
+                lastTreatedPatIdx = patButtonList.Count - 1;
             }
 
             // get the name and license text from the prefab
@@ -947,12 +946,12 @@ public class PatientListSceneScript : MonoBehaviour
         get
         {
             // The assessment applies when the patient is at least 65 this calendar year, or when
-            // the therapy reason lies in the enum range from trkSchlaganfall to
-            // trkLangzeitbeatmung inclusive. ChoosenUser and its patient must not be null.
+            // the therapy reason lies in the enum range from stroke to
+            // parkinsons inclusive. ChoosenUser and its patient must not be null.
             return
                     (ChoosenUser.patient.YearOfBirthIsSet() && ChoosenUser.patient.yearOfBirth + 65 <= DateTime.Now.Year)
-                 || (ChoosenUser.patient.therapyReason >= HA_Module.TherapyReasonKind.trkSchlaganfall
-                 && ChoosenUser.patient.therapyReason <= HA_Module.TherapyReasonKind.trkLangzeitbeatmung);
+                 || (ChoosenUser.patient.therapyReason >= HA_Patient.TherapyReason.stroke
+                 && ChoosenUser.patient.therapyReason <= HA_Patient.TherapyReason.parkinsons);
         }
     }
 

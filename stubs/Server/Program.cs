@@ -1,4 +1,4 @@
-// Stand-in for the game's own server. It keeps everything in memory on 127.0.0.1.
+// Stand-in for the game's own server. It keeps everything in memory on 127.0.0.1 (or the loopback address given).
 using System;
 using System.Threading;
 
