@@ -17,8 +17,10 @@ public class ServerApiTests : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        server = GameServer.Start("127.0.0.2");
-        APIServerAddrs.SwitchToThis("127.0.0.2");
+        // A loopback address of its own, beside the Player's server and other test runs on this machine.
+        string host = "127.0.0." + System.Random.Shared.Next(2, 255);
+        server = GameServer.Start(host);
+        APIServerAddrs.SwitchToThis(host);
         General.LogoutUser().MoveNext();
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
     }
