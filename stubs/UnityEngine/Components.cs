@@ -170,7 +170,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material material { get; set; }
+        Material materialInstance;
+        // As in the engine, reading material gives the renderer a material instance of its own.
+        public Material material { get => materialInstance ??= new Material((Shader)null); set => materialInstance = value; }
         public Material sharedMaterial { get => material; set => material = value; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
