@@ -26,6 +26,10 @@ public class HA_VISE_Result : TrainingResult<HA_VISE_Param, int> {
             writer.Write((int)res.CurrentDifficulty);
             writer.WritePropertyName("CurrentLevel");
             writer.Write(res.CurrentLevel);
+            writer.WritePropertyName("Level");
+            writer.Write(res.GetSessionLevel());
+            writer.WritePropertyName("CorrectPercent");
+            writer.Write(res.GetCorrectPercent());
             writer.WritePropertyName("TaskImgId");
             writer.Write(res.TaskImgId);
             writer.WritePropertyName("NumWrongChoices");
