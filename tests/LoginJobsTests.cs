@@ -9,13 +9,15 @@ using Xunit;
 [Collection("server stand-in")]
 public class LoginJobsTests : IDisposable
 {
+    // a loopback address of this test run's own, so that runs beside it keep their servers
+    private static readonly string Host = "127.0.1." + (2 + Environment.ProcessId % 250);
     private readonly GameServer server;
     private ScenePlayer player;
 
     public LoginJobsTests()
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-        server = GameServer.Start("127.0.0.2");
+        server = GameServer.Start(Host);
         General.LogoutUser().MoveNext();
         StartProgram();
     }
@@ -37,7 +39,7 @@ public class LoginJobsTests : IDisposable
 
     private string Scene => player.Command("scene");
 
-    private void ToThisMachine() => Do("call OnChangeServerButtonClicked", "set serverAddressInputField 127.0.0.2", "call OnChangeServerOKButtonClicked");
+    private void ToThisMachine() => Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + Host, "call OnChangeServerOKButtonClicked");
 
     private void RegisterTherapist(string email, string password)
     {
@@ -47,6 +49,21 @@ public class LoginJobsTests : IDisposable
            "set therapistNameInputField Anna Berg", "set acceptToogle true", "call OnContinueButtonClicked", "wait 3");
     }
 
+    /// <summary>The logged-in therapist adds a patient in PatientEditScene.</summary>
+    private void AddPatient(string name, string email, string password)
+    {
+        Do("load PatientEditScene", "set patientNameInputField " + name, "set yOBInputField 1948",
+           "set emailInputField " + email, "set passwordInputField " + password, "set passwordRepeatInputField " + password,
+           "call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+    }
+
+    private void LogOut()
+    {
+        Do("load LoginScene", "call OnRememberMeChanged false", "call DoHandleLogout", "wait 1");
+        StartProgram();
+    }
+
     private void LogIn(string email, string password) =>
         Do("set emailInputField " + email, "set passwordInputField " + password, "call OnLoginButtonClicked", "wait 2");
 
@@ -54,13 +71,13 @@ public class LoginJobsTests : IDisposable
     public void ServerAddressIsSwitchedToThisMachineAndBackToProd()
     {
         ToThisMachine();
-        Assert.Equal("http://127.0.0.2:8000/", APIServerAddrs.UserDataServer());
-        Assert.Contains("API-Server: 127.0.0.2", Do("show versionInfoText"));
+        Assert.Equal("http://" + Host + ":8000/", APIServerAddrs.UserDataServer());
+        Assert.Contains("API-Server: " + Host, Do("show versionInfoText"));
 
         Do("call OnChangeServerButtonClicked");
-        Assert.Contains("[127.0.0.2]", Do("show serverAddressInputField"));
+        Assert.Contains("[" + Host + "]", Do("show serverAddressInputField"));
         Do("set serverAddressInputField prod", "call OnChangeServerOKButtonClicked");
-        Assert.DoesNotContain("127.0.0.2", APIServerAddrs.UserDataServer());
+        Assert.DoesNotContain(Host, APIServerAddrs.UserDataServer());
         Assert.DoesNotContain("API-Server", Do("show versionInfoText"));
     }
 
@@ -96,5 +113,103 @@ public class LoginJobsTests : IDisposable
         Do("call OnChangeVersionButtonClicked", "call OnProVersionClicked");
         Assert.True(UserDataSaver.instance.ProfessionalVersion);
         Assert.Contains("Professional version", Do("show versionText"));
+    }
+
+    [Fact]
+    public void PatientRegistersAtHomeAndLogsInToModuleChoice()
+    {
+        ToThisMachine();
+        Do("call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2");
+        Assert.Equal("PatientEditScene", Scene);
+        Do("set patientNameInputField Paul Meier", "set yOBInputField 1950", "set emailInputField paul@example.org",
+           "set passwordInputField geheim2", "set passwordRepeatInputField geheim2", "call OnContinueButtonClicked");
+        Assert.Contains("Please accept the terms of use.", Do("show messagePanel"));
+        Do("click messagePanel/Message Buttons/Message Panel Button", "set acceptToogle true", "call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("ModuleChoiceScene", Scene);
+
+        LogOut();
+        LogIn("paul@example.org", "geheim2");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        Assert.Equal(HA_UserKind.ukPatient, UserDataSaver.instance.loggedinUser.userKind);
+        Assert.Same(UserDataSaver.instance.loggedinUser, UserDataSaver.instance.choosenUser);
+    }
+
+    [Fact]
+    public void SelfTrainingIdLogsInThePatient_UnknownIdIsRefusedWithAGrowingWait()
+    {
+        ToThisMachine();
+        RegisterTherapist("tom@example.org", "geheim3");
+        AddPatient("Eva Roth", "eva@example.org", "geheim4");
+        string token = null;
+        UserDataSaver.instance.StartCoroutine(General.PrepareSelfTrainingLogin(t => token = t));
+        Assert.True(EngineHost.RunUntil(() => token != null, 10));
+        SelfTrainingPrefs.Set(UserDataSaver.instance.loggedinUser, token);
+        System.Collections.Generic.List<HA_User> clients = null;
+        UserDataSaver.instance.StartCoroutine(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list));
+        Assert.True(EngineHost.RunUntil(() => clients != null, 10));
+        string id = Assert.Single(clients).ShortUserID;
+
+        LogOut();
+        string unknownId = id == "FFFF" ? "EEEE" : "FFFF";
+        Do("set patIDInputField " + unknownId, "call OnPatIDLoginButtonClicked", "wait 0.5");
+        Assert.Contains("This ID is unknown.", Do("show patIDErrorText"));
+        Assert.Contains("disabled", Do("show patIDLoginButton"));
+        Do("wait 0.6");
+        Do("call OnPatIDLoginButtonClicked", "wait 1.5");
+        Assert.Contains("disabled", Do("show patIDLoginButton"));
+        Do("wait 0.6");
+        Assert.DoesNotContain("disabled", Do("show patIDLoginButton"));
+
+        Do("set patIDInputField " + id, "call OnPatIDLoginButtonClicked", "wait 3");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        Assert.Equal("Eva Roth", UserDataSaver.instance.choosenUser.userCode);
+    }
+
+    [Fact]
+    public void TermsAreAccepted_PasswordResetIsSent_RememberedLoginStartsByToken_LogoutForgetsIt()
+    {
+        ToThisMachine();
+        RegisterTherapist("tom@example.org", "geheim3");
+        AddPatient("Eva Roth", "eva@example.org", "geheim4");
+        LogOut();
+
+        LogIn("eva@example.org", "geheim4");
+        Assert.Equal("LoginScene", Scene);
+        Do("click termsOfServiceAcceptPanel/TOS Accept Button", "call OnTermsButtonClicked", "wait 3");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        Assert.True(UserDataSaver.instance.loggedinUser.userHasAcceptedTermsOfService);
+
+        LogOut();
+        Do("set emailInputField eva@example.org", "call OnForgottenPasswordButtonClicked", "wait 1");
+        Assert.Contains("We have sent you an e-mail with a link", Do("show tmpMessagePanel"));
+        Do("set emailInputField nobody@example.org", "call OnForgottenPasswordButtonClicked", "wait 1");
+        Assert.Contains("There is no account for nobody@example.org.", Do("show tmpMessagePanel"));
+
+        Do("set rememberMeCheckbox true", "call OnRememberMeChanged true");
+        LogIn("eva@example.org", "geheim4");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        StartProgram();
+        Do("wait 2");
+        Assert.Equal("ModuleChoiceScene", Scene);
+
+        LogOut();
+        Do("wait 2");
+        Assert.Equal("LoginScene", Scene);
+    }
+
+    [Fact]
+    public void ExpiredEmailConfirmationStopsTheLogin_ConfirmationIsResent()
+    {
+        GameServer.GraceDaysWithoutEmailConfirm = -1;
+        ToThisMachine();
+        RegisterTherapist("ina@example.org", "geheim5");
+        LogOut();
+
+        LogIn("ina@example.org", "geheim5");
+        Assert.Equal("LoginScene", Scene);
+        Assert.Contains("[ina@example.org]", Do("show emailRetypeInputField"));
+        Do("call OnResendEmailButton", "wait 1");
+        Assert.Contains("[ina@example.org]", Do("show emailRetypeInputField"));
+        Assert.Equal("LoginScene", Scene);
     }
 }
