@@ -79,18 +79,27 @@ namespace HAExtensionMethods
         /// </summary>
         public static UnityEngine.GameObject FindAnObject(this UnityEngine.GameObject go, string name, bool onlyActive = false, bool withSelf = false)
         {
+            UnityEngine.GameObject found = FindInTree(go, name, onlyActive, withSelf);
+            if (found != null)
+                return found;
+            UnityEngine.Transform t = go.transform.Find(name);
+            return t == null ? null : t.gameObject;
+        }
+
+        // The whole tree is searched before the direct lookup, so an object deeper down is found.
+        static UnityEngine.GameObject FindInTree(UnityEngine.GameObject go, string name, bool onlyActive, bool withSelf)
+        {
             if (withSelf && go.name == name)
                 return go;
             foreach (UnityEngine.Transform child in go.transform)
             {
                 if (onlyActive && !child.gameObject.activeSelf)
                     continue;
-                UnityEngine.GameObject found = FindAnObject(child.gameObject, name, onlyActive, true);
+                UnityEngine.GameObject found = FindInTree(child.gameObject, name, onlyActive, true);
                 if (found != null)
                     return found;
             }
-            UnityEngine.Transform t = go.transform.Find(name);
-            return t == null ? null : t.gameObject;
+            return null;
         }
 
         public static bool IsInBounds<T>(this T[] array, int index)

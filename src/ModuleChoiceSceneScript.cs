@@ -337,6 +337,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 			}
 
 			uds.currentTrainModule = module;
+			LastChoosenModule = module;
 			uds.startTrainingWithScreeningParams = startTrainingWithScreeningParams;
 
 			switch (module)
