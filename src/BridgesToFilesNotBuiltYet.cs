@@ -17,24 +17,6 @@ public class APHATrainingSceneScript : MonoBehaviour
 }
 
 /// <summary>
-/// HighScoreSceneScript.cs (issue 6): the name and points of a high-score entry (ObdaRo.General.ReadHighscoreLists).
-/// </summary>
-public class HighScoreSceneScript : MonoBehaviour
-{
-    public class NameAndPoints
-    {
-        public string name;
-        public int points;
-
-        public NameAndPoints(string aName, int aPoints)
-        {
-            name = aName;
-            points = aPoints;
-        }
-    }
-}
-
-/// <summary>
 /// EYEWDataSaver.cs (issue 12): what the login
 /// scene's logout asks of them (their instance stays null until their file is built).
 /// </summary>

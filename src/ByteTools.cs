@@ -29,4 +29,14 @@ public static class ByteTools
             res[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
         return res;
     }
+
+    /// <summary>
+    /// The client-side checksum check of an online licence code: a is whether the code passes,
+    /// b the code to send to the server. Nothing in the program fixes the checksum's algorithm,
+    /// so no code passes here; the server decides on none.
+    /// </summary>
+    public static (bool a, string b) VerifyOnlineLicenseCodeChecksum(string code)
+    {
+        return (false, null);
+    }
 }

@@ -76,4 +76,14 @@ public static class ColorCalc
         hsv.s = saturation;
         return hsv.ToColor();
     }
+
+    /// <summary>
+    /// The same hue and saturation with the given brightness (HSV value).
+    /// </summary>
+    public static Color SetHSV_Value(Color c, float value)
+    {
+        HSVColor hsv = new HSVColor(c);
+        hsv.v = value;
+        return hsv.ToColor();
+    }
 }

@@ -156,7 +156,7 @@ public class HighScoreSceneScript : MonoBehaviour
 		List<string> firstnames;
 		List<string> lastnames;
 
-		if (UserDataSaver.instance.choosenUser.patient.gender == HA_User.Gender.GNmale)
+		if (UserDataSaver.instance.choosenUser.patient.gender == HA_Gender.gMale)
 		{
 			firstnames = TextParser.Instance.GetValueListSplit("CommonMaleForenames");
 			lastnames = TextParser.Instance.GetValueListSplit("FamousMaleNames");

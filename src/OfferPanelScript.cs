@@ -6,7 +6,6 @@ using ObdaRo;
 using System;
 using static GlobalConst;
 using static HA_UI_Helpers;
-using static HA_RuntimeData;
 using static HA_User;
 using static TextParser;
 

@@ -39,7 +39,7 @@ public static class SelfUpdater {
                 Application.OpenURL("file://" + UpdateInstallerFilepath);
                 break;
             default:
-                UnityEngine.Debug.LogErrorFormat("Error: SelfUpdater.StartUpdateInstaller() bad executionType: {}", executionType.ToString());
+                UnityEngine.Debug.LogErrorFormat("Error: SelfUpdater.StartUpdateInstaller() bad executionType: {0}", executionType.ToString());
                 break;
         }
     }

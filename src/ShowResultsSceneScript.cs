@@ -231,8 +231,8 @@ public class ShowResultsSceneScript : MonoBehaviour
         // graph is not empty while results exist.
         if (allResults.Count == 0)
         {
-            // This loop relies on ATFO being the first module and COUNT ending the enum.
-            for(GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.COUNT; module++)
+            // This loop relies on ATFO being the first module and Unknown ending the enum.
+            for(GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.Unknown; module++)
             {
                 UserDataSaver.instance.SetShowResultKind(module, true);
             }
@@ -923,7 +923,7 @@ public class ShowResultsSceneScript : MonoBehaviour
         Button firstButton = null;
 
         bool oneModuleIsChecked = false;
-        for (int i = 0; i < (int)GlobalConst.HA_TrainModuleGroup.COUNT; i++)
+        for (int i = 0; i < (int)GlobalConst.HA_ModuleGroups.Unknown; i++)
         {
             for (int j = 0; j < GlobalConst.MODULE_GROUP_MEMBERS[i].Count; j++)
             {

@@ -59,15 +59,13 @@ public class ShowScreeningResults : MonoBehaviour
 
         // Get Patient's eMail address
         patientEmail = chosenUser.userEmail;
-        if (loggedInUser.userKind == Enumerators.UserType.Therapist)
+        if (loggedInUser.userKind == HA_UserKind.ukPatient)
         {
-            // For a therapist login the therapist address is fetched for loggedInUser.patient, not
-            // chosenUser, while the patient address comes from chosenUser.
+            // For a patient login the therapist address is fetched for the patient's therapist.
             yield return ObdaRo.General.GetPatientsTherapistsEMailAddress(loggedInUser.patient, te => { therapistEmail = te; });
         } else
         {
-            // For any other user kind the logged-in user's own address is offered as the therapist
-            // address.
+            // A therapist's own address is offered as the therapist address.
             therapistEmail = UserDataSaver.instance.loggedinUser.userEmail;
         }
 

@@ -7,9 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using HA_NameSpace;
-using static ObdaRo.Common;
-using static UnityStaticHelpers;
 using static ObdaRo.PaymentCountry;
 
 public class SubscriptionsManagerSceneScript : MonoBehaviour
@@ -126,7 +123,7 @@ public class SubscriptionsManagerSceneScript : MonoBehaviour
     private bool IAPIsInitialized
     {
         get {
-            return true;
+            return inAppPurchase.IsInitialized();
         }
     }
 
@@ -348,6 +345,7 @@ public class SubscriptionsManagerSceneScript : MonoBehaviour
                 Debug.LogError("Error: license code changed between onTextChanged and onBtnClicked failed");
                 SceneFader.instance.HideLoadingPanel();
                 ShowMessage("Error: Code not accepted.", () => { SceneFader.instance.LoadSceneBefore(null); });
+                return;
             }
 
             // licRes.b is the value sent to the server for cashing in the code.
@@ -403,8 +401,8 @@ public class SubscriptionsManagerSceneScript : MonoBehaviour
                         {
                             SceneFader.instance.HideLoadingPanel();
                             UserDataSaver.instance.loggedinUser = readUserRes.user;
-                            // For a therapist, the reloaded user also replaces the chosen user.
-                            if (readUserRes.user.userKind == UserKind.therapist)
+                            // For a patient, who trains himself, the reloaded user also replaces the chosen user.
+                            if (readUserRes.user.userKind == HA_UserKind.ukPatient)
                                 UserDataSaver.instance.choosenUser = readUserRes.user;
                             SceneFader.instance.LoadSceneBefore(null);
                         },
