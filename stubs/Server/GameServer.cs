@@ -478,8 +478,10 @@ public class GameServer
             case "api/getModuleGroupSubscriptionURL":
             case "api/purchaseOnce":
             case "api/announceSubscription":
-            case "api/requestManualPurchaseInvoice":
                 return Status(402);
+            case "api/requestManualPurchaseInvoice":
+                Console.WriteLine($"e-mail not sent (stand-in): invoice for {string.Join(", ", body["ToBuy"].AsArray())} to {actor.Email}");
+                return Ok(new JsonObject());
             case "api/cashInOnlineLicenseCode":
                 return Status(403);
             case "api/screening/getVISCSessionsOverview":
