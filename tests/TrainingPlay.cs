@@ -19,6 +19,19 @@ public sealed class TrainingPlay : IDisposable
         EngineHost.Reset();
         server = GameServer.Start("127.0.0.2");
         ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
+        try
+        {
+            LogIn(module);
+        }
+        catch
+        {
+            server.Stop();
+            throw;
+        }
+    }
+
+    private void LogIn(GlobalConst.HA_TrainModule module)
+    {
         APIServerAddrs.SwitchToThis("127.0.0.2");
         General.LogoutUser().MoveNext();
         Player.LoadScene("NoScene");   // the objects that survive every scene, as with the first scene
