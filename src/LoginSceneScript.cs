@@ -277,6 +277,7 @@ public class LoginSceneScript : MonoBehaviour
             loggedinUser.userEmailConfirmDate < DateTime.Now &&
             !String.IsNullOrEmpty (loggedinUser.userEmail) && !isSelfTrainingLogin)
         {
+            UserDataSaver.instance.loggedinUser = loggedinUser;    // the confirmation e-mail is resent for him
             AskForEmailConfirmation (loggedinUser.userEmail);
         }
         else

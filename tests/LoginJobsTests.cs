@@ -208,7 +208,8 @@ public class LoginJobsTests : IDisposable
         LogIn("ina@example.org", "geheim5");
         Assert.Equal("LoginScene", Scene);
         Assert.Contains("[ina@example.org]", Do("show emailRetypeInputField"));
-        Do("call OnResendEmailButton", "wait 1");
+        Assert.Equal("", player.Command("call OnResendEmailButton"));
+        Do("wait 1");
         Assert.Contains("[ina@example.org]", Do("show emailRetypeInputField"));
         Assert.Equal("LoginScene", Scene);
     }
