@@ -59,6 +59,8 @@ public class GameServer
     private readonly List<(string PatientID, string Screening, JsonObject Result)> screeningResults = new List<(string, string, JsonObject)>();
     private readonly Dictionary<string, string> reportTokens = new Dictionary<string, string>();
     private readonly HashSet<string> imageTokens = new HashSet<string>();
+    private readonly HashSet<string> logoUploadTokens = new HashSet<string>();
+    private readonly Dictionary<string, byte[]> clinicLogos = new Dictionary<string, byte[]>();
     private string replyToken;
 
     public static GameServer Start(params int[] ports) => Start("127.0.0.1", ports);
@@ -97,13 +99,16 @@ public class GameServer
             try
             {
                 string path = context.Request.Url.AbsolutePath.TrimStart('/');
-                string text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                var bytes = new MemoryStream();
+                context.Request.InputStream.CopyTo(bytes);
+                string text = Encoding.UTF8.GetString(bytes.ToArray());
                 Console.WriteLine($"{context.Request.LocalEndPoint.Port} {context.Request.HttpMethod} /{path}");
                 (int status, byte[] body, string type) reply;
                 lock (gate)
                 {
                     replyToken = null;
-                    reply = Handle(role, baseUrl, path, string.IsNullOrWhiteSpace(text) ? new JsonObject() : Parse(text));
+                    reply = path == "api/uploadClinicLogo" && role == "user" ? UploadClinicLogo(context.Request.ContentType, bytes.ToArray())
+                        : Handle(role, baseUrl, path, string.IsNullOrWhiteSpace(text) ? new JsonObject() : Parse(text));
                 }
                 context.Response.StatusCode = reply.status;
                 context.Response.ContentType = reply.type;
@@ -279,7 +284,30 @@ public class GameServer
         p.Challenge = new Challenge(random);
         string token = NewToken();
         pending[token] = p;
-        return Ok(new JsonObject { ["Challenge"] = p.Challenge.ToJson(), ["PreLoginToken"] = token });
+        return Ok(new JsonObject { ["Challenge"] = p.Challenge.ToJson(), ["PreLoginToken"] = token, ["ClinicLogoBaseURL"] = clinicLogoBaseUrl });
+    }
+
+    private string clinicLogoBaseUrl;
+
+    /// <summary>A clinic logo sent as a form (UploadToken, ClinicLogoFile) with a token from api/getClinicLogoUploadToken; kept under a new file name.</summary>
+    private (int, byte[], string) UploadClinicLogo(string contentType, byte[] body)
+    {
+        string boundary = "--" + contentType.Substring(contentType.IndexOf("boundary=") + "boundary=".Length).Trim('"');
+        var fields = new Dictionary<string, string>();
+        foreach (string part in Encoding.Latin1.GetString(body).Split(boundary))
+        {
+            int headerEnd = part.IndexOf("\r\n\r\n");
+            int name = part.IndexOf("name=\"");
+            if (headerEnd < 0 || name < 0)
+                continue;
+            name += "name=\"".Length;
+            fields[part.Substring(name, part.IndexOf('"', name) - name)] = part.Substring(headerEnd + 4, part.Length - headerEnd - 6);
+        }
+        if (!fields.TryGetValue("UploadToken", out string token) || !logoUploadTokens.Remove(token) || !fields.ContainsKey("ClinicLogoFile"))
+            return Status(403);
+        string fileName = NewToken() + ".png";
+        clinicLogos[fileName] = Encoding.Latin1.GetBytes(fields["ClinicLogoFile"]);
+        return Ok(new JsonObject { ["Filename"] = fileName });
     }
 
     private (int, byte[], string) Login(Account account)
@@ -305,10 +333,12 @@ public class GameServer
                     return Status(404);
                 Console.WriteLine($"e-mail not sent (stand-in): screening results to {Str(body, "DstEMail")}");
                 return Status(204);
-            case "user": break;
+            case "user": clinicLogoBaseUrl = baseUrl + "clinicLogo/"; break;
             default: return Status(404);
         }
 
+        if (path.StartsWith("clinicLogo/"))
+            return clinicLogos.TryGetValue(path.Substring("clinicLogo/".Length), out byte[] logo) ? (200, logo, "image/png") : Status(404);
         switch (path)
         {
             case "api/preCreateUser":
@@ -446,7 +476,11 @@ public class GameServer
                 return Ok(new JsonObject { ["URI"] = baseUrl + "totals/" + token });
             }
             case "api/getClinicLogoUploadToken":
-                return Ok(new JsonObject { ["UploadToken"] = NewToken() });
+            {
+                string token = NewToken();
+                logoUploadTokens.Add(token);
+                return Ok(new JsonObject { ["UploadToken"] = token });
+            }
             case "api/readHighscores":
                 return Ok(new JsonObject { ["HighscoreLists"] = Highscores(body["Trainings"]) });
             case "api/predictGamePointsForPat":
