@@ -8,6 +8,11 @@ public static class HABranding
 {
     public static Color mainColor = new Color32(232, 170, 40, 255);
 
+    /// <summary>The difficulties of a module's startup buttons, in their order (EYEW's street scenes switch on them).</summary>
+    public const int DIFFICULTY_EASY = 0;
+    public const int DIFFICULTY_MEDIUM = 1;
+    public const int DIFFICULTY_HARD = 2;
+
     /// <summary>The brand's vertical logo (the module choice shows the advert tab beside it).</summary>
     public static string verticalLogoName = "/HeadAppLogoTopDown";
 

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using HAExtensionMethods;
 
 /// <summary>
 /// Asks the stored questions one by one, scores the answers, then shows a summary and decides on
