@@ -53,7 +53,15 @@ public class VISCDataSaver : MonoBehaviour
     }
 
     HA_DataID choosen_pat = HA_User.GetChoosen.patient.patientID;
+    // The param and the repetition counters are kept per patient: they are read again only when
+    // the patient changes (or after ForceTrainingSessionRestart).
+    if (LastPatientID == choosen_pat)
+    {
+      doneCallback();
+      yield break;
+    }
     LastPatientID = choosen_pat;
+    NextRepetionValues.Clear();
     
     current_VISC_Param = null;
     
@@ -148,12 +156,13 @@ public class VISCDataSaver : MonoBehaviour
 
   public HA_VISC_Result CreateAndAppendResult(VISCConst.VISCScreenings aSelectedScreening)
   {
-    return aVISC_Result_Collection.CreateAndAppendResult(HA_User.GetChoosen.patient, current_VISC_Param, aSelectedScreening);
+    currentResult = aVISC_Result_Collection.CreateAndAppendResult(HA_User.GetChoosen.patient, current_VISC_Param, aSelectedScreening);
+    return currentResult;
   }
   
   /// <summary>
-  /// The analytics event is sent only when online. currentResult must be set before this runs,
-  /// because its screening is read here.
+  /// The analytics event is sent only when online. It names the screening of currentResult, the
+  /// result made last by CreateAndAppendResult.
   /// </summary>
   public IEnumerator Save_VISC_Result()
   {

@@ -56,6 +56,8 @@ public class VISCDragSource : MonoBehaviour, IPointerDownHandler, IBeginDragHand
 
     if (canvas == null)
       canvas = GetComponentInParent<Canvas>();
+    // A destination set in the inspector goes through the setter too, so its layout groups are known.
+    DropDestinationParent = dropDestinationParent;
       
     // The source layout groups are taken from the parent the item starts with. Reparenting it
     // later does not update them.

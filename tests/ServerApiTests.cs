@@ -105,13 +105,8 @@ public class ServerApiTests : IDisposable
     {
         var therapist = CreateTherapist("thera@example.org", "secret");
         Assert.Equal(LoginResultStatus.Success, Login("thera@example.org", "secret").status);
-        var patientUser = new HA_User(HA_UserKind.ukPatient);
-        var patient = new HA_Patient(patientUser);
-        SaveUserSuccessResult saved = null;
-        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
-        patientUser.SetUserID(saved.userID);
-        patient.SetPatientID(saved.patientID);
-        saver.choosenUser = patientUser;
+        saver.choosenUser = NewPatient(therapist);
+        HA_Patient patient = saver.choosenUser.patient;
 
         var container = new HA_APHA_Result_Container();
         var param = new HA_APHA_Param_Factory().BuildForPatient(patient, 0).CloneAndChangeShowImages(false);
@@ -137,6 +132,44 @@ public class ServerApiTests : IDisposable
         Assert.Equal(75f, Assert.Single(aph2).CorrectPercent);
         APHAConst.GroupExerciseFromLevel(2, aph2[0].Level, out group, out exercise);
         Assert.Equal((1, 3), (group, exercise));
+    }
+
+    [Fact]
+    public void ScreeningIsSavedWithItsParam_RepetitionsCountOnForThePatientAndStartAnewForAnother()
+    {
+        var therapist = CreateTherapist("thera@example.org", "secret");
+        Assert.Equal(LoginResultStatus.Success, Login("thera@example.org", "secret").status);
+        HA_User first = NewPatient(therapist), second = NewPatient(therapist);
+        var visc = new GameObject("VISCDataSaver").AddComponent<VISCDataSaver>();
+        int InitializeFor(HA_User user)
+        {
+            saver.choosenUser = user;
+            bool done = false;
+            Run(visc.InitializeCurrentValues(() => done = true), () => done);
+            return visc.GetNextRepetitonValue(VISCConst.VISCScreenings.WordPairs1);
+        }
+
+        Assert.Equal(0, InitializeFor(first));
+        visc.UpdateCurrentParam(visc.current_VISC_Param.CloneAndChangeScreeningsToUse("0;5"));
+        visc.CreateAndAppendResult(VISCConst.VISCScreenings.WordPairs1);
+        bool saved = false;
+        Run(Saving(visc.Save_VISC_Result(), () => saved = true), () => saved);
+
+        visc.ForceTrainingSessionRestart();
+        Assert.Equal(1, InitializeFor(first));
+        Assert.Equal(new[] { VISCConst.VISCScreenings.WordPairs1, VISCConst.VISCScreenings.WordPairs2 }, visc.current_VISC_Param.ScreeningsToUseList);
+        Assert.Equal(0, InitializeFor(second));
+    }
+
+    private HA_User NewPatient(HA_User therapist)
+    {
+        var patientUser = new HA_User(HA_UserKind.ukPatient);
+        var patient = new HA_Patient(patientUser);
+        SaveUserSuccessResult saved = null;
+        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
+        patientUser.SetUserID(saved.userID);
+        patient.SetPatientID(saved.patientID);
+        return patientUser;
     }
 
     private static IEnumerator Saving(IEnumerator save, Action done)
