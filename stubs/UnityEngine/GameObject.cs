@@ -176,6 +176,8 @@ namespace UnityEngine
                 for (int i = parts.Length - 2; i >= 0 && match; i--) { t = t.parent; match = t != null && t.name == parts[i]; }
                 if (match && (!name.StartsWith("/") || t.parent == null)) return go;
             }
+            // An object of that name that is there but inactive is held by the scene: Find gives null, as in the engine.
+            if (all.Any(go => !go.destroyed && go.name == parts[parts.Length - 1])) return null;
             return EngineHost.MakeMissingRoot(parts[parts.Length - 1], null);
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);

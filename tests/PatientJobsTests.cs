@@ -1,0 +1,180 @@
+// The patient list, module choice, theme choice and IADL jobs, played in process as the Player plays them, against the server stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ObdaRo;
+using UnityEngine;
+using Xunit;
+
+[Collection("server stand-in")]
+public class PatientJobsTests : IDisposable
+{
+    // a loopback address of this test run's own, so that runs beside it keep their servers
+    private static readonly string Host = "127.0.1." + (2 + Environment.ProcessId % 250);
+    private readonly GameServer server;
+    private ScenePlayer player;
+
+    public PatientJobsTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
+        server = GameServer.Start(Host);
+        General.LogoutUser().MoveNext();
+        player = new ScenePlayer();
+        player.LoadScene("LoginScene");
+        Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + Host, "call OnChangeServerOKButtonClicked",
+           "call OnProVersionClicked", "call OnRegisterButtonClicked", "wait 2",
+           "set emailInputField tina@example.org", "set passwordInputField geheim1", "set passwordRepeatInputField geheim1",
+           "set therapistNameInputField Tina Vogt", "set acceptToogle true", "call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+    }
+
+    public void Dispose() => server.Stop();
+
+    private string Do(params string[] lines) => string.Join("\n", lines.Select(player.Command));
+
+    private string Scene => player.Command("scene");
+
+    private void AddPatient(string name, int yearOfBirth)
+    {
+        Do("call OnNewPatButtonClicked", "wait 2", "set patientNameInputField " + name, "set yOBInputField " + yearOfBirth,
+           "call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+    }
+
+    /// <summary>Continues with the chosen patient and declines the screening the module choice offers first.</summary>
+    private void ToModuleChoice()
+    {
+        Do("set toggleReturnToLogin false", "call OnContinueButtonClicked", "wait 3", "click messagePanel/Message Buttons/Message Panel Button 2");
+        Assert.Equal("ModuleChoiceScene", Scene);
+    }
+
+    private List<HA_User> PatientsOnServer()
+    {
+        List<HA_User> clients = null;
+        UserDataSaver.instance.StartCoroutine(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list));
+        Assert.True(EngineHost.RunUntil(() => clients != null, 10));
+        return clients;
+    }
+
+    [Fact]
+    public void TherapistAddsFindsSortsAndRemovesPatients_ContinuesWithOne()
+    {
+        AddPatient("Bert Meier", 1950);
+        AddPatient("Carla Stein", 1980);
+
+        string found = Do("set searchInputField bert", "call OnSearchInputFieldValueChanged bert", "show patientListButtonHolder");
+        Assert.Contains("Bert Meier (1950)", found);
+        Assert.DoesNotContain("Carla", found);
+        string byName = Do("set searchInputField", "call OnToggleNameValueChanged true", "show patientListButtonHolder");
+        Assert.True(byName.IndexOf("Bert") < byName.IndexOf("Carla"));
+        string reversed = Do("call OnToggleNameValueChanged true", "show patientListButtonHolder");
+        Assert.True(reversed.IndexOf("Carla") < reversed.IndexOf("Bert"));
+
+        Do("click patientListButtonHolder/patientListboxElementPrefab(Clone)", "call OnDeletePatButtonClicked");
+        Assert.Contains("Remove Carla Stein from your patient list?", Do("show deletePatExplanationText"));
+        Do("call OnYesDelPatLocalButtonClicked", "wait 2");
+        Assert.DoesNotContain("Carla", Do("show patientListButtonHolder"));
+        Assert.Equal("Bert Meier", Assert.Single(PatientsOnServer()).userCode);
+
+        ToModuleChoice();
+        Assert.Contains("Bert Meier (1950)", Do("show headlineText"));
+    }
+
+    [Fact]
+    public void TherapistEditsHisDataAndUploadsAClinicLogo()
+    {
+        string picture = Path.Combine(Directory.CreateTempSubdirectory().FullName, "logo.png");
+        File.WriteAllBytes(picture, new Texture2D(4, 2).EncodeToPNG());
+        Do("call OnTherapistButtonClicked", "wait 2", "set facilityInputField Praxis Vogt",
+           "call LoadLogoScript.OnLogoButtonClicked", "wait 1", "pick " + picture, "call LoadLogoScript.OnLoadLogoButtonClicked", "wait 2",
+           "call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+        string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
+        Assert.False(string.IsNullOrEmpty(logo));
+
+        player = new ScenePlayer();   // the program again: the remembered login reads the therapist from the server
+        player.LoadScene("LoginScene");
+        Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
+        Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
+        Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
+        using var http = new System.Net.Http.HttpClient();
+        Assert.NotEmpty(http.GetByteArrayAsync("http://" + Host + ":8000/clinicLogo/" + logo).Result);
+    }
+
+    [Fact]
+    public void ModuleChoiceShowsTheLicenceStateAndItsButtonsReachTheirScenes()
+    {
+        AddPatient("Bert Meier", 1950);
+        ToModuleChoice();
+        Assert.Contains("not licensed", Do("show innerLargeButtonsPanel/ATFO/noLicenseText"));
+        Assert.Contains("High scores need", Do("call OnHighscoreButtonClicked", "show messagePanel/Message Text"));
+        foreach (var (button, scene) in new[] { ("OnResultButtonClicked", "ShowResultsScene"), ("OnScreeningResultsButtonClicked", "ShowScreeningResultsScene"),
+                                                ("OnThemeChoiceButtonClicked", "ThemeChoiceScene"), ("OnPatientDataButtonClicked", "PatientListScene") })
+        {
+            Do("load ModuleChoiceScene", "call " + button, "wait 3");
+            Assert.Equal(scene, Scene);
+        }
+        ToModuleChoice();
+        Do("call OnBackButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+    }
+
+    [Fact]
+    public void UnlicensedModuleIsRefused_TherapistGetsTheMessage_PatientTheSubscriptions_ScreeningPasses()
+    {
+        AddPatient("Bert Meier", 1950);
+        ToModuleChoice();
+        Do("click innerLargeButtonsPanel/ATFO/ATFO", "wait 3");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        Assert.Contains("This module is not licensed.", Do("show messagePanel/Message Text"));
+        Do("click messagePanel/Message Buttons/Message Panel Button", "click largeButtonsTabsPanel/NeuroVitalis/theButton",
+           "click innerLargeButtonsPanel/VISC/VISC", "wait 3");
+        Assert.Equal("VISCSelectScreeningScene", Scene);
+
+        Do("load LoginScene", "call OnRememberMeChanged false", "call DoHandleLogout", "wait 1");
+        player = new ScenePlayer();
+        player.LoadScene("LoginScene");
+        Do("call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2", "set patientNameInputField Paul Meier", "set yOBInputField 1950",
+           "set emailInputField paul@example.org", "set passwordInputField geheim2", "set passwordRepeatInputField geheim2",
+           "set acceptToogle true", "call OnContinueButtonClicked", "wait 3", "click messagePanel/Message Buttons/Message Panel Button 2",
+           "call OnAllButtonClicked", "click gridWithScrollableButtons/SMEM/SMEM", "wait 3");
+        Assert.Equal("SubscriptionsManagerScene", Scene);
+    }
+
+    [Fact]
+    public void ThemeIsPickedAndKeptWithThePatient_ContinuesToTheSceneStoredForAfterIt()
+    {
+        AddPatient("Bert Meier", 1950);
+        ToModuleChoice();
+        Do("call OnThemeChoiceButtonClicked", "wait 3", "click themeButtonsPanel/2");
+        Assert.Contains("themeButtonsPanel/2/off", Do("show themeButtonsPanel/2"));
+        Do("call OnContinueButtonClicked", "wait 3");
+        Assert.Equal("ModuleChoiceScene", Scene);
+        HA_Patient patient = Assert.Single(PatientsOnServer()).patient;
+        Assert.False(patient.GetThemeChoice(2));
+        Assert.True(patient.GetThemeChoice(3));
+    }
+
+    [Fact]
+    public void IadlIsAnsweredAndItsScoreKeptWithThePatient_AgainRefusedBeforeThreeMonths()
+    {
+        AddPatient("Dora Lang", 1940);
+        Do("call OnIADLButtonClicked", "wait 3");
+        Assert.Equal("IADLScene", Scene);
+        int[] answers = { 0, 1, 0, 3, 2, 0, 0, 1 };   // questions 2 and 5 beyond their scoring limit
+        for (int i = 0; i < answers.Length; i++)
+        {
+            Do($"click IADLSceneScript/Question {i + 1}/Answer {answers[i]}", "call OnAnswerButtonClicked");
+        }
+        Assert.Contains("finishedButton", Do("show finishedButton"));
+        Do("call OnFinishedButtonClicked", "wait 3");
+        Assert.Contains("IADL score: 6", Do("show iADLButtonText"));
+        Assert.Equal(new List<int> { 6 }, Assert.Single(PatientsOnServer()).patient.IADLScores);
+
+        Do("call OnIADLButtonClicked", "wait 3");
+        Assert.Contains("three months after the last score", Do("show messagePanel/Message Text"));
+        Do("call OnMessagePanelButtonClicked", "wait 3");
+        Assert.Equal("PatientListScene", Scene);
+    }
+}
