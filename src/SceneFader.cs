@@ -524,7 +524,7 @@ public class SceneFader : MonoBehaviour
             string key = "Loading Text";
             loadingText.text = TextParser.Instance.GetValue(TextParser.GLOBAL_SCENE_NAME, key);
             // no motivation for unlogged-in users or for logged-in users who have ShowMotivation==false
-            if (UserDataSaver.instance == null || UserDataSaver.instance.choosenUser == null || //needed for DontDestroyOnLoad objects
+            if (UserDataSaver.instance != null && UserDataSaver.instance.choosenUser != null && //needed for DontDestroyOnLoad objects
                 (UserDataSaver.instance.choosenUser.patient != null && UserDataSaver.instance.choosenUser.patient.ShowMotivation))
             {
                 loadingText.text += "\n\n<size=30>" + TextParser.Instance.GetValueModuleGlobal("SayingOfTheDay") + "</size>";
