@@ -181,7 +181,7 @@ public class ShowResultsSceneScript : MonoBehaviour
 
         string sysFormat       = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
         string sysUIFormat     = CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern;
-        string threadFormat    = new Thread(() => { }).CurrentCulture.DateTimeFormat.ShortDatePattern;
+        string threadFormat    = (CultureInfo.DefaultThreadCurrentCulture ?? CultureInfo.InstalledUICulture).DateTimeFormat.ShortDatePattern;   // the culture a new thread starts with (another thread's culture can't be read on .NET)
 
         Debug.Log("sysFormat: "    + DateTime.Now.ToString(sysFormat));
         Debug.Log("sysUIFormat: "  + DateTime.Now.ToString(sysUIFormat));

@@ -482,7 +482,7 @@ public class GameServer
                 return Ok(new JsonObject { ["UploadToken"] = token });
             }
             case "api/readHighscores":
-                return Ok(new JsonObject { ["HighscoreLists"] = Highscores(body["Trainings"]) });
+                return Ok(new JsonObject { ["HighscoreLists"] = Highscores(body["Trainings"], Str(body, "PatientID")) });
             case "api/predictGamePointsForPat":
             {
                 var target = ByPatientID(Str(body, "PatientID"));
@@ -669,13 +669,13 @@ public class GameServer
         return o;
     }
 
-    /// <summary>Per module, every patient's summed game points, highest first; a name index stands for the patient.</summary>
-    private JsonObject Highscores(JsonNode trainings)
+    /// <summary>Per module, every other patient's summed game points, highest first (the asking patient's own the client adds); a name index stands for the patient.</summary>
+    private JsonObject Highscores(JsonNode trainings, string askingPatientId)
     {
         var lists = new JsonObject();
         foreach (string module in trainings.AsArray().Select(t => (string)t))
         {
-            var best = sessions.Where(s => s.Module == module).GroupBy(s => s.PatientID)
+            var best = sessions.Where(s => s.Module == module && s.PatientID != askingPatientId).GroupBy(s => s.PatientID)
                 .Select(g => (Points: g.Sum(s => s.GamePoints), Index: accounts.FindIndex(a => a.PatientID == g.Key)))
                 .OrderByDescending(x => x.Points).Take(10).ToList();
             lists[module] = new JsonObject
