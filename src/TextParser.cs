@@ -1643,6 +1643,8 @@ public class TextParser : MonoBehaviour
     public static readonly string CHANGED_TEXT_MARKER = "****";
     public static readonly string MULTI_VARIETY_DIVIDER = "|";
     public static readonly string GLOBAL_SCENE_NAME = "GlobalText";
+    /// <summary>The marker of a module scene's text that names its card groups, one name a group, divided by ';'.</summary>
+    public static readonly string markerGroupResNames = "GroupResNames";
     static readonly string MISSING_TRANSLATION = "missing translation";
     static readonly string MISSING_TRANSLATION_FORMAT = MISSING_TRANSLATION + ", scene: {0}, marker: {1}";
 

@@ -61,6 +61,11 @@ public static class VIATConst
     };
 
 
+    /// <summary>
+    /// Seconds the target panel takes to change between tasks: half to fade out, half to fade in.
+    /// </summary>
+    public const float OverAllAnimationDurationSec = 1f;
+
     public static readonly string INSTR_MARKER_START = "Instr";
     public static readonly string HELP_MARKER_START = "Help";
 
@@ -84,4 +89,14 @@ public static class VIATConst
     public static Color[] ItemColors = new Color[] { Color.blue,
                     Color.magenta,
                     new Color32(239, 239, 0, 255) };
+}
+
+/// <summary>
+/// The side the items start from, the value of HA_VIAT_Param.Direction: the select scene's
+/// "to right" stores 0 (items start on the left and move right), "to left" stores 1.
+/// </summary>
+public enum VIATDirection
+{
+    Left = 0,
+    Right = 1
 }

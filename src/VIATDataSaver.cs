@@ -115,7 +115,7 @@ public class VIATDataSaver : MonoBehaviour
         }
 
         //get latest result, ... latest result was last played episode
-        yield return ObdaRo.AnyTrain<HA_VIME_Param, HA_VIME_Result, ObdaRo.VIMETrainNameReturner, int>.GetSessionsOverview(aPatient,
+        yield return ObdaRo.AnyTrain<HA_VIAT_Param, HA_VIAT_Result, ObdaRo.VIATTrainNameReturner, int>.GetSessionsOverview(aPatient,
                            1,
                            0,
                            UserDataSaver.instance.currentTrainModule,

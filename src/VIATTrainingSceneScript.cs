@@ -422,7 +422,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
 
                         targetImages[i2].gameObject.GetComponent<VIATItemScript>().InitializeShape(
                             targetTransform.GetPosition(CoordinateSystem.IgnoreAnchorsAndPivot),
-                            itemshape);
+                            itemshape, 0, false, null);
                         break;
                     case 1:
                         targetImages[i2].sprite = HA_UI_Helpers.GetResourceSprite(COLORSPLASH_SPRITENAME + currentTrainingTask.colorTarget, COLORSPLASH_ATLASNAME);
@@ -433,7 +433,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
                             -2, false);
 
                         targetImages[i2].gameObject.GetComponent<VIATItemScript>().InitializeShape(
-                                targetTransform.GetPosition(CoordinateSystem.IgnoreAnchorsAndPivot), itempattern);
+                                targetTransform.GetPosition(CoordinateSystem.IgnoreAnchorsAndPivot), itempattern, 0, false, null);
                         break;
                     default:
                         break;
@@ -483,7 +483,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
                 progressPanelHorziontal.gameObject.SetActive(true);
                 // Progress counts every item shown in the level so far as success, minus the
                 // errors recorded in this result.
-                HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, levelDescription.numItems, success: DS.itemsShownTotal - currentResult.NumErrors, clear: true);
+                HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, levelDescription.numItems, 0, DS.itemsShownTotal - currentResult.NumErrors, true);
                 Debug.Log("OnItemAction: item has left the screen, itemsToShow=" + itemsToShow.ToString());
                 // Only when the last item of the current task has left does the code move on,
                 // either to the next task or to the level evaluation.
@@ -684,7 +684,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
                             HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction,
                             HeadAppButton.ButtonDescription.Branding.Branded,
                             EndEvalAction),
-                useTTS: true);
+                aSoundWanted: true);
             return;
         }
 

@@ -134,7 +134,7 @@ public class VIMECardScript : MonoBehaviour
                 framePos = imgSize * new Vector2(0.01f, 0.037f);
             else
                 framePos = imgSize * new Vector2(0.015f, 0.033f);
-            colorFrameImg = HA_UI_Helpers.CreateImage(gameObject, "ColorFrame", "Frame_Pen5_Corner10", framePos, frameSize, VIMEConst.GroupColors[card.category]);
+            colorFrameImg = HA_UI_Helpers.CreateImage(gameObject, "ColorFrame", "Frame_Pen5_Corner10", framePos, frameSize, VIMEConst.GroupColors[card.category], false);
             colorFrame = colorFrameImg.gameObject;
             StartCoroutine(SetAnchorsToAlignParent(colorFrameImg.gameObject.GetComponent<RectTransform>(), framePos, frameSize));
         }

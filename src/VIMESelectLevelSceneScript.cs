@@ -33,7 +33,7 @@ public class VIMESelectLevelSceneScript : MonoBehaviour {
   private VIMEDataSaver DS { get { return VIMEDataSaver.instance; } }
 
   void Start() {
-    TP.InitalizeScene("VIME", addEvnoRioLogo: true);
+    TP.InitalizeScene("VIME");
 
     string trainname, shortname, pat_name;
     TP.GetTrainStartupHeadlines(out trainname, out shortname, out pat_name);

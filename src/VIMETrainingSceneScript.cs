@@ -464,7 +464,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
             currentResult.NumErrorsSecondChoice++;
             script.TurnCardBack();
         }
-        SetHeadlineText("Headline01", 1);
+        SetHeadlineText("HeadLine01", 1);
     }
     
     private Vector2 CardSize()
