@@ -213,4 +213,20 @@ public class LoginJobsTests : IDisposable
         Assert.Contains("[ina@example.org]", Do("show emailRetypeInputField"));
         Assert.Equal("LoginScene", Scene);
     }
+
+    [Fact]
+    public void SavedTextPoolOfAHigherVersionWins_ItsValuesReadAsThePoolFormatSays()
+    {
+        File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "HeadApp.en-US.txt"),
+            "TextAssetVersion:99\n@GlobalText\nLoading Text:Wait\n@LoginScene\n  Multi:(*first line\n; a comment\nsecond line*)\n" +
+            "Choice:one|two|three\nLink:@PatientEditScene.Target\nChanged:new text****\n@PatientEditScene\nTarget:linked text\n");
+        StartProgram();
+        TextParser texts = TextParser.Instance;
+
+        Assert.Equal("first line\nsecond line", texts.GetValue("LoginScene", "Multi"));
+        Assert.Equal("two", texts.GetValue("LoginScene", "choice", 1));
+        Assert.Equal("linked text", texts.GetValue("LoginScene", "Link"));
+        Assert.Equal("new text", texts.GetValue("LoginScene", "Changed"));
+        Assert.StartsWith("missing translation", texts.GetValue("LoginScene", "EmptyEmailField"));
+    }
 }
