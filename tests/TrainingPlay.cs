@@ -12,12 +12,14 @@ public sealed class TrainingPlay : IDisposable
     public readonly ScenePlayer Player = new ScenePlayer();
     public readonly HA_User PatientUser = new HA_User(HA_UserKind.ukPatient);
     private readonly GameServer server;
+    /// <summary>A loopback address of its own, beside the Player's server and other test runs on this machine.</summary>
+    public readonly string Host = "127.0.0." + System.Random.Shared.Next(2, 255);
 
     public TrainingPlay(GlobalConst.HA_TrainModule module)
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        server = GameServer.Start("127.0.0.2");
+        server = GameServer.Start(Host);
         ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
         try
         {
@@ -32,7 +34,7 @@ public sealed class TrainingPlay : IDisposable
 
     private void LogIn(GlobalConst.HA_TrainModule module)
     {
-        APIServerAddrs.SwitchToThis("127.0.0.2");
+        APIServerAddrs.SwitchToThis(Host);
         General.LogoutUser().MoveNext();
         Player.LoadScene("NoScene");   // the objects that survive every scene, as with the first scene
         UserDataSaver saver = UserDataSaver.instance;

@@ -1,0 +1,155 @@
+// Results, high scores, screening results, subscriptions and the self-update check, played in process as the Player plays them, against the server stand-in.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using ObdaRo;
+using UnityEngine;
+using Xunit;
+
+[Collection("server stand-in")]
+public class ResultsJobsTests
+{
+    /// <summary>What the program logs while it runs act (Debug.Log writes to standard error).</summary>
+    private static string Logged(Action act)
+    {
+        TextWriter old = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { act(); } finally { Console.SetError(old); }
+        return log.ToString();
+    }
+
+    /// <summary>A VIME session of the patient on the server, as the module saves it.</summary>
+    private static void SaveVimeSession(HA_User patientUser, int gamePoints)
+    {
+        UserDataSaver.instance.choosenUser = patientUser;
+        var container = new HA_VIME_Result_Container();
+        var result = container.CreateAndAppendResult(patientUser.patient, new HA_VIME_Param_Factory().BuildForPatient(patientUser.patient, 0), new VIME_ResultConstructorArgs(2, new VIME_LevelAvailable()));
+        result.NumRotates = 10;
+        result.DoSave = true;
+        bool saved = false;
+        TrainingPlay.Run(Saving(container.SaveAlleUnsaved(gamePoints, 0), () => saved = true), () => saved);
+    }
+
+    private static System.Collections.IEnumerator Saving(System.Collections.IEnumerator save, Action done)
+    {
+        yield return save;
+        done();
+    }
+
+    [Fact]
+    public void ResultsShowThePatientsSessionsPerModule_SendReportOpensTheServersTotals()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIME);
+        SaveVimeSession(play.PatientUser, 40);
+        play.Player.LoadScene("ModuleChoiceScene");
+        EngineHost.RunFor(3);
+        play.Do("call OnResultButtonClicked");
+        play.WaitForScene("ShowResultsScene");
+
+        play.Do("click ShowResultsSceneScript/Points Button");
+        Assert.Matches(@"Node0 = \(bar: VIME, Points: \d+\)", play.Player.Command("show graph/Series0"));
+        play.Do("call OnModuleChoiceButtonClicked");
+        Assert.Contains("1 result", play.Player.Command("show gridWithScrollableButtons/VIME/buttonText"));
+
+        string log = Logged(() => { play.Do("click ShowResultsSceneScript/Send Email Button"); EngineHost.RunFor(2); });
+        string url = Regex.Match(log, @"Application.OpenURL: (\S+)").Groups[1].Value;
+        Assert.Contains("VIME: 1 sessions", new HttpClient().GetStringAsync(url).Result);
+    }
+
+    [Fact]
+    public void HighScoresListTheServersPointsOfOtherPatientsBesideThePatientsOwn()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIME);
+        var rival = new HA_User(HA_UserKind.ukPatient);
+        new HA_Patient(rival);
+        SaveUserSuccessResult saved = null;
+        TrainingPlay.Run(General.SaveUser(rival, UserDataSaver.instance.loggedinUser, UserDataSaver.instance, r => saved = r, () => { }), () => saved != null);
+        rival.SetUserID(saved.userID);
+        rival.patient.SetPatientID(saved.patientID);
+        SaveVimeSession(rival, 60);
+        SaveVimeSession(play.PatientUser, 40);
+
+        play.Player.LoadScene("ModuleChoiceScene");
+        EngineHost.RunFor(3);
+        play.Do("call OnHighscoreButtonClicked");
+        play.WaitForScene("HighScoreScene");
+        string lines = play.Player.Command("show highscorePanelRT");
+        // The rival under a name made on the client, then the patient himself (no name given).
+        Assert.Matches(@"Place 1""\n.*nameText = ""[^""]+""\n.*pointsText = ""60 points""\n.*\n.*Place 2""\n.*nameText = """"\n.*pointsText = ""40 points""", lines);
+    }
+
+    [Fact]
+    public void ScreeningResultsAreSentByEmailToTheTypedAddress_TheTherapistsOwnIsOffered()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISC);
+        play.Player.LoadScene("ShowScreeningResultsScene");
+        EngineHost.RunFor(2);
+        play.Do("click inputAddressButton");
+        play.Do("call OnEmailButtonPressed");
+        Assert.Contains("eMailTherapistButton", play.Player.Command("show sendPanel"));
+        Assert.Contains("[thera@example.org]", play.Player.Command("show eMailInputField"));
+
+        play.Do("set eMailInputField sohn@example.org");
+        play.Do("click eMailSendButton");
+        play.Do("call OnEmailButtonPressed");
+        EngineHost.RunFor(1);
+        Assert.Contains("on their way", play.Player.Command("show sendHeadlineText"));
+    }
+
+    [Fact]
+    public void SubscriptionPricesFollowTheCountry_BuyingIsRefusedUnpaid_InvoiceIsRequested_LicenceCodesAreRefused()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
+        EngineHost.Reset();
+        string host = "127.0.0." + System.Random.Shared.Next(2, 255);
+        GameServer server = GameServer.Start(host);
+        try
+        {
+            var player = new ScenePlayer();
+            player.LoadScene("LoginScene");
+            string Do(params string[] lines) => string.Join("\n", lines.Select(player.Command));
+            Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + host, "call OnChangeServerOKButtonClicked",
+               "call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2",
+               "set patientNameInputField Paul Meier", "set yOBInputField 1950", "set emailInputField paul@example.org",
+               "set passwordInputField geheim1", "set passwordRepeatInputField geheim1", "set acceptToogle true",
+               "call OnContinueButtonClicked", "wait 5", "call OnBuyLicenseButtonClicked", "wait 2");
+            Assert.Equal("SubscriptionsManagerScene", Do("scene"));
+            Assert.Contains("Price Text = \"US$ 39\"", Do("show SubscriptionsManagerSceneScript/HeadApp Button"));
+
+            Do("click SubscriptionsManagerSceneScript/HeadApp Button", "set toggleSubscription true", "call OnLicenseChoosenButtonClicked",
+               "set countryDropdown Germany", "set ifStreet Hauptstr. 1", "set ifZIP 10115", "set ifCity Berlin",
+               "set toggleOnlinePurchase true", "call OnBuyButtonClicked", "wait 3");
+            Assert.Contains("Error: no License purchased.", Do("show messagePanel"));
+            Do("click messagePanel/Message Buttons/Message Panel Button", "wait 2", "call OnBuyLicenseButtonClicked", "wait 2");
+            Assert.Contains("Price Text = \"27 €\"", Do("show SubscriptionsManagerSceneScript/NeuroVitalis Button"));
+
+            // A code whose checksum fails is stopped in the program; the server refuses any code sent to it.
+            Do("set ifLicensecode 123456789", "call OnIFLicensecodeValueChanged 123456789");
+            Assert.Contains("is not active", Do("click licenseChoosenButton"));
+            bool refused = false;
+            TrainingPlay.Run(Purchases.CashInLicenseCode("123456789", (kind, interval, length) => { }, () => refused = true), () => refused);
+
+            Do("click SubscriptionsManagerSceneScript/NeuroVitalis Button", "call OnLicenseChoosenButtonClicked",
+               "set toggleOnlinePurchase false", "call OnBuyButtonClicked", "wait 3");
+            Assert.Contains("The invoice is on its way", Do("show messagePanel"));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void SelfUpdateCheckAtStartFindsNoUpdate()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIME);
+        typeof(SelfUpdater).GetField("UpdateSearchStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);   // a new program
+        string log = Logged(() => { play.Player.LoadScene("LoginScene"); EngineHost.RunFor(2); });
+        Assert.Contains("SelfUpdater.StartSelfUpdateChecking() found no update.", log);
+        Assert.False(SelfUpdater.SelfUpdateIsReadyForInstall());
+    }
+}
