@@ -141,6 +141,11 @@ public class HA_ALER_Result : TrainingResult<HA_ALER_Param, int>
         SessionID = sessionID;
         DataSetChanged = false;
     }
+
+    public void SetSessionID(HA_DataID sessionID)
+    {
+        SessionID = sessionID;
+    }
 }
 
 public class ALER_ResultConstructorArgs

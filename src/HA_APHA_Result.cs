@@ -132,6 +132,11 @@ public class HA_APHA_Result : TrainingResult<HA_APHA_Param, int>
         ChangeTracker.MarkAsSaved();
     }
 
+    public void SetSessionID(HA_DataID _sessionID)
+    {
+        SessionID.Set(_sessionID);
+    }
+
     public HA_APHA_Param GetParam()
     {
         return Param;

@@ -111,6 +111,11 @@ public class HA_TIME_Result : TrainingResult<HA_TIME_Param, int>
         SessionID = sessionID;
         DataSetChanged = false;
     }
+
+    public void SetSessionID(HA_DataID sessionID)
+    {
+        SessionID = sessionID;
+    }
 }
 
 public class TIME_ResultConstructorArgs

@@ -7,6 +7,7 @@ public interface TrainingResult<ParamType, ParamExtraArgsType> where ParamType :
 {
     bool NeedsSaving();
     void SetIDAfterSave(HA_DataID newResultID, HA_DataID sessionID);
+    void SetSessionID(HA_DataID sessionID);
     ParamType GetParam();
     DateTime GetStartDT();
     int GetLevel();

@@ -40,6 +40,11 @@ public class TrainingResultContainer<ResultType,ParamType,ConstructorExtraArgsTy
     public IEnumerator SaveAlleUnsaved(int currentSessionsTotalGamePoints,TrainAPIApiNameHintType trainAPIApiNameHint)
     {
         //start of the process indicated by flag to avoid multiple execution by slower server or too fast clients (on slower/faster devices for instance)
+        if (InSaveAll)
+        {
+            // The running pass saves the results added meanwhile too: its loop reads Count anew.
+            yield break;
+        }
         InSaveAll = true;
      
 
@@ -79,6 +84,8 @@ public class TrainingResultContainer<ResultType,ParamType,ConstructorExtraArgsTy
                 }
                 else
                 {
+                    // The result names the running session it belongs to.
+                    res.SetSessionID(sessionID);
                     yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint, (HA_DataID newResultID, bool badParallelSession) =>
                     {
                         res.SetIDAfterSave(newResultID, sessionID);

@@ -154,4 +154,33 @@ public class TrainingRulesTests
         play.Do("call OnGameContinueButtonClicked");
         play.WaitForScene("ModuleChoiceScene");
     }
+
+    [Fact]
+    public void Vise_ThePlaysResultsGoToOneSession_TheNextStartResumesItsLevelAndStars()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
+        VISEDataSaver saver = VISEDataSaver.instance;
+        saver.UpdateCurrentParam(new HA_VISE_Param(play.PatientUser.patient).CloneAndChangeStarsPerLevel(2));
+        ViseAt(saver, VISEConst.VISE_Difficulty.Easy, 0, 0);
+        HA_VISE_Result third = null;
+        for (int i = 0; i < 3; i++)   // a star, level 2, its first star: saved while the passes before still run
+        {
+            third = saver.CreateAndAppendResult(null);
+            third.UserDidMakeChoice = true;
+            saver.SwitchDifficulies_SaveResult(third, out float _);
+        }
+        Assert.True(EngineHost.RunUntil(() => !third.NeedsSaving(), 60));
+        List<Session_Result_Overview> sessions = null;
+        TrainingPlay.Run(VISE.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VISE, 0, (n, list) => sessions = list), () => sessions != null);
+        Assert.Equal(9, Assert.Single(sessions).Level);   // one session, ending at Easy level 2
+
+        saver.ForceTrainingSessionRestart();
+        ViseAt(saver, VISEConst.VISE_Difficulty.Basics, 0, 0);
+        play.Player.LoadScene("VISEStartupScene");
+        Assert.True(EngineHost.RunUntil(() => saver.current_VISE_Param != null, 60));
+        EngineHost.RunFor(1);
+        Assert.Equal((VISEConst.VISE_Difficulty.Easy, 1), (saver.difficulty, saver.level));
+        Assert.Equal(1, saver.GetPuzzleLevelStars(VISEConst.VISE_Difficulty.Easy, 1));
+        Assert.Equal(2, saver.current_VISE_Param.StarsPerLevel);
+    }
 }
