@@ -67,6 +67,12 @@ namespace HAExtensionMethods
             return UnityEngine.Input.mousePosition;
         }
 
+        /// <summary>The string with the character at index replaced by c.</summary>
+        public static string ReplaceAt(this string s, int index, char c)
+        {
+            return s.Substring(0, index) + c + s.Substring(index + 1);
+        }
+
         public static UnityEngine.Color SetAlpha(this UnityEngine.Color c, float alpha)
         {
             return ColorCalc.SetAlpha(c, alpha);

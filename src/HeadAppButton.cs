@@ -83,6 +83,21 @@ public class HeadAppButton : Button
         }
     }
 
+    public string Text
+    {
+        get { return ChildText("Button Text").text; }
+        set { ChildText("Button Text").text = value; }
+    }
+
+    /// <summary>The button's colour block in gray (a marked key), the brand colour when highlighted or selected.</summary>
+    public void BrandColorBlockGray()
+    {
+        ColorBlock colors = this.colors;
+        colors.normalColor = GlobalConst.HACOLOR_LIGHTGRAY;
+        this.colors = colors;
+        HABranding.BrandSelectable(this);
+    }
+
     public float MaxButtonTextFontSize
     {
         get { return ChildText("Button Text").fontSizeMax; }

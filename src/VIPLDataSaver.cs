@@ -1,4 +1,3 @@
-using HAAudio;
 using ObdaRo;
 using System;
 using System.Collections;

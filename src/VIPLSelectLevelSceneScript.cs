@@ -1,4 +1,3 @@
-using HAAudio;
 using System;
 using System.Collections;
 using System.Collections.Generic;

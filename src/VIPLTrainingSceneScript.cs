@@ -188,7 +188,7 @@ public class VIPLTrainingSceneScript : MonoBehaviour {
     }
 
     private void FillDaytimeTexts() {
-        string[] markerKeys = new string[] { "BeforeNoon", "Noon", "AfterNoon", "Evening" };
+        string[] markerKeys = new string[] { "BeforeNoon", "Noon", "Afternoon", "Evening" };
 
         TextMeshProUGUI[] texts = centerPanel.GetComponentsInChildren<TextMeshProUGUI>();
         foreach (TextMeshProUGUI text in texts) {
@@ -969,7 +969,7 @@ public class VIPLTrainingSceneScript : MonoBehaviour {
             level = DS.level;
         }
         // Shows how many repeats of this level are finished, out of repeatsUntilLevelChange.
-        HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, levelDescription.repeatsUntilLevelChange, levelDescription.repeatsUntilLevelChange, DS.finishedLevel[level], horizontalLeft: true);
+        HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, levelDescription.repeatsUntilLevelChange, levelDescription.repeatsUntilLevelChange, DS.finishedLevel[level], horizontal: true);
     }
 
     /// <summary>
@@ -990,8 +990,8 @@ public class VIPLTrainingSceneScript : MonoBehaviour {
             if (verPoints < minPoints) {
                 verPoints = maxPoints;
             }
-            HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, maxPoints, -minPoints, horPoints, horizontalLeft: true);
-            HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelVertical, maxPoints, -minPoints, verPoints, horizontalLeft: false);
+            HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelHorziontal, maxPoints, -minPoints, horPoints, horizontal: true);
+            HA_UI_Helpers.DrawColorGradientProgressIndicator(progressPanelVertical, maxPoints, -minPoints, verPoints, horizontal: false);
             headlineText.text = string.Format("horPoints: {0}   verPoints: {1}", horPoints, verPoints);
         }
     }

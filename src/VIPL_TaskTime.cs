@@ -12,8 +12,8 @@ public class VIPL_TaskTime
     public string timeOX;
     private int iTimeOX;
 
-    public static int EMPTY_SLOT = -1;
-    public static int BLOCKED_SLOT = -2;
+    public const int EMPTY_SLOT = -1;
+    public const int BLOCKED_SLOT = -2;
 
     private string taskTime;
     private string GetValue(string marker)

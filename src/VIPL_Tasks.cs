@@ -1,8 +1,5 @@
 using System.Xml.Schema;
 using System.Collections.Generic;
-using HAVital.PureData;
-using HAVital;
-using HAVital.HAData;
 using HAExtensionMethods;
 using UnityEngine;
 
@@ -254,10 +251,10 @@ public class VIPL_Tasks
                 if ((numConnected > 0) && (toProcess.connectedTaskKind != VIPLConst.ConnectedTaskKind.None)) // look for connected task
                 {
                     VIPL_Task connectedTaskToProcess = source.GetTaskByName(toProcess.connectedTaskName);
-                    // The lookup returns a fresh copy, so shuffling it leaves the pool unchanged.
-                    connectedTaskToProcess.ShuffeTaskTimesAndDurations();
                     if (connectedTaskToProcess != null) // shouldn't be null
                     {
+                        // The lookup returns a fresh copy, so shuffling it leaves the pool unchanged.
+                        connectedTaskToProcess.ShuffeTaskTimesAndDurations();
                         // Slots here are counted in hours; a linked task longer than 60 minutes
                         // takes two adjacent slots.
                         int duration = 1; // 15 min
