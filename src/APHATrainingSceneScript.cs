@@ -569,7 +569,7 @@ public class APHATrainingSceneScript : MonoBehaviour
         APHADataSaver.APHA_LevelChangeKind levelKind = DataSaver.SwitchDifficulies_SaveResult(currentResult);
         // With no level change the next task is shown at once without an evaluation message, and
         // the state stays away from TS_ShowingEvaluation.
-        if (levelKind == APHADataSaver.APHA_LevelChangeKind.DoNothing)
+        if (levelKind == APHADataSaver.APHA_LevelChangeKind.lckStay)
         {
             StartCoroutine(ShowTask());
             return;

@@ -224,8 +224,8 @@ public class Area1Exercise11Script : CommonAreaExerciseScript
 
         foreach (Transform t in playAreaRT.gameObject.transform) { GameObject.Destroy(t.gameObject); }
 
-        headlineText = HA_UI_Helpers.CreateText(playAreaRT.gameObject, "HeadlineText", TextParser.Instance.GetValue(areaMarker, headlineMarker), posHead, sizeHead, false, false, 25, textAnchor: neglectRight ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
-        directionsText = HA_UI_Helpers.CreateText(playAreaRT.gameObject, "DirectionsText", TextParser.Instance.GetValue(areaMarker, directionsMarker), posDirs, sizeDirs, true, false, 30, textAnchor: TextAnchor.MiddleCenter);
+        headlineText = HA_UI_Helpers.CreateText(playAreaRT.gameObject, "HeadlineText", TextParser.Instance.GetValue(areaMarker, headlineMarker), posHead, sizeHead, false, false, 25, aAlignment: neglectRight ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
+        directionsText = HA_UI_Helpers.CreateText(playAreaRT.gameObject, "DirectionsText", TextParser.Instance.GetValue(areaMarker, directionsMarker), posDirs, sizeDirs, true, false, 30, aAlignment: TextAnchor.MiddleCenter);
 
         firstTaskShowHint = false;
         // Refills when all variants are used; the hint is shown only right after a refill. If
@@ -283,9 +283,9 @@ public class Area1Exercise11Script : CommonAreaExerciseScript
         }
 
         Vector2 finBtnSize = new Vector2(totalW, finishButtonHeight);
-        finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("Finished"), new Vector2(LEFT_RIGHT_BORDER, headlineHeight + directionsHeight + dividerHeight + dividerMarkH + dragSrcHeight), finBtnSize, fontSize: 50, color: Color.white, onClickFunction: OnFinishedButtonClicked);
+        finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("Finished"), new Vector2(LEFT_RIGHT_BORDER, headlineHeight + directionsHeight + dividerHeight + dividerMarkH + dragSrcHeight), finBtnSize, false, false, 50, TextAnchor.MiddleCenter, Color.white, true, null, OnFinishedButtonClicked);
         HABranding.BrandSelectable(finishedButton);
-        autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject);
+        autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject, false);
         EnableFinishedButton(false);
 
         FirstTaskShowHint();

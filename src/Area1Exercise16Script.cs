@@ -288,7 +288,7 @@ public class Area1Exercise16Script : CommonAreaExerciseScript
                 {
                     char letter = word[c];
                     Text createdText = HA_UI_Helpers.CreateText(playAreaRT.gameObject, "Letter" + letter, letter.ToString(), Vector2.zero, new Vector2(100, 100), false, false, workAreaFontSize,
-                                                        TextAnchor.UpperLeft, canvasGroup: true);
+                                                        TextAnchor.UpperLeft);
 
                     letterRTs.Add(createdText.gameObject.GetComponent<RectTransform>());
                 }
@@ -362,7 +362,7 @@ public class Area1Exercise16Script : CommonAreaExerciseScript
                 // wordcontainers for quick and safe drop if on target
                 Image wordContainer = HA_UI_Helpers.CreateImage(playAreaRT.gameObject, "WordContainer" + word, TextParser.Instance.headAppBgElements, wortContainerTopLeft, wordContainerSize);
                 HA_UI_Helpers.CreateText(wordContainer.gameObject, "WordContainerText" + word, "", new Vector2(3.0f, 3.0f), wordContainerSize - new Vector2(6, 6), false, true, workAreaFontSize,
-                                                    TextAnchor.MiddleCenter, canvasGroup: false, fullname: CurrentVariant.fullWords[wordno]);
+                                                    TextAnchor.MiddleCenter, aPictureName: CurrentVariant.fullWords[wordno]);
                 wordContainers.Add(wordContainer);
 
                 // new cursor position
@@ -440,7 +440,7 @@ public class Area1Exercise16Script : CommonAreaExerciseScript
 
         finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("Finished"),
                                      new Vector2(LEFT_RIGHT_BORDER, playAreaSize.y - finishedButtonHeight), applicationButtonSize, false, false, 50,
-                                     applyStyleWithOutline: true, onClickMe: OnFinishedButtonClicked);
+                                     TextAnchor.MiddleCenter, Color.white, true, null, OnFinishedButtonClicked);
         HABranding.BrandSelectable(finishedButton);
         autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject, false, true, 50, true);
         EnableFinishedButton(false);

@@ -321,7 +321,7 @@ public class Area1Exercise7Script : CommonAreaExerciseScript
 					APHADataSaver.instance.area == APHAConst.TargetArea.Maths ? "=" : "-",
 					new Vector2(colTopLeft[3].x, colTopLeft[3].y + rowIdx * rowHeightInPix),
 					new Vector2(colsInPix[3], rowHeightInPix), 
-					fontSize: workAreaFontSize, anchorPos: TextAnchor.MiddleCenter);
+					maxFontSize: workAreaFontSize, aAlignment: TextAnchor.MiddleCenter);
 
 				// create answer targets
 				Vector2 dropAnswerSize = new Vector2(colsInPix[4] - 2 * BUTTON_BORDER,
@@ -338,8 +338,8 @@ public class Area1Exercise7Script : CommonAreaExerciseScript
 				HA_UI_Helpers.CreateText(answerImage.gameObject, "AnswerText" + rowIdx.ToString(),
 					CurrentVariant.answers[rowIdx],
 					new Vector2(3, 3),
-					answerTextSize, true, scriptExerciseNo != 1, fontSize: workAreaFontSize,
-					anchorPos: scriptExerciseNo == 1 ? TextAnchor.MiddleLeft : TextAnchor.MiddleCenter);
+					answerTextSize, true, scriptExerciseNo != 1, maxFontSize: workAreaFontSize,
+					aAlignment: scriptExerciseNo == 1 ? TextAnchor.MiddleLeft : TextAnchor.MiddleCenter);
 			}
 		}
 		else
@@ -365,15 +365,15 @@ public class Area1Exercise7Script : CommonAreaExerciseScript
 				RectTransform rtAnsLeft = HA_UI_Helpers.CreateText(answerImage.gameObject, ANSWER_TEXT_LEFT + rowIdx.ToString(),
 					CurrentVariant.answersLeft[rowIdx],
 					new Vector2(3, 3),
-					answerTextSize, false, false, fontSize: workAreaFontSize,
-					anchorPos: TextAnchor.MiddleCenter, useOccupation: true).gameObject.GetComponent<RectTransform>();
+					answerTextSize, false, false, maxFontSize: workAreaFontSize,
+					aAlignment: TextAnchor.MiddleCenter).gameObject.GetComponent<RectTransform>();
 
 				HA_UI_Helpers.CreateText(answerImage.gameObject, ANSWER_TEXT_RIGHT + rowIdx.ToString(),
 					CurrentVariant.answersRight[rowIdx],
 					new Vector2(3 + rtAnsLeft.sizeDelta.x + dragImageSize.x + questionHeightThrink,
 									3),
-					answerRightTextSize, false, false, fontSize: workAreaFontSize,
-					anchorPos: TextAnchor.MiddleCenter, useOccupation:true);
+					answerRightTextSize, false, false, maxFontSize: workAreaFontSize,
+					aAlignment: TextAnchor.MiddleCenter);
 			}
 			// create row targets
 			for (int rowIdx = 0; rowIdx < CurrentVariant.NumRows; rowIdx++)
@@ -412,9 +412,9 @@ public class Area1Exercise7Script : CommonAreaExerciseScript
 			HA_UI_Helpers.CreateText(dragImage.gameObject, "QuestionText" + assignedQuestionStr,
 				CurrentVariant.questions[rowIdx],
 				new Vector2(3, 3), dragTextSize,
-				true, true, fontSize: workAreaFontSize,
-                anchorPos: APHADataSaver.instance.area == APHAConst.TargetArea.Sequences ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter,
-                overrideText: APHADataSaver.instance.area == APHAConst.TargetArea.Sequences ? CurrentVariant.complete[rowIdx] : null);
+				true, true, maxFontSize: workAreaFontSize,
+                aAlignment: APHADataSaver.instance.area == APHAConst.TargetArea.Sequences ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter,
+                aPictureName: APHADataSaver.instance.area == APHAConst.TargetArea.Sequences ? CurrentVariant.complete[rowIdx] : null);
 		}
 
 		// create finished button
@@ -584,8 +584,8 @@ public class Area1Exercise7Script : CommonAreaExerciseScript
 							new Vector2(3, 3),
 							dropTargetImages[rowIdx].gameObject.GetComponent<RectTransform>().sizeDelta -
 										new Vector2(6, 6),
-							false, false, fontSize: workAreaFontSize,
-							anchorPos: TextAnchor.MiddleCenter).color = GlobalConst.HACOLOR_GREEN;
+							false, false, maxFontSize: workAreaFontSize,
+							aAlignment: TextAnchor.MiddleCenter).color = GlobalConst.HACOLOR_GREEN;
 					}
 				}
 			}

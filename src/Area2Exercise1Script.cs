@@ -253,7 +253,7 @@ public class Area2Exercise1Script : CommonAreaExerciseScript {
         Vector2 finishedButtonSize = new Vector2(stdAreaWidth, finishButtonHeight);
         Color finColor = new Color32(255, 255, 255, 160);
 
-        finishedButton = HA_UI_Helpers.CreateButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("ThinkFinished"), new Vector2(LEFT_RIGHT_BORDER, headlineHeight + textHeight + workAreaHeight + dragAreaHeight), finishedButtonSize, false, false, 50, TextAnchor.MiddleCenter, finColor, colorsRect: true, onClick: OnFinishedButtonClicked);
+        finishedButton = HA_UI_Helpers.CreateButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("ThinkFinished"), new Vector2(LEFT_RIGHT_BORDER, headlineHeight + textHeight + workAreaHeight + dragAreaHeight), finishedButtonSize, false, false, 50, TextAnchor.MiddleCenter, finColor, true, null, OnFinishedButtonClicked, null);
         autoContinue = null;
 
         EnableFinishedButton(false);
@@ -295,7 +295,7 @@ public class Area2Exercise1Script : CommonAreaExerciseScript {
                 int consumedWidth;
                 // Spaces get an image without a click handler, so they cannot be toggled.
                 if (isSpace) {
-                    letterImg = HA_UI_Helpers.CreateLetterImage(playAreaRT.gameObject, letter, elementName, sentenceLinePos, TextParser.Instance.allTextsFont, workAreaFontSize, maxSentenceHeight, out consumedWidth, renewFontSize: out workAreaFontSize);
+                    letterImg = HA_UI_Helpers.CreateLetterImage(playAreaRT.gameObject, letter, elementName, sentenceLinePos, TextParser.Instance.allTextsFont, workAreaFontSize, maxSentenceHeight, out consumedWidth, null, out workAreaFontSize);
                 } else {
                     letterImg = HA_UI_Helpers.CreateLetterImage(playAreaRT.gameObject, letter, elementName, sentenceLinePos, TextParser.Instance.allTextsFont, workAreaFontSize, maxSentenceHeight, out consumedWidth, () => {
                         char newChar;
@@ -323,7 +323,7 @@ public class Area2Exercise1Script : CommonAreaExerciseScript {
                             // the new text.
                             CreateLetterButtons();                            
                         }                        
-                    }, renewFontSize: out workAreaFontSize);
+                    }, out workAreaFontSize);
                 }
                 letterImages.Add(letterImg.gameObject);
                 if (isPlaceholder) {
@@ -428,7 +428,7 @@ public class Area2Exercise1Script : CommonAreaExerciseScript {
                 // The learner's text is compared with the solution position by position; the equal
                 // lengths keep k in range.
                 bool isError = (sentenceLine[k] != CurrentVariant.solutionLines[j][k]);
-                Image letterImg = HA_UI_Helpers.CreateLetterImage(playAreaRT.gameObject, sentenceLine[k], "LetterImage" + sentenceLine[k], sentenceLinePos, TextParser.Instance.allTextsFont, workAreaFontSize, maxSentenceHeight, out int consumedWidth, renewFontSize: out workAreaFontSize);
+                Image letterImg = HA_UI_Helpers.CreateLetterImage(playAreaRT.gameObject, sentenceLine[k], "LetterImage" + sentenceLine[k], sentenceLinePos, TextParser.Instance.allTextsFont, workAreaFontSize, maxSentenceHeight, out int consumedWidth, null, out workAreaFontSize);
                 sentenceLinePos.x += consumedWidth;
                 if (isError) {
                     letterImg.color = ColorCalc.SetAlpha(GlobalConst.HACOLOR_RED, 0.25f);

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Random = System.Random;
+using HAExtensionMethods;
 
 public class Area3Exercise13Script : CommonAreaExerciseScript
 {

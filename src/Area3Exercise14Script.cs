@@ -136,10 +136,10 @@ public class Area3Exercise14Script: CommonAreaExerciseScript {
                     var rightBackImage = HA_UI_Helpers.CreateImage(playAreaRT.gameObject,
                         "RightPartImage" + i, TextParser.Instance.headAppBgElements, topLeft, imgSize, Color.white);
                     HA_UI_Helpers.CreateText(rightBackImage.gameObject, "RightPartText" + i,
-                        textToURLs: CurrentVariant.colParts[j][i],
-                        topLeft: new Vector2(3, 3), bottomRight: imgSize - new Vector2(6, 6),
-                        useBestFit: true, allowWordOverflow: true, fontSize: workAreaFontSize,
-                        alignment: TextAnchor.MiddleLeft);
+                        CurrentVariant.colParts[j][i],
+                        new Vector2(3, 3), imgSize - new Vector2(6, 6),
+                        false, false, workAreaFontSize,
+                        TextAnchor.MiddleLeft);
                 }
             }
         }
@@ -159,11 +159,11 @@ public class Area3Exercise14Script: CommonAreaExerciseScript {
                     wordImageName, TextParser.Instance.headAppBgElements, topLeft, imgSize, Color.white);
                 dragSourceImages.Add(wordImage);
                 HA_UI_Helpers.CreateText(wordImage.gameObject, "SourceText" + sortStr,
-                    textToURLs: CurrentVariant.colParts[j][i],
-                    topLeft: new Vector2(3, 3),
-                    bottomRight: imgSize - new Vector2(6, 6),
-                    useBestFit: true, allowWordOverflow: true,
-                    fontSize: workAreaFontSize, alignment: j == 0 ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter);
+                    CurrentVariant.colParts[j][i],
+                    new Vector2(3, 3),
+                    imgSize - new Vector2(6, 6),
+                    false, false,
+                    workAreaFontSize, j == 0 ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter);
             }
         }
 
@@ -175,7 +175,7 @@ public class Area3Exercise14Script: CommonAreaExerciseScript {
                             OnFinishedButtonClicked);
 
         HABranding.BrandSelectable(finishedButton);
-        autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject, buttonIsTaskFinisher: false);
+        autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject, false);
         EnableFinishedButton(false);
 
         FirstTaskShowHint();

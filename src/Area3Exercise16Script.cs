@@ -634,7 +634,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
         finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT.gameObject, "FinishedButton", TextParser.Instance.GetValue("Finished"), finishedButtonTopLeft, finishedButtonSize, false, false,
                 50, TextAnchor.MiddleCenter, Color.white, true, null, OnFinishedButtonClicked);
         HABranding.BrandSelectable(finishedButton);
-        autoContinue = finishedButton.gameObject.AddAutoContinueToButton(isInactive: false, startWithWarning: true, autoContinueFontSize: 50, showAutoContinueWarning: true);
+        autoContinue = finishedButton.gameObject.AddAutoContinueToButton(false, true, 50, true);
         // The finished button stays off until it is enabled elsewhere.
         EnableFinishedButton(false);
 

@@ -97,7 +97,7 @@ public class Area3Exercise25Script : CommonAreaExerciseScript
             {
                 // Shuffles mixedAnswers and idxs together, so idxs[i] stays the original position
                 // of mixedAnswers[i].
-                mixedAnswers.MultiListShuffle<string, int>(idxs);
+                mixedAnswers.MultiListShuffle(idxs);
                 // check whether some index moved away from its initial position
                 for (int i = 0; i < idxs.Count; i++)
                 {

@@ -325,7 +325,7 @@ public class Area4Exercise1Script : CommonAreaExerciseScript
                     if (CurrentVariant.ex6QuestionPartsHaveImage[i])
                         qp = TextParser.BOLD_START_MARKER + qp + TextParser.BOLD_END_MARKER;
                     var txt = HA_UI_Helpers.CreateText(questionImage.gameObject, "QuestionText", qp,
-                                                            spacings, textContainerSize, false, false, workAreaFontSize, TextAnchor.MiddleCenter, autoHeight: true);
+                                                            spacings, textContainerSize, false, false, workAreaFontSize, TextAnchor.MiddleCenter, fitContent: true);
                     partsRtf.Add(txt.gameObject.GetComponent<RectTransform>());
                 }
 
@@ -368,7 +368,7 @@ public class Area4Exercise1Script : CommonAreaExerciseScript
 
                 HA_UI_Helpers.CreateText(questionImage.gameObject, "QPartText", qp,
                                                             partStart, new Vector2(partLen[i], textContainerSize.y), false, CurrentVariant.ex6QuestionPartsHaveImage[i], workAreaFontSize, TextAnchor.MiddleCenter,
-                                                            secondaryContent: CurrentVariant.ex6QuestionParts[i]);
+                                                            aPictureName: CurrentVariant.ex6QuestionParts[i]);
                 partStart.x += partLen[i];
             }
         }

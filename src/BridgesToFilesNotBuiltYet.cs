@@ -5,13 +5,3 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// APHATrainingSceneScript.cs (issue 13): HA_UI_Helpers stops the training's hint animation when a
-/// picture is enlarged; this stand-in has no hint running.
-/// </summary>
-public class APHATrainingSceneScript : MonoBehaviour
-{
-    public void StopHintAnimation()
-    {
-    }
-}

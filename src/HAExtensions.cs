@@ -108,6 +108,26 @@ namespace HAExtensionMethods
             return null;
         }
 
+        public static UnityEngine.Vector2 GetCenterScreenCoors(this UnityEngine.GameObject go)
+        {
+            return HA_UI_Helpers.GetCenterScreenCoors(go);
+        }
+
+        public static AutoContinueButton AddAutoContinueToButton(this UnityEngine.GameObject toBtn, bool fillRadial, bool withStopBtn = true, int stopBtnSize = 50, bool stopBtnAtLeftBorder = true)
+        {
+            return HA_UI_Helpers.AddAutoContinueToButton(toBtn, fillRadial, withStopBtn, stopBtnSize, stopBtnAtLeftBorder);
+        }
+
+        /// <summary>
+        /// The number written in words in the language lang (a culture name as "de" or "en-US"),
+        /// with a capital first letter when capitalize.
+        /// </summary>
+        public static string NumberToWords(this int number, string lang, bool capitalize)
+        {
+            string words = Humanizer.NumberToWordsExtension.ToWords(number, new System.Globalization.CultureInfo(lang));
+            return capitalize && words.Length > 0 ? char.ToUpper(words[0]) + words.Substring(1) : words;
+        }
+
         public static bool IsInBounds<T>(this T[] array, int index)
         {
             return array != null && index >= 0 && index < array.Length;

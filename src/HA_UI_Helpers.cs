@@ -91,10 +91,10 @@ public static class HA_UI_Helpers
         string aName, string aText,
         Vector2 topLeft, 
         Vector2 aSize, 
-        bool withSpeakButton,
-        bool withPictureButton,
-        int maxFontSize,
-        TextAnchor aAlignment,
+        bool withSpeakButton = false,
+        bool withPictureButton = false,
+        int maxFontSize = 50,
+        TextAnchor aAlignment = TextAnchor.MiddleCenter,
         FontStyle aFontStyle = FontStyle.Normal,
         bool fitContent = false, 
         string aPictureName = null,
@@ -857,6 +857,14 @@ public static class HA_UI_Helpers
         }
 
         return img;
+    }
+
+    /// <summary>
+    /// Creates a white image element that fills its container
+    /// </summary>
+    public static Image CreateImage(GameObject aParent, string aName, Sprite aSprite, Vector2 topLeft, Vector2 aSize)
+    {
+        return CreateImage(aParent, aName, aSprite, topLeft, aSize, Color.white);
     }
 
     /// <summary>
