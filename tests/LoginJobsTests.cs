@@ -140,6 +140,8 @@ public class LoginJobsTests : IDisposable
         ToThisMachine();
         RegisterTherapist("tom@example.org", "geheim3");
         AddPatient("Eva Roth", "eva@example.org", "geheim4");
+        // The user-edit scene offers the self-training device only to a subscription that covers home
+        // use, which the stand-in grants nobody; the test makes this device one with its own call.
         string token = null;
         UserDataSaver.instance.StartCoroutine(General.PrepareSelfTrainingLogin(t => token = t));
         Assert.True(EngineHost.RunUntil(() => token != null, 10));
