@@ -17,6 +17,28 @@ public static class ColorCalc
             h = Hue(c, max, min);
             a = c.a;
         }
+
+        /// <summary>
+        /// Hue in degrees, saturation and lightness 0..1, opaque.
+        /// </summary>
+        public HSLColor(float hueDegrees, float saturation, float lightness)
+        {
+            h = Mathf.Repeat(hueDegrees / 360f, 1f);
+            s = saturation;
+            l = lightness;
+            a = 1f;
+        }
+    }
+
+    public class RGBColor
+    {
+        public Color TheColor;
+    }
+
+    public static RGBColor HSLToRGB(HSLColor hsl)
+    {
+        float c = (1f - Mathf.Abs(2f * hsl.l - 1f)) * hsl.s, x = c * (1f - Mathf.Abs(Mathf.Repeat(hsl.h * 6f, 2f) - 1f)), m = hsl.l - c / 2f;
+        return new RGBColor { TheColor = Sector(hsl.h, c, x, m, hsl.a) };
     }
 
     public class HSVColor

@@ -95,3 +95,7 @@ public class HA_MEMO_Param_Factory : TrainingParamFactory<HA_MEMO_Param, int>
         return new HA_MEMO_Param(json, patient);
     }
 }
+
+public class HA_MEMO_Param_Container : TrainingParamContainer<HA_MEMO_Param, HA_MEMO_Param_Factory, int>
+{
+}

@@ -55,6 +55,11 @@ public class HeadappInputModule : BaseInputModule
         ButtonSelectedCallback?.Invoke(button);
     }
 
+    public void SelectButton(GameObject buttonObject)
+    {
+        SelectButton(buttonObject == null ? null : buttonObject.GetComponent<Button>());
+    }
+
     public void ReselectInitialButton()
     {
         SelectButton(initialButton);

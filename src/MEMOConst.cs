@@ -16,7 +16,7 @@ public static class MEMOConst
     /// The order matches the return values of GetSessionLevel (0 SlideShow through 5 SlideSort),
     /// not the flag order.
     /// </summary>
-    private static readonly string[] LEVEL_MARKER_NAMES = new string[] {"SlideSow", "FindImageByTitle", "FindTitleByImage", "AskEasyQuestions", "AskAllQuestions", "SlideSort"};
+    private static readonly string[] LEVEL_MARKER_NAMES = new string[] {"SlideShow", "FindImageByTitle", "FindTitleByImage", "AskEasyQuestions", "AskAllQuestions", "SlideSort"};
     public const int NUM_RESULT_LEVELS = 7;
     /// <summary>
     /// sessionLevel must be 0 to 5, or the array index throws.
