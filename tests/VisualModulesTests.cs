@@ -42,4 +42,37 @@ public class VisualModulesTests
         play.Player.LoadScene("VIMESelectLevelScene");
         Assert.True(EngineHost.RunUntil(() => VIMEDataSaver.instance.level == 0 && VIMEDataSaver.instance.levelAvailable[1], 20));
     }
+
+    [Fact]
+    public void VIATPlayedFromLevelChoiceToSavedResult_EveryTargetClicked_LevelUp()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIAT);
+        play.Player.LoadScene("VIATSelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VIATDataSaver.instance.current_VIAT_Param != null, 20));
+        EngineHost.RunFor(1);
+        play.Do("click levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
+        play.WaitForScene("VIATTrainingScene");
+        Assert.Equal((int)VIATDirection.Left, VIATDataSaver.instance.current_VIAT_Param.Direction);   // "to right": they start on the left
+
+        // Every target is clicked once it is on the board; the non-targets pass.
+        HA_VIAT_Result result = play.Field<HA_VIAT_Result>("currentResult");
+        var clicked = new HashSet<VIATItemScript>();
+        var isTarget = typeof(VIATItemScript).GetField("isTarget", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        for (int step = 0; step < 2000 && VIATDataSaver.instance.level == 0; step++)
+        {
+            foreach (VIATItemScript item in play.Field<RectTransform>("movePanel").GetComponentsInChildren<VIATItemScript>())
+            {
+                if ((bool)isTarget.GetValue(item) && item.GetComponent<RectTransform>().anchoredPosition.x > 0 && clicked.Add(item))
+                    play.Do("tap movePanel/" + item.name);
+            }
+            EngineHost.RunFor(0.2f);
+        }
+        Assert.Equal(0, result.NumErrors);
+        Assert.Equal(1, VIATDataSaver.instance.level);
+        EngineHost.RunFor(2);
+
+        List<Session_Result_Overview> sessions = null;
+        TrainingPlay.Run(ObdaRo.VIAT.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VIAT, 0, (n, list) => sessions = list), () => sessions != null);
+        Assert.Equal(0, Assert.Single(sessions).Level);
+    }
 }
