@@ -25,8 +25,8 @@ public class VisualModulesTests
         for (int turns = 0; turns < 40 && play.Field<HA_VIME_Result>("currentResult") == result; turns++)
         {
             var cards = play.Field<List<VIMECardScript>>("scripts").Where(s => s != center && s.gameObject.activeInHierarchy && s.transform.parent.name.StartsWith("Panel")).ToList();
-            VIMECardScript card = turns == 0 ? cards.First(c => c.Card.category != VIMEDataSaver.instance.Card(-1).category) : cards.FirstOrDefault(c => c.Card.category == VIMEDataSaver.instance.Card(-1).category);
-            if (card == null) { EngineHost.RunFor(1); continue; }
+            VIMECardScript card = turns == 0 ? cards.FirstOrDefault(c => c.Card.category != VIMEDataSaver.instance.Card(-1).category) : cards.FirstOrDefault(c => c.Card.category == VIMEDataSaver.instance.Card(-1).category);
+            if (card == null) { EngineHost.RunFor(1); continue; }   // the deck shows its next card
             play.Do("tap workingPanel/" + card.transform.parent.name + "/" + card.name);
             EngineHost.RunFor(2);
         }
