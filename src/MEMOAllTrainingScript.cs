@@ -33,6 +33,7 @@ public class MEMOAllTrainingScript : MonoBehaviour
     {
         DataSaver = MEMODataSaver.instance;
         tp = TextParser.Instance;
+        tp.InitalizeScene("MEMO", true, TextParser.TTSButtonKind.Visible);
         scoreText.text = DataSaver.GamePoints.ToString();
     }
 
