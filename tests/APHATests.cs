@@ -7,13 +7,13 @@ using Xunit;
 [Collection("server stand-in")]
 public class APHATests
 {
-    /// <summary>Clicks an answer of the shown multiple choice that is not one of the right words.</summary>
-    static void ClickWrongAnswer(TrainingPlay play, params string[] rightWords)
+    /// <summary>Clicks an answer of the shown multiple choice that is (or is not) one of the right words.</summary>
+    static void ClickAnswer(TrainingPlay play, bool right, params string[] rightWords)
     {
         for (int i = 0; ; i++)
         {
             string shown = play.Player.Command("show playArea/AnswerButton" + i + "/ButtonText");
-            if (!System.Array.Exists(rightWords, w => shown.Contains("\"" + w + "\"")))
+            if (System.Array.Exists(rightWords, w => shown.Contains("\"" + w + "\"")) == right)
             {
                 play.Do("click playArea/AnswerButton" + i);
                 return;
@@ -35,7 +35,7 @@ public class APHATests
 
         for (int task = 0; task < 3; task++)
         {
-            ClickWrongAnswer(play, "dog", "horse");
+            ClickAnswer(play, false, "dog", "horse");
             EngineHost.RunFor(1);
             play.Do("call OnGameContinueButtonClicked");
             EngineHost.RunFor(2);
@@ -49,5 +49,46 @@ public class APHATests
         play.Player.LoadScene("APHAStartupScene");
         EngineHost.RunFor(3);
         Assert.Contains("Continue where you stopped", play.Player.Command("show groupButtonsPanel"));
+    }
+
+    /// <summary>
+    /// One task of an exercise class, answered right or wrong: module, group and exercise index,
+    /// then the right words of a multiple choice, or the drags (FROM TO;...) of a right answer and
+    /// of a wrong one.
+    /// </summary>
+    [Theory]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 0, 1, "house;green", null, null)]
+    [InlineData(GlobalConst.HA_TrainModule.APH3, 0, 1, "a knife;in water", null, null)]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null,
+        "DragImage0 DropTarget0;DragImage1 DropTarget1;DragImage2 DropTarget2",
+        "DragImage0 DropTarget1;DragImage1 DropTarget0;DragImage2 DropTarget2")]
+    public void ExerciseClass_RightAnswerScoresFull_WrongOneLess(GlobalConst.HA_TrainModule module, int group, int exercise, string rightWords, string rightDrags, string wrongDrags)
+    {
+        float[] percent = new float[2];
+        for (int pass = 0; pass < 2; pass++)
+        {
+            using var play = new TrainingPlay(module);
+            play.Player.LoadScene("APHAStartupScene");
+            Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
+            EngineHost.RunFor(3);
+            APHADataSaver.instance.currentGroup = group;
+            APHADataSaver.instance.currentExercise = exercise;
+            play.Player.LoadScene("APHATrainingScene");
+            play.WaitForScene("APHATrainingScene");
+            if (rightWords != null)
+            {
+                ClickAnswer(play, pass == 0, rightWords.Split(';'));
+            }
+            else
+            {
+                foreach (string drag in (pass == 0 ? rightDrags : wrongDrags).Split(';'))
+                    play.Do("drag playArea/" + drag.Replace(" ", " playArea/"));
+                play.Do("click playArea/FinishedButton");
+            }
+            EngineHost.RunFor(1);
+            percent[pass] = play.Field<HA_APHA_Result>("currentResult").CorrectPercent;
+        }
+        Assert.Equal(100f, percent[0]);
+        Assert.True(percent[1] < 100f, "wrong answer " + percent[1]);
     }
 }
