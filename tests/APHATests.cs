@@ -91,4 +91,32 @@ public class APHATests
         Assert.Equal(100f, percent[0]);
         Assert.True(percent[1] < 100f, "wrong answer " + percent[1]);
     }
+
+    [Fact]
+    public void LevelSteps_ThreeLostStarsGoBackAnExerciseGroupOrStop_FullStarsAtTheModulesEndGoToTheNextModule()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.APH0);
+        play.Player.LoadScene("APHAStartupScene");
+        Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
+        APHADataSaver saver = APHADataSaver.instance;
+        APHADataSaver.APHA_LevelChangeKind Step(int group, int exercise, int stars)
+        {
+            saver.currentGroup = group;
+            saver.currentExercise = exercise;
+            HA_APHA_Result result = saver.CreateAndAppendResult();
+            result.numTasks = 1;
+            _ = saver.CurrentStarsCount;   // stars count per exercise: read first, a new exercise starts at 0
+            saver.CurrentStarsCount = stars;
+            return saver.SwitchDifficulies_SaveResult(result);
+        }
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckStay, Step(0, 1, -2));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckLevelDown, Step(0, 1, -3));
+        Assert.Equal((0, 0), (saver.currentGroup, saver.currentExercise));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckDiffDown, Step(1, 0, -3));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckMinReached, Step(0, 0, -3));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckLevelUpNum, Step(0, 0, saver.current_APHA_Param.NumTasksPerExercise));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckDiffUp, Step(0, 1, saver.current_APHA_Param.NumTasksPerExercise));
+        Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckModuleUp, Step(4, 1, saver.current_APHA_Param.NumTasksPerExercise));
+        Assert.Equal((GlobalConst.HA_TrainModule.APH1, 0, 0), (saver.currentModule, saver.currentGroup, saver.currentExercise));
+    }
 }
