@@ -1,4 +1,3 @@
-using DeviceModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;

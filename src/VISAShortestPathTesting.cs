@@ -1,4 +1,3 @@
-using DeviceModel;
 using UnityEngine;
 
 /// <summary>
