@@ -40,7 +40,8 @@ public class VIPLTaskPanelScript : MonoBehaviour, IBeginDragHandler, IDragHandle
         TextMeshProUGUI nameText = Text("Task Name Text");
         nameText.text = TextParser.Instance.GetValue(task.taskName, -1);
         infoText = Text("Task Info Text");
-        infoText.text = task.taskTimes[0].TaskTime + "\n" + task.taskDurations[0] + " min";
+        // below the hour view a task takes one place whatever its length (duration -1)
+        infoText.text = task.taskTimes[0].TaskTime + (task.taskDurations[0] > 0 ? "\n" + task.taskDurations[0] + " min" : "");
         infoText.gameObject.SetActive(infoStayOpen);
     }
 
