@@ -233,6 +233,7 @@ public class VISATrainingSceneScript : MonoBehaviour
 
         DS.trainingTask = new List<VISATask>();
         currentTask = new VISATask(DS.level, this);
+        DS.trainingTask.Add(currentTask);
         DS.lastTimeOfLevelChange = DateTime.Now;
         progressPanelHorziontal.gameObject.SetActive(false);
         TrainingStartedMeasureTime();
@@ -851,8 +852,11 @@ public class VISATrainingSceneScript : MonoBehaviour
                                 currentResult.NumWrongInsertedCards++;
                             else
                                 currentResult.NumWrongRotatedCards++;
+                            MakeCoinFly(mapScripts[i].dragDropPanel, true);
                         }
                     }
+                    else if (!skipCounting && currentTask.cardsToInsertIdx.Contains(i))
+                        MakeCoinFly(mapScripts[i].dragDropPanel, false);
                 }
                 // With no wrong cards the map phase ends at once: the state switches to
                 // restartMapwalk and the method calls itself, which runs the walk setup below
