@@ -16,7 +16,7 @@ public class VISACityMapPieceScript : MonoBehaviour, IPointerClickHandler, IBegi
     public Image backgroundImage;
     public Image sightImage;
     public GameObject tokenObject;
-    public RectTransform dragDropPanel;
+    public RectTransform dragDropPanel => GetComponent<RectTransform>();
 
     public CityMapCard card;
     public bool InsertNeeded;
@@ -55,8 +55,6 @@ public class VISACityMapPieceScript : MonoBehaviour, IPointerClickHandler, IBegi
         dragSourceIsMap = onMap;
         isDragable = dragable;
         placed = null;
-        if (dragDropPanel == null)
-            dragDropPanel = GetComponent<RectTransform>();
         if (sightImage != null)
         {
             sightImage.gameObject.SetActive(card.sightAtPlaceIdx >= 0);

@@ -75,4 +75,78 @@ public class VisualModulesTests
         TrainingPlay.Run(ObdaRo.VIAT.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VIAT, 0, (n, list) => sessions = list), () => sessions != null);
         Assert.Equal(0, Assert.Single(sessions).Level);
     }
+
+    [Fact]
+    public void VISAPlayedFromLevelChoiceToSavedResult_MapFilledAndShortestTourWalked_LevelUp()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISA);
+        play.Player.LoadScene("VISASelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VISADataSaver.instance.current_VISA_Param != null, 20));
+        EngineHost.RunFor(1);
+        play.Do("click levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
+        play.WaitForScene("VISATrainingScene");
+        EngineHost.RunFor(1);
+
+        // The stock piece that fits the empty cell is dragged onto it (level 1 turns it to fit).
+        VISATask task = play.Field<VISATask>("currentTask");
+        var map = play.Field<List<VISACityMapPieceScript>>("mapScripts");
+        var stock = play.Field<List<VISACityMapPieceScript>>("pieceScripts");
+        int cell = Assert.Single(task.cardsToInsertIdx);
+        int roads = task.map[cell].connections.Count(c => c != CityMapCard.ConnectionKind.noConnected);
+        bool straight = task.map[cell].connections[0] == task.map[cell].connections[2];
+        string piece = roads == 4 ? "CrossPiece" : roads == 3 ? "T_Piece" : straight ? "LinePiece" : "CornerPiece";
+        // The pointer lets go over the cell's centre, in the canvas' coordinates as a screen pointer gives them.
+        RectTransform target = map[cell].dragDropPanel;
+        var drop = new UnityEngine.EventSystems.PointerEventData(null) { position = target.GetPosition(CoordinateSystem.AsChildOfCanvas) + target.GetSize() / 2 };
+        stock.Single(p => p.name == piece).OnEndDrag(drop);
+        Assert.False(map[cell].InsertNeeded);
+        play.Do("call OnContinueButtonClicked");
+        HA_VISA_Result result = play.Field<HA_VISA_Result>("currentResult");
+        Assert.Equal(1, result.NumInsertChecks);
+        Assert.Equal(0, result.NumWrongInsertedCards + result.NumWrongRotatedCards);
+        Assert.True(result.GamePoints > 0);
+
+        // The shortest tour: breadth-first over (card, sights seen), then the cards tapped in order.
+        var path = ShortestTour(task);
+        foreach (int idx in path.Skip(1))
+            play.Do("tap cityMapPanel/MapPiece" + idx);
+        Assert.Equal(task.numMinSightsSteps, result.NumStepsUserNeeded);
+        Assert.Contains("You found the shortest way.", play.Player.Command("show instructionPanel/instructionText"));
+        play.Do("click instructionPanel/instructionEndButton");
+        EngineHost.RunFor(2);
+        Assert.Equal(1, VISADataSaver.instance.level);
+
+        List<Session_Result_Overview> sessions = null;
+        TrainingPlay.Run(ObdaRo.VISA.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VISA, 0, (n, list) => sessions = list), () => sessions != null);
+        Assert.Equal(0, Assert.Single(sessions).Level);
+    }
+
+    static List<int> ShortestTour(VISATask task)
+    {
+        int all = task.map.Where(c => c.sightAtPlaceIdx >= 0).Aggregate(0, (m, c) => m | 1 << c.sightAtPlaceIdx);
+        int Mask(int idx, int m) => task.map[idx].sightAtPlaceIdx >= 0 ? m | 1 << task.map[idx].sightAtPlaceIdx : m;
+        int start = task.map.FindIndex(c => c.isStartPoint);
+        var from = new Dictionary<(int, int), (int, int)>();
+        var queue = new Queue<(int, int)>();
+        var first = (start, Mask(start, 0));
+        from[first] = first;
+        queue.Enqueue(first);
+        while (queue.Count > 0)
+        {
+            var (idx, m) = queue.Dequeue();
+            if (task.map[idx].isGoalPoint && m == all)
+            {
+                var path = new List<int>();
+                for (var s = (idx, m); ; s = from[s]) { path.Insert(0, s.Item1); if (s == first) break; }
+                return path;
+            }
+            foreach (CityMapCard n in task.map[idx].Neighbors.Where(n => n != null))
+            {
+                var next = (task.map.IndexOf(n), Mask(task.map.IndexOf(n), m));
+                if (from.TryAdd(next, (idx, m)))
+                    queue.Enqueue(next);
+            }
+        }
+        return null;
+    }
 }

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine's UI: the layout components (they hold their values and lay nothing out).
+// Stands in for the Unity engine's UI: the layout components (they hold their values; a grid puts its children in its cells).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -48,6 +48,23 @@ namespace UnityEngine.UI
 
         int m_ConstraintCount = 2;
         public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
+
+        /// <summary>Puts the active children in cells row by row from the top left.</summary>
+        void LateUpdate()
+        {
+            var children = new System.Collections.Generic.List<RectTransform>();
+            foreach (Transform child in transform)
+                if (child.gameObject.activeSelf && child is RectTransform rt) children.Add(rt);
+            int cols = constraint == Constraint.FixedColumnCount ? constraintCount
+                : constraint == Constraint.FixedRowCount ? Mathf.Max(1, (children.Count + constraintCount - 1) / constraintCount)
+                : Mathf.Max(1, Mathf.FloorToInt((((RectTransform)transform).rect.width - padding.left - padding.right + spacing.x) / (cellSize.x + spacing.x)));
+            for (int i = 0; i < children.Count; i++)
+            {
+                children[i].anchorMin = children[i].anchorMax = children[i].pivot = new Vector2(0, 1);
+                children[i].sizeDelta = cellSize;
+                children[i].anchoredPosition = new Vector2(padding.left + (i % cols) * (cellSize.x + spacing.x), -(padding.top + (i / cols) * (cellSize.y + spacing.y)));
+            }
+        }
     }
 
     public class LayoutElement : UIBehaviour, ILayoutElement
