@@ -59,6 +59,11 @@ public class APHATests
     [Theory]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 0, 1, "house;green", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH3, 0, 1, "a knife;in water", null, null)]
+    [InlineData(GlobalConst.HA_TrainModule.APH3, 1, 0, "a cup;a bed", null, null)]
+    [InlineData(GlobalConst.HA_TrainModule.APH3, 2, 0, "hammer;spoon", null, null)]
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 3, 0, null,
+        "DragImage_0_0 DropTarget_0_0;DragImage_0_1 DropTarget_0_1;DragImage_0_2 DropTarget_0_2",
+        "DragImage_0_0 DropTarget_0_1;DragImage_0_1 DropTarget_0_0;DragImage_0_2 DropTarget_0_2")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null,
         "DragImage0 DropTarget0;DragImage1 DropTarget1;DragImage2 DropTarget2",
         "DragImage0 DropTarget1;DragImage1 DropTarget0;DragImage2 DropTarget2")]
