@@ -53,8 +53,8 @@ public class APHATests
 
     /// <summary>
     /// One task of an exercise class, answered right or wrong: module, group and exercise index,
-    /// then the right words of a multiple choice, or the drags (FROM TO;...) of a right answer and
-    /// of a wrong one.
+    /// then the right words of a multiple choice, or the drags (FROM TO|...) and clicks of a right
+    /// answer and of a wrong one.
     /// </summary>
     [Theory]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 0, 1, "house;green", null, null)]
@@ -62,11 +62,14 @@ public class APHATests
     [InlineData(GlobalConst.HA_TrainModule.APH3, 1, 0, "a cup;a bed", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH3, 2, 0, "hammer;spoon", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH2, 3, 0, null,
-        "DragImage_0_0 DropTarget_0_0;DragImage_0_1 DropTarget_0_1;DragImage_0_2 DropTarget_0_2",
-        "DragImage_0_0 DropTarget_0_1;DragImage_0_1 DropTarget_0_0;DragImage_0_2 DropTarget_0_2")]
+        "DragImage_0_0 DropTarget_0_0|DragImage_0_1 DropTarget_0_1|DragImage_0_2 DropTarget_0_2",
+        "DragImage_0_0 DropTarget_0_1|DragImage_0_1 DropTarget_0_0|DragImage_0_2 DropTarget_0_2")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null,
-        "DragImage0 DropTarget0;DragImage1 DropTarget1;DragImage2 DropTarget2",
-        "DragImage0 DropTarget1;DragImage1 DropTarget0;DragImage2 DropTarget2")]
+        "DragImage0 DropTarget0|DragImage1 DropTarget1|DragImage2 DropTarget2",
+        "DragImage0 DropTarget1|DragImage1 DropTarget0|DragImage2 DropTarget2")]
+    [InlineData(GlobalConst.HA_TrainModule.APH1, 3, 0, null,   // "The sun shines. Is it warm?": marks into gaps, a click raises a letter
+        "DragImage. DropTarget0;16|DragImage? DropTarget0;30|ClickLettert|ClickLetteri#2",
+        "DragImage? DropTarget0;16|DragImage. DropTarget0;30|ClickLettert")]
     public void ExerciseClass_RightAnswerScoresFull_WrongOneLess(GlobalConst.HA_TrainModule module, int group, int exercise, string rightWords, string rightDrags, string wrongDrags)
     {
         float[] percent = new float[2];
@@ -86,8 +89,8 @@ public class APHATests
             }
             else
             {
-                foreach (string drag in (pass == 0 ? rightDrags : wrongDrags).Split(';'))
-                    play.Do("drag playArea/" + drag.Replace(" ", " playArea/"));
+                foreach (string drag in (pass == 0 ? rightDrags : wrongDrags).Split('|'))
+                    play.Do((drag.Contains(' ') ? "drag playArea/" : "click playArea/") + drag.Replace(" ", " playArea/"));
                 play.Do("click playArea/FinishedButton");
             }
             EngineHost.RunFor(1);
