@@ -16,10 +16,14 @@ public class VISACityMapPieceScript : MonoBehaviour, IPointerClickHandler, IBegi
     public Image backgroundImage;
     public Image sightImage;
     public GameObject tokenObject;
+    /// <summary>Marks the goal of the walk.</summary>
+    public GameObject goalObject;
     public RectTransform dragDropPanel => GetComponent<RectTransform>();
 
     public CityMapCard card;
-    public bool InsertNeeded;
+    private bool insertNeeded;
+    /// <summary>The cell still needs a piece; it then shows no roads.</summary>
+    public bool InsertNeeded { get { return insertNeeded; } set { insertNeeded = value; ShowRoads(); } }
     public bool AllowRotate;
     public bool isDragable;
     public bool travelMode;
@@ -62,6 +66,8 @@ public class VISACityMapPieceScript : MonoBehaviour, IPointerClickHandler, IBegi
                 sightImage.sprite = VISADataSaver.instance.GetSightSprite(card.sightAtPlaceIdx);
         }
         ShowToken = card.hasToken;
+        if (goalObject != null)
+            goalObject.SetActive(card.isGoalPoint);
         ShowRoads();
     }
 

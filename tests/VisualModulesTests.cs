@@ -112,7 +112,7 @@ public class VisualModulesTests
             play.Do("tap cityMapPanel/MapPiece" + idx);
         Assert.Equal(task.numMinSightsSteps, result.NumStepsUserNeeded);
         Assert.Contains("You found the shortest way.", play.Player.Command("show instructionPanel/instructionText"));
-        play.Do("click instructionPanel/instructionEndButton");
+        play.Do("click instructionPanel.instructionEndButton");
         EngineHost.RunFor(2);
         Assert.Equal(1, VISADataSaver.instance.level);
 

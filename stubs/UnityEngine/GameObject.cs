@@ -215,7 +215,6 @@ namespace UnityEngine
         {
             var clone = new GameObject(name) { tag = tag, layer = layer, sceneContent = sceneContent, active = false };
             map[this] = clone;
-            clone.transform.SetParent(parent, false);
             foreach (Component c in components)
             {
                 if (c.destroyed) continue;
@@ -234,6 +233,8 @@ namespace UnityEngine
             }
             foreach (Transform child in transform.children.ToArray())
                 child.gameObject.CloneObjects(map, pairs, clone.transform);
+            // Put in place once copied, as the engine copies the original as it was (the parent may lie inside it).
+            clone.transform.SetParent(parent, false);
             clone.active = active;
             return clone;
         }

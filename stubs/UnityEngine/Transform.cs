@@ -84,9 +84,11 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPositionValue; set { localPositionValue = value; hasChanged = true; } }
         public Vector3 position
         {
-            get => parentTransform == null ? localPositionValue : parentTransform.position + localPositionValue;
-            set => localPosition = parentTransform == null ? value : value - parentTransform.position;
+            get => (parentTransform == null ? Vector3.zero : parentTransform.position) + localPositionValue + AnchorOffset;
+            set => localPosition = value - AnchorOffset - (parentTransform == null ? Vector3.zero : parentTransform.position);
         }
+        /// <summary>Where a local position of zero puts the object, from its parent's position.</summary>
+        internal virtual Vector3 AnchorOffset => Vector3.zero;
         public Quaternion localRotation { get => localRotationValue; set { localRotationValue = value; hasChanged = true; } }
         public Quaternion rotation
         {
@@ -148,6 +150,18 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
         public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+
+        // As on a canvas over the whole screen, world positions are screen positions: from the root's
+        // bottom-left corner, an element's position is its pivot, placed by its anchors in its parent.
+        internal override Vector3 AnchorOffset
+        {
+            get
+            {
+                if (parent == null) return Vector2.Scale(pivot, rect.size);
+                if (!(parent is RectTransform p)) return Vector3.zero;
+                return Vector2.Scale(anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot) - p.pivot, p.rect.size);
+            }
+        }
 
         Vector2 ParentSize => parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
         public Rect rect
