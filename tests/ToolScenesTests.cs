@@ -1,4 +1,4 @@
-// The strategy scene paged through and back, and the colour test's HSL sliders, played in process.
+// The strategy scene paged through and back and left by End, and the colour test's HSL sliders, played in process.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -7,11 +7,12 @@ using Xunit;
 public class ToolScenesTests
 {
     [Fact]
-    public void StrategyScene_PagesForwardShowTheirButtonsAndBackStepsToThePartStart()
+    public void StrategyScene_PagesForwardShowTheirButtonsBackStepsToThePartStartAndEndLeaves()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.LERN);
-        play.Player.LoadScene("StrategyScene");
-        EngineHost.RunFor(1);
+        play.Do("load ModuleChoiceScene");
+        play.Do("load StrategyScene");
+        play.WaitForScene("StrategyScene");
         GameObject[] pages = play.Field<GameObject[]>("pages");
         play.Do("call OnNextPageClicked");
         play.Do("call OnNextPageClicked");
@@ -22,6 +23,8 @@ public class ToolScenesTests
         play.Do("call OnPrevPageClicked");
         Assert.Equal(page - 1, play.Field<int>("currentPage"));
         Assert.True(pages[page - 1].activeSelf && !pages[page].activeSelf);
+        play.Do("call OnEndButtonClicked");
+        play.WaitForScene("ModuleChoiceScene");
     }
 
     [Fact]
