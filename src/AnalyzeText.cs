@@ -113,7 +113,7 @@ public class AnalyzeText : MonoBehaviour
                 // Compares against every later entry, so the pass is quadratic in the list length.
                 for (int h = i + 1; h < list.Count;)
                 {
-                    if (list[i].ToLower() == list[h].ToLower())
+                    if (list[i].ToLower() == list[h].Trim().ToLower())
                     {
                         list.RemoveAt(h);
                     }

@@ -1,4 +1,6 @@
-// The strategy scene paged through and back and left by End, and the colour test's HSL sliders, played in process.
+// The strategy scene paged through and back and left by End, the colour test's HSL sliders, and the text analysis against the syllable sites' stand-in, played in process.
+using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -38,5 +40,30 @@ public class ToolScenesTests
         Color c = ((Image)player.Script.GetType().GetField("colorImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(player.Script)).color;
         Assert.Equal((0f, 0.5f, 0f), (c.r, c.g, c.b));
         Assert.Equal("L=25", player.Command("show lText").Split(" = ")[1].Trim('"'));
+    }
+
+    [Fact]
+    public void AnalyzeText_ListsTheCaptionsByLengthAndBySyllables()
+    {
+        string dir = Directory.CreateTempSubdirectory().FullName, host = "127.0.0." + System.Random.Shared.Next(2, 255);
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        File.WriteAllText(Path.Combine(dir, "AllImageCaptionsUs.txt"), "table;rabbit; Table;hello world;butterfly;");
+        File.WriteAllText(Path.Combine(dir, "AllImageCaptionsDe.txt"), "Zucker;Haus;Schmetterling;");
+        var sites = SyllableSites.Start(host);
+        Environment.SetEnvironmentVariable("GAME_HOSTS", $"www.howmanysyllables.com={host}:8010 www.silbentrennung24.de={host}:8011");
+        try
+        {
+            new ScenePlayer().LoadScene("AnalyzeText");
+            Assert.True(EngineHost.RunUntil(() => File.Exists(Path.Combine(dir, "syllbale3WordsDe.txt")), 30));
+            string Read(string name) => File.ReadAllText(Path.Combine(dir, name));
+            Assert.Equal(("table;", "rabbit;", "Haus;"), (Read("wordsWith5LettersUs.txt"), Read("wordsWith6LettersUs.txt"), Read("wordsWith4LettersDe.txt")));
+            Assert.Equal(("rab-bit;ta-ble;", "but-ter-fly;"), (Read("syllbale2WordsUs.txt"), Read("syllbale3WordsUs.txt")));
+            Assert.Equal(("Zu-cker;", "Schmet-ter-ling;"), (Read("syllbale2WordsDe.txt"), Read("syllbale3WordsDe.txt")));
+        }
+        finally
+        {
+            sites.Stop();
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        }
     }
 }

@@ -9,10 +9,13 @@ public static class Program
         string host = args.Length > 0 ? args[0] : "127.0.0.1";
         var server = GameServer.Start(host);
         Console.WriteLine("server stand-in on " + host + ", ports " + string.Join(", ", GameServer.DefaultPorts) + "; Ctrl+C stops it");
+        var syllableSites = SyllableSites.Start(host);
+        Console.WriteLine("syllable sites' stand-in on " + host + ", ports " + string.Join(", ", SyllableSites.DefaultPorts) + "; for AnalyzeText set GAME_HOSTS=\"www.howmanysyllables.com=" + host + ":8010 www.silbentrennung24.de=" + host + ":8011\"");
         var stop = new ManualResetEventSlim();
         Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
         stop.Wait();
         server.Stop();
+        syllableSites.Stop();
         return 0;
     }
 }

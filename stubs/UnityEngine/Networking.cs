@@ -116,6 +116,15 @@ namespace UnityEngine.Networking
             Finish(Result.ConnectionError, "Request aborted");
         }
 
+        /// <summary>The hosts setting ($GAME_HOSTS, "HOST=ADDRESS:PORT ..."): a request to such a host goes to that address on this machine, over plain HTTP, with its path and query (where a stand-in serves an outside site).</summary>
+        static Uri Mapped(Uri uri)
+        {
+            foreach (string entry in (Environment.GetEnvironmentVariable("GAME_HOSTS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                if (entry.StartsWith(uri.Host + "=", StringComparison.OrdinalIgnoreCase))
+                    return new Uri("http://" + entry.Substring(uri.Host.Length + 1) + uri.PathAndQuery);
+            return uri;
+        }
+
         async Task<(long, byte[], Dictionary<string, string>)> Send(CancellationToken token)
         {
             if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
@@ -124,7 +133,7 @@ namespace UnityEngine.Networking
                 if (!System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows)) path = "/" + path;
                 return (0, await File.ReadAllBytesAsync(path, token), new Dictionary<string, string>());
             }
-            var uriValue = new Uri(url);
+            var uriValue = Mapped(new Uri(url));
             var message = new HttpRequestMessage(new HttpMethod(method), uriValue);
             byte[] body = uploadHandler?.data;
             if (body != null)
