@@ -53,23 +53,25 @@ public class APHATests
 
     /// <summary>
     /// One task of an exercise class, answered right or wrong: module, group and exercise index,
-    /// then the right words of a multiple choice, or the drags (FROM TO|...) and clicks of a right
-    /// answer and of a wrong one.
+    /// then the right words of a multiple choice, or the drags and clicks of a right answer and of a
+    /// wrong one ("FROM TO|CLICKED|...": drag source DragImageFROM onto drop target DropTargetTO).
     /// </summary>
     [Theory]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 0, 1, "house;green", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH3, 0, 1, "a knife;in water", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH3, 1, 0, "a cup;a bed", null, null)]
     [InlineData(GlobalConst.HA_TrainModule.APH3, 2, 0, "hammer;spoon", null, null)]
-    [InlineData(GlobalConst.HA_TrainModule.APH2, 3, 0, null,
-        "DragImage_0_0 DropTarget_0_0|DragImage_0_1 DropTarget_0_1|DragImage_0_2 DropTarget_0_2",
-        "DragImage_0_0 DropTarget_0_1|DragImage_0_1 DropTarget_0_0|DragImage_0_2 DropTarget_0_2")]
-    [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null,
-        "DragImage0 DropTarget0|DragImage1 DropTarget1|DragImage2 DropTarget2",
-        "DragImage0 DropTarget1|DragImage1 DropTarget0|DragImage2 DropTarget2")]
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 3, 0, null, "_0_0 _0_0|_0_1 _0_1|_0_2 _0_2", "_0_0 _0_1|_0_1 _0_0|_0_2 _0_2")]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null, "0 0|1 1|2 2", "0 1|1 0|2 2")]
     [InlineData(GlobalConst.HA_TrainModule.APH1, 3, 0, null,   // "The sun shines. Is it warm?": marks into gaps, a click raises a letter
-        "DragImage. DropTarget0;16|DragImage? DropTarget0;30|ClickLettert|ClickLetteri#2",
-        "DragImage? DropTarget0;16|DragImage. DropTarget0;30|ClickLettert")]
+        ". 0;16|? 0;30|ClickLettert|ClickLetteri#2", "? 0;16|. 0;30|ClickLettert")]
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 1, 0, null, "el 0|e 1|phant 2", "phant 0|e 1|el 2")]   // elephant
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 0, null, "a a|p p|p p#2|l l|e e", "e a|p p|p p#2|l l|a e")]   // apple
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 3, null,   // red, tan, pink, blue
+        "r r|e e|d d|t t|a a|n n|p p|i i|n n#2|k k|b b|l l|u u|e e#2", "d r|e e|r d|n t|a a|t n|p p|i i|n n#2|k k|b b|l l|u u|e e#2")]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 4, 1, null,   // the missing letters of zebra, rabbit, sheep, goat, horse, camel, mouse, tiger
+        "b zebra|a zebra#2|r rabbit|i rabbit#2|t rabbit#3|s sheep|e sheep#2|o goat|a goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2",
+        "a zebra|b zebra#2|t rabbit|i rabbit#2|r rabbit#3|s sheep|e sheep#2|a goat|o goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2")]
     public void ExerciseClass_RightAnswerScoresFull_WrongOneLess(GlobalConst.HA_TrainModule module, int group, int exercise, string rightWords, string rightDrags, string wrongDrags)
     {
         float[] percent = new float[2];
@@ -90,10 +92,11 @@ public class APHATests
             else
             {
                 foreach (string drag in (pass == 0 ? rightDrags : wrongDrags).Split('|'))
-                    play.Do((drag.Contains(' ') ? "drag playArea/" : "click playArea/") + drag.Replace(" ", " playArea/"));
+                    play.Do(drag.Contains(' ') ? "drag playArea/DragImage" + drag.Replace(" ", " playArea/DropTarget") : "click playArea/" + drag);
                 play.Do("click playArea/FinishedButton");
             }
             EngineHost.RunFor(1);
+            Assert.Equal(1, play.Field<HA_APHA_Result>("currentResult").numTasks);   // the task was answered
             percent[pass] = play.Field<HA_APHA_Result>("currentResult").CorrectPercent;
         }
         Assert.Equal(100f, percent[0]);
