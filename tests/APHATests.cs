@@ -103,6 +103,36 @@ public class APHATests
         Assert.True(percent[1] < 100f, "wrong answer " + percent[1]);
     }
 
+    /// <summary>Sequences 16 builds a sentence: its words dragged into their order score full, the first two swapped less.</summary>
+    [Fact]
+    public void SentenceBuilding_WordsInTheirOrderScoreFull_TwoSwappedLess()
+    {
+        float[] percent = new float[2];
+        for (int pass = 0; pass < 2; pass++)
+        {
+            using var play = new TrainingPlay(GlobalConst.HA_TrainModule.APH2);
+            play.Player.LoadScene("APHAStartupScene");
+            Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
+            EngineHost.RunFor(3);
+            APHADataSaver.instance.currentGroup = 3;
+            APHADataSaver.instance.currentExercise = 2;
+            play.Player.LoadScene("APHATrainingScene");
+            play.WaitForScene("APHATrainingScene");
+            string shown = play.Player.Command("show playArea");   // the drop targets in their row's order
+            string[] words = shown.Contains("DragImagebirds") ? new[] { "birds", "sing", "in", "spring" } : new[] { "we", "drink", "hot", "tea" };
+            if (pass == 1)
+                (words[0], words[1]) = (words[1], words[0]);
+            var targets = System.Text.RegularExpressions.Regex.Matches(shown, @"playArea/(DropTarget\d+)\n");
+            for (int k = 0; k < words.Length; k++)
+                play.Do("drag playArea/DragImage" + words[k] + " playArea/" + targets[k].Groups[1].Value);
+            play.Do("click playArea/FinishedButton");
+            EngineHost.RunFor(1);
+            percent[pass] = play.Field<HA_APHA_Result>("currentResult").CorrectPercent;
+        }
+        Assert.Equal(100f, percent[0]);
+        Assert.Equal(50f, percent[1]);
+    }
+
     [Fact]
     public void LevelSteps_ThreeLostStarsGoBackAnExerciseGroupOrStop_FullStarsAtTheModulesEndGoToTheNextModule()
     {
