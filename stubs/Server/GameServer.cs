@@ -327,7 +327,7 @@ public class GameServer
             case "viscimage":
                 if (path != "api/visc/results_image" || !reportTokens.ContainsKey(Str(body, "ViscScreeningReportToken")))
                     return Status(404);
-                return (200, Images.Png("VISC " + reportTokens[Str(body, "ViscScreeningReportToken")]), "image/png");
+                return (200, Images.Png("VISC " + reportTokens[Str(body, "ViscScreeningReportToken")], 800, 600), "image/png");   // a report page's size
             case "viscmail":
                 if (path != "api/visc/send_results_email" || !reportTokens.ContainsKey(Str(body, "ViscScreeningReportToken")))
                     return Status(404);

@@ -53,15 +53,15 @@ public static class Images
         return new JsonObject { ["tileLabels"] = labels, ["urls"] = urls };
     }
 
-    /// <summary>A blank 8x8 PNG, its shade taken from the label, the label kept in a tEXt chunk.</summary>
-    public static byte[] Png(string label)
+    /// <summary>A blank PNG (8x8 unless a size is given), its shade taken from the label, the label kept in a tEXt chunk.</summary>
+    public static byte[] Png(string label, int width = 8, int height = 8)
     {
         byte shade = (byte)(128 + label.Sum(c => c) % 120);
         var raw = new MemoryStream();
-        for (int y = 0; y < 8; y++)
+        for (int y = 0; y < height; y++)
         {
             raw.WriteByte(0);
-            for (int x = 0; x < 8 * 3; x++)
+            for (int x = 0; x < width * 3; x++)
                 raw.WriteByte(shade);
         }
         var packed = new MemoryStream();
@@ -69,7 +69,7 @@ public static class Images
             raw.WriteTo(z);
         var png = new MemoryStream();
         png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-        Chunk(png, "IHDR", new byte[] { 0, 0, 0, 8, 0, 0, 0, 8, 8, 2, 0, 0, 0 });
+        Chunk(png, "IHDR", new byte[] { 0, 0, (byte)(width >> 8), (byte)width, 0, 0, (byte)(height >> 8), (byte)height, 8, 2, 0, 0, 0 });
         Chunk(png, "tEXt", Encoding.Latin1.GetBytes("Title\0" + label));
         Chunk(png, "IDAT", packed.ToArray());
         Chunk(png, "IEND", Array.Empty<byte>());
