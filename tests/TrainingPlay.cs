@@ -13,13 +13,18 @@ public sealed class TrainingPlay : IDisposable
     public readonly HA_User PatientUser = new HA_User(HA_UserKind.ukPatient);
     private readonly GameServer server;
     /// <summary>A loopback address of its own, beside the Player's server and other test runs on this machine.</summary>
-    public readonly string Host = "127.0.0." + System.Random.Shared.Next(2, 255);
+    public readonly string Host;
 
     public TrainingPlay(GlobalConst.HA_TrainModule module)
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        server = GameServer.Start(Host);
+        for (int tries = 1; server == null; tries++)
+        {
+            Host = "127.0.0." + System.Random.Shared.Next(2, 255);
+            try { server = GameServer.Start(Host); }
+            catch (System.Net.HttpListenerException) when (tries < 5) { }   // in use by another run: another address
+        }
         ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
         try
         {

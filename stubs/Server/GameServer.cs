@@ -76,7 +76,8 @@ public class GameServer
             var listener = new HttpListener();
             string baseUrl = $"http://{host}:{ports[i]}/", role = Roles[i];
             listener.Prefixes.Add(baseUrl);
-            listener.Start();
+            try { listener.Start(); }
+            catch { server.Stop(); throw; }   // a port in use: the ports opened so far close again
             server.listeners.Add(listener);
             Task.Run(() => server.Serve(listener, role, baseUrl));
         }
