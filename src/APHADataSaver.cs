@@ -197,7 +197,7 @@ public class APHADataSaver : MonoBehaviour
         if (CurrentStarsCount <= HA_APHA_Param.NumStarsForDown)
         {
             // Steps down first within the group, then to the last group, then to the previous
-            // module; at the lowest point it resets the exercise to 0.
+            // module; at the lowest point it resets the exercise and the stars to 0.
             if (currentResult.ResultExercise > 0)
             {
                 levChange = APHA_LevelChangeKind.lckLevelDown;
@@ -221,6 +221,7 @@ public class APHADataSaver : MonoBehaviour
             {
                 levChange = APHA_LevelChangeKind.lckMinReached;
                 currentExercise = 0;
+                CurrentStarsCount = 0;
             }
         }
         else if (CurrentStarsCount >= current_APHA_Param.NumTasksPerExercise)

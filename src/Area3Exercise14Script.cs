@@ -202,7 +202,7 @@ public class Area3Exercise14Script: CommonAreaExerciseScript {
             // without a hint.
             try {
                 var start = HA_UI_Helpers.GetCenterScreenCoors(dragSourceImages[0].gameObject); //Pfeil von der ersten Drag-Source aus
-                var target = HA_UI_Helpers.GetCenterScreenCoors(dropTargetImages[CurrentVariant.sortIndexes[0][0]].gameObject); // auf ersten richtigen Drop Target
+                var target = HA_UI_Helpers.GetCenterScreenCoors(dropTargetImages[CurrentVariant.sortIndexes[0][0] * (CurrentVariant.numCols - 1)].gameObject); // auf ersten richtigen Drop Target
                 ShowStartHint(start, target, false, false);
             } catch (Exception e) {
                 Debug.LogError(e.Message);

@@ -155,6 +155,7 @@ public class APHATests
         Assert.Equal((0, 0), (saver.currentGroup, saver.currentExercise));
         Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckDiffDown, Step(1, 0, -3));
         Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckMinReached, Step(0, 0, -3));
+        Assert.Equal(0, saver.CurrentStarsCount);   // as at the top: the next loss does not report the lowest level again
         Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckLevelUpNum, Step(0, 0, saver.current_APHA_Param.NumTasksPerExercise));
         Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckDiffUp, Step(0, 1, saver.current_APHA_Param.NumTasksPerExercise));
         Assert.Equal(APHADataSaver.APHA_LevelChangeKind.lckModuleUp, Step(4, 1, saver.current_APHA_Param.NumTasksPerExercise));
