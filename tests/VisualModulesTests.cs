@@ -77,7 +77,7 @@ public class VisualModulesTests
     }
 
     [Fact]
-    public void VISAPlayedFromLevelChoiceToSavedResult_MapFilledAndShortestTourWalked_LevelUp()
+    public void VISAPlayedFromLevelChoiceToSavedResult_LevelUp_ThenWrongPieceCountedOnceAndLongWalk_LevelDown_ReadBackAtNextStart()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISA);
         play.Player.LoadScene("VISASelectLevelScene");
@@ -87,38 +87,72 @@ public class VisualModulesTests
         play.WaitForScene("VISATrainingScene");
         EngineHost.RunFor(1);
 
-        // The stock piece that fits the empty cell is dragged onto it (level 1 turns it to fit).
+        // Level 1: the stock piece that fits the empty cell is dragged onto it (level 1 turns it to fit).
         VISATask task = play.Field<VISATask>("currentTask");
-        var map = play.Field<List<VISACityMapPieceScript>>("mapScripts");
-        var stock = play.Field<List<VISACityMapPieceScript>>("pieceScripts");
         int cell = Assert.Single(task.cardsToInsertIdx);
-        int roads = task.map[cell].connections.Count(c => c != CityMapCard.ConnectionKind.noConnected);
-        bool straight = task.map[cell].connections[0] == task.map[cell].connections[2];
-        string piece = roads == 4 ? "CrossPiece" : roads == 3 ? "T_Piece" : straight ? "LinePiece" : "CornerPiece";
-        // The pointer lets go over the cell's centre, in the canvas' coordinates as a screen pointer gives them.
-        RectTransform target = map[cell].dragDropPanel;
-        var drop = new UnityEngine.EventSystems.PointerEventData(null) { position = target.GetPosition(CoordinateSystem.AsChildOfCanvas) + target.GetSize() / 2 };
-        stock.Single(p => p.name == piece).OnEndDrag(drop);
-        Assert.False(map[cell].InsertNeeded);
+        play.Do("drag cityMapPiecesPanel/" + Piece(task.map[cell], true) + " cityMapPanel/MapPiece" + cell);
+        Assert.False(play.Field<List<VISACityMapPieceScript>>("mapScripts")[cell].InsertNeeded);
         play.Do("call OnContinueButtonClicked");
         HA_VISA_Result result = play.Field<HA_VISA_Result>("currentResult");
         Assert.Equal(1, result.NumInsertChecks);
         Assert.Equal(0, result.NumWrongInsertedCards + result.NumWrongRotatedCards);
         Assert.True(result.GamePoints > 0);
-
-        // The shortest tour: breadth-first over (card, sights seen), then the cards tapped in order.
-        var path = ShortestTour(task);
-        foreach (int idx in path.Skip(1))
-            play.Do("tap cityMapPanel/MapPiece" + idx);
+        Walk(play, ShortestTour(task));
         Assert.Equal(task.numMinSightsSteps, result.NumStepsUserNeeded);
         Assert.Contains("You found the shortest way.", play.Player.Command("show instructionPanel/instructionText"));
         play.Do("click instructionPanel.instructionEndButton");
         EngineHost.RunFor(2);
         Assert.Equal(1, VISADataSaver.instance.level);
 
+        // Level 2: a piece that fits no way first (counted once, however often the map is checked), then a walk 20 % too long.
+        play.Do("click instructionPanel.instructionEndButton");
+        EngineHost.RunFor(2);
+        task = play.Field<VISATask>("currentTask");
+        result = play.Field<HA_VISA_Result>("currentResult");
+        int wrong = task.cardsToInsertIdx[0];
+        foreach (int idx in task.cardsToInsertIdx)
+            play.Do("drag cityMapPiecesPanel/" + Piece(task.map[idx], idx != wrong) + " cityMapPanel/MapPiece" + idx);
+        play.Do("call OnContinueButtonClicked");
+        Assert.Contains("One place does not fit.", play.Player.Command("show instructionPanel/instructionText"));
+        play.Do("click instructionPanel.instructionEndButton");
+        play.Do("drag cityMapPanel/MapPiece" + wrong + " cityMapPiecesPanel");
+        play.Do("drag cityMapPiecesPanel/" + Piece(task.map[wrong], true) + " cityMapPanel/MapPiece" + wrong);
+        play.Do("call OnContinueButtonClicked");
+        Assert.Equal((2, 1, 50f), (result.NumInsertChecks, result.NumWrongInsertedCards, result.InsertErrorsPercent));
+        var path = ShortestTour(task);
+        for (int back = 0; back < (path.Count + 9) / 10; back++)
+            path.InsertRange(1, new[] { path[1], path[0] });
+        Walk(play, path);
+        Assert.True(result.StepsErrorsPercent >= 20);
+        play.Do("click instructionPanel/endButtonsPanel/End Button Panel(Clone)/instructionEndButton");   // Continue, beside Again
+        EngineHost.RunFor(2);
+        Assert.Equal(0, VISADataSaver.instance.level);
+
         List<Session_Result_Overview> sessions = null;
         TrainingPlay.Run(ObdaRo.VISA.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VISA, 0, (n, list) => sessions = list), () => sessions != null);
-        Assert.Equal(0, Assert.Single(sessions).Level);
+        Assert.Equal(1, sessions[0].Level);
+
+        // The next start reads the last session's level back from the server.
+        VISADataSaver.instance.ForceTrainingSessionRestart();
+        play.Player.LoadScene("VISASelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VISADataSaver.instance.level == 1 && VISADataSaver.instance.levelAvailable[1], 20));
+    }
+
+    /// <summary>The stock piece that fits the card (turned), or one that fits it no way.</summary>
+    static string Piece(CityMapCard card, bool fits)
+    {
+        int roads = card.connections.Count(c => c != CityMapCard.ConnectionKind.noConnected);
+        bool straight = card.connections[0] == card.connections[2];
+        if (!fits)
+            return roads == 4 ? "LinePiece" : "CrossPiece";
+        return roads == 4 ? "CrossPiece" : roads == 3 ? "T_Piece" : straight ? "LinePiece" : "CornerPiece";
+    }
+
+    /// <summary>The token walks the cards in order: each is tapped.</summary>
+    static void Walk(TrainingPlay play, List<int> path)
+    {
+        foreach (int idx in path.Skip(1))
+            play.Do("tap cityMapPanel/MapPiece" + idx);
     }
 
     static List<int> ShortestTour(VISATask task)
