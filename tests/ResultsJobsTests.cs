@@ -105,8 +105,7 @@ public class ResultsJobsTests
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        string host = "127.0.0." + System.Random.Shared.Next(2, 255);
-        GameServer server = GameServer.Start(host);
+        GameServer server = TrainingPlay.StartServer(out string host);
         try
         {
             var player = new ScenePlayer();

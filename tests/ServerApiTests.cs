@@ -17,9 +17,7 @@ public class ServerApiTests : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        // A loopback address of its own, beside the Player's server and other test runs on this machine.
-        string host = "127.0.0." + System.Random.Shared.Next(2, 255);
-        server = GameServer.Start(host);
+        server = TrainingPlay.StartServer(out string host);
         APIServerAddrs.SwitchToThis(host);
         General.LogoutUser().MoveNext();
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();

@@ -19,12 +19,7 @@ public sealed class TrainingPlay : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
         EngineHost.Reset();
-        for (int tries = 1; server == null; tries++)
-        {
-            Host = "127.0.0." + System.Random.Shared.Next(2, 255);
-            try { server = GameServer.Start(Host); }
-            catch (System.Net.HttpListenerException) when (tries < 5) { }   // in use by another run: another address
-        }
+        server = StartServer(out Host);
         ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
         try
         {
@@ -67,6 +62,17 @@ public sealed class TrainingPlay : IDisposable
     }
 
     public void Dispose() => server.Stop();
+
+    /// <summary>The server stand-in on a loopback address of its own, beside the Player's server and other test runs on this machine.</summary>
+    public static GameServer StartServer(out string host)
+    {
+        for (int tries = 1; ; tries++)
+        {
+            host = "127.0.0." + System.Random.Shared.Next(2, 255);
+            try { return GameServer.Start(host); }
+            catch (System.Net.HttpListenerException) when (tries < 5) { }   // in use by another run: another address
+        }
+    }
 
     public static void Run(IEnumerator routine, Func<bool> done)
     {
