@@ -450,7 +450,7 @@ public class Area2Exercise1Script : CommonAreaExerciseScript {
 
 
         Vector2 buttonPosition = HA_UI_Helpers.GetCenterScreenCoors(finishedButton.gameObject);
-        float wrongPercentage = (float) (CurrentVariant.NumToSolution - numCorrect) * 100 / CurrentVariant.NumToSolution;
+        float wrongPercentage = Mathf.Max(0, (float) (CurrentVariant.NumToSolution - numCorrect) * 100 / CurrentVariant.NumToSolution);
         OnAnswerClicked(wrongPercentage, buttonPosition);
     }
 

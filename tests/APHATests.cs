@@ -64,7 +64,7 @@ public class APHATests
     [InlineData(GlobalConst.HA_TrainModule.APH2, 3, 0, null, "_0_0 _0_0|_0_1 _0_1|_0_2 _0_2", "_0_0 _0_1|_0_1 _0_0|_0_2 _0_2")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null, "0 0|1 1|2 2", "0 1|1 0|2 2")]
     [InlineData(GlobalConst.HA_TrainModule.APH1, 3, 0, null,   // "The sun shines. Is it warm?": marks into gaps, a click raises a letter
-        ". 0;16|? 0;30|ClickLettert|ClickLetteri#2", "? 0;16|. 0;30|ClickLettert")]
+        ". 0;16|? 0;30|ClickLettert|ClickLetteri#2", ". 0;3|. 0;8|? 0;16")]   // more wrong letters than places to mend
     [InlineData(GlobalConst.HA_TrainModule.APH2, 1, 0, null, "el 0|e 1|phant 2", "phant 0|e 1|el 2")]   // elephant
     [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 0, null, "a a|p p|p p#2|l l|e e", "e a|p p|p p#2|l l|a e")]   // apple
     [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 3, null,   // red, tan, pink, blue
@@ -100,7 +100,7 @@ public class APHATests
             percent[pass] = play.Field<HA_APHA_Result>("currentResult").CorrectPercent;
         }
         Assert.Equal(100f, percent[0]);
-        Assert.True(percent[1] < 100f, "wrong answer " + percent[1]);
+        Assert.True(percent[1] >= 0f && percent[1] < 100f, "wrong answer " + percent[1]);
     }
 
     /// <summary>Sequences 16 builds a sentence: its words dragged into their order score full, the first two swapped less.</summary>
