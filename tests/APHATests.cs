@@ -1,5 +1,7 @@
 // APHA (language exercises) played in process from startup to the saved result, against the server stand-in.
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,6 +21,22 @@ public class APHATests
                 return;
             }
         }
+    }
+
+    /// <summary>
+    /// The move ("DX,DY") from drag source DragImageFROM onto the K-th place from the top left where a
+    /// drop target or drag source lies (one lying on another is one place), as the layout is shuffled.
+    /// </summary>
+    static string MoveOntoPlace(TrainingPlay play, string from, int k)
+    {
+        Transform area = play.Field<GameObject>("playArea").transform;
+        Vector3 Center(Transform t) { Vector3[] c = new Vector3[4]; ((RectTransform)t).GetWorldCorners(c); return (c[0] + c[2]) / 2f; }
+        var places = new List<Vector3>();
+        foreach (Transform t in area)
+            if ((t.name.StartsWith("DropTarget") || t.name.StartsWith("DragImage")) && !places.Exists(p => (p - Center(t)).magnitude < 1f))
+                places.Add(Center(t));
+        Vector3 move = places.OrderBy(p => -Mathf.Round(p.y)).ThenBy(p => p.x).ElementAt(k) - Center(area.Find("DragImage" + from));
+        return move.x.ToString(CultureInfo.InvariantCulture) + "," + move.y.ToString(CultureInfo.InvariantCulture);
     }
 
     [Fact]
@@ -54,7 +72,8 @@ public class APHATests
     /// <summary>
     /// One task of an exercise class, answered right or wrong: module, group and exercise index,
     /// then the right words of a multiple choice, or the drags and clicks of a right answer and of a
-    /// wrong one ("FROM TO|CLICKED|...": drag source DragImageFROM onto drop target DropTargetTO).
+    /// wrong one ("FROM TO|CLICKED|...": drag source DragImageFROM onto drop target DropTargetTO;
+    /// "FROM @K": onto the K-th place of MoveOntoPlace).
     /// </summary>
     [Theory]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 0, 1, "house;green", null, null)]
@@ -72,6 +91,13 @@ public class APHATests
     [InlineData(GlobalConst.HA_TrainModule.APH0, 4, 1, null,   // the missing letters of zebra, rabbit, sheep, goat, horse, camel, mouse, tiger
         "b zebra|a zebra#2|r rabbit|i rabbit#2|t rabbit#3|s sheep|e sheep#2|o goat|a goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2",
         "a zebra|b zebra#2|t rabbit|i rabbit#2|r rabbit#3|s sheep|e sheep#2|a goat|o goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2")]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 3, 0, null,   // each animal onto its sound
+        "0 0|1 1|2 2|3 3|4 4|5 5|6 6|7 7|8 8", "0 1|1 0|2 2|3 3|4 4|5 5|6 6|7 7|8 8")]
+    [InlineData(GlobalConst.HA_TrainModule.APH0, 4, 0, null,   // fruit, animals, tools, clothes: each word into its group's column (places G, G+4, ... G+16)
+        "0 @0|0 @4|0 @8|0 @12|0 @16|1 @1|1 @5|1 @9|1 @13|1 @17|2 @2|2 @6|2 @10|2 @14|2 @18|3 @3|3 @7|3 @11|3 @15|3 @19",
+        "1 @0|0 @4|0 @8|0 @12|0 @16|0 @1|1 @5|1 @9|1 @13|1 @17|2 @2|2 @6|2 @10|2 @14|2 @18|3 @3|3 @7|3 @11|3 @15|3 @19")]
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 5, 0, null,   // "How does Tom make tea?": line 0 onto the drop line (after line 1: Finished wants two drops), the rest swapped into place
+        "1 @0|0 @0|1 @1|2 @2|3 @3|4 @4|5 @5", "0 @0|1 @0")]
     public void ExerciseClass_RightAnswerScoresFull_WrongOneLess(GlobalConst.HA_TrainModule module, int group, int exercise, string rightWords, string rightDrags, string wrongDrags)
     {
         float[] percent = new float[2];
@@ -92,7 +118,8 @@ public class APHATests
             else
             {
                 foreach (string drag in (pass == 0 ? rightDrags : wrongDrags).Split('|'))
-                    play.Do(drag.Contains(' ') ? "drag playArea/DragImage" + drag.Replace(" ", " playArea/DropTarget") : "click playArea/" + drag);
+                    play.Do(drag.Contains(" @") ? "drag playArea/DragImage" + drag.Split(' ')[0] + " " + MoveOntoPlace(play, drag.Split(' ')[0], int.Parse(drag.Split('@')[1]))
+                        : drag.Contains(' ') ? "drag playArea/DragImage" + drag.Replace(" ", " playArea/DropTarget") : "click playArea/" + drag);
                 play.Do("click playArea/FinishedButton");
             }
             EngineHost.RunFor(1);
