@@ -56,6 +56,19 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
+
+        // As in the engine: every enabled group above (up to one that ignores its parents) must allow it.
+        internal static bool AllowAbove(Transform t, Func<CanvasGroup, bool> allows)
+        {
+            for (; t != null; t = t.parent)
+            {
+                CanvasGroup group;
+                if (!t.TryGetComponent(out group) || !group.enabled) continue;
+                if (!allows(group)) return false;
+                if (group.ignoreParentGroups) break;
+            }
+            return true;
+        }
     }
 
     public sealed class CanvasRenderer : Component

@@ -59,24 +59,12 @@ namespace UnityEngine.EventSystems
                 foreach (GameObject go in root.Tree())
                 {
                     Graphic graphic;
-                    if (!go.activeInHierarchy || !go.TryGetComponent(out graphic) || !graphic.enabled || !graphic.raycastTarget || BlocksNoRaycasts(go.transform)) continue;
+                    if (!go.activeInHierarchy || !go.TryGetComponent(out graphic) || !graphic.enabled || !graphic.raycastTarget || !CanvasGroup.AllowAbove(go.transform, group => group.blocksRaycasts)) continue;
                     ((RectTransform)go.transform).GetWorldCorners(corners);
                     if (p.x >= corners[0].x && p.x <= corners[2].x && p.y >= corners[0].y && p.y <= corners[2].y)
                         raycastResults.Insert(0, new RaycastResult { gameObject = go });
                 }
             }
-        }
-
-        static bool BlocksNoRaycasts(Transform t)
-        {
-            for (; t != null; t = t.parent)
-            {
-                CanvasGroup group;
-                if (!t.TryGetComponent(out group) || !group.enabled) continue;
-                if (!group.blocksRaycasts) return true;
-                if (group.ignoreParentGroups) break;
-            }
-            return false;
         }
 
         protected override void OnEnable()

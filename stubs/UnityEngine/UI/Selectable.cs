@@ -54,15 +54,7 @@ namespace UnityEngine.UI
         // As in the engine: a CanvasGroup above that is not interactable makes the control not interactable.
         public virtual bool IsInteractable()
         {
-            if (!m_Interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup group;
-                if (!t.TryGetComponent(out group) || !group.enabled) continue;
-                if (!group.interactable) return false;
-                if (group.ignoreParentGroups) break;
-            }
-            return true;
+            return m_Interactable && CanvasGroup.AllowAbove(transform, group => group.interactable);
         }
 
         public virtual void Select()
