@@ -68,10 +68,6 @@ public class HA_ATFO_Result : TrainingResult<HA_ATFO_Param, int> {
         }
     }
 
-    public HA_DataID GetPatientID() {
-        return PatientID;
-    }
-
     public HA_ATFO_Param GetParam() {
         return Param;
     }
@@ -104,9 +100,6 @@ public class HA_ATFO_Result : TrainingResult<HA_ATFO_Param, int> {
             }
         }
     }
-    public DateTime GetEndDT() {
-        return endDT;
-    }
 
     private int gamePoints;
     public int GamePoints {
@@ -118,9 +111,6 @@ public class HA_ATFO_Result : TrainingResult<HA_ATFO_Param, int> {
                 DataSetChanged = true;
             }
         }
-    }
-    public int GetGamePoints() {
-        return gamePoints;
     }
 
     private int numWrongChoices;

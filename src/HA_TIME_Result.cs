@@ -99,9 +99,6 @@ public class HA_TIME_Result : TrainingResult<HA_TIME_Param, int>
     public int GetLevel() { return GetSessionLevel(); }
     public HA_TIME_Param GetParam() { return Param; }
     public DateTime GetStartDT() { return startDT; }
-    public DateTime GetEndDT() { return endDT; }
-    public int GetGamePoints() { return gamePoints; }
-    public HA_DataID GetPatientID() { return PatientID; }
     public bool NeedsSaving() { return DataSetChanged; }
     public bool IsAssociatedWithPatient(HA_Patient patient) { return PatientID == patient.patientID; }
 

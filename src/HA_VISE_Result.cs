@@ -76,10 +76,6 @@ public class HA_VISE_Result : TrainingResult<HA_VISE_Param, int> {
         }
     }
 
-    public HA_DataID GetPatientID() {
-        return PatientID;
-    }
-
     public HA_VISE_Param GetParam() {
         return Param;
     }
@@ -112,9 +108,6 @@ public class HA_VISE_Result : TrainingResult<HA_VISE_Param, int> {
             }
         }
     }
-    public DateTime GetEndDT() {
-        return endDT;
-    }
 
     private int gamePoints;
     public int GamePoints {
@@ -126,9 +119,6 @@ public class HA_VISE_Result : TrainingResult<HA_VISE_Param, int> {
                 DataSetChanged = true;
             }
         }
-    }
-    public int GetGamePoints() {
-        return gamePoints;
     }
 
     private bool userDidMakeChoice;
