@@ -10,16 +10,13 @@ using Xunit;
 [Collection("server stand-in")]
 public class PatientJobsTests : IDisposable
 {
-    // a loopback address of this test run's own, so that runs beside it keep their servers
-    private static readonly string Host = "127.0.1." + (2 + Environment.ProcessId % 250);
+    private readonly string Host;
     private readonly GameServer server;
     private ScenePlayer player;
 
     public PatientJobsTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-        server = GameServer.Start(Host);
-        General.LogoutUser().MoveNext();
+        server = TrainingPlay.StartProgramAndServer(out Host);
         player = new ScenePlayer();
         player.LoadScene("LoginScene");
         Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + Host, "call OnChangeServerOKButtonClicked",

@@ -103,9 +103,7 @@ public class ResultsJobsTests
     [Fact]
     public void SubscriptionPricesFollowTheCountry_BuyingIsRefusedUnpaid_InvoiceIsRequested_LicenceCodesAreRefused()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-        EngineHost.Reset();
-        GameServer server = TrainingPlay.StartServer(out string host);
+        GameServer server = TrainingPlay.StartProgramAndServer(out string host);
         try
         {
             var player = new ScenePlayer();

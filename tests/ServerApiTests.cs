@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using ObdaRo;
 using UnityEngine;
 using Xunit;
@@ -15,11 +14,8 @@ public class ServerApiTests : IDisposable
 
     public ServerApiTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-        EngineHost.Reset();
-        server = TrainingPlay.StartServer(out string host);
+        server = TrainingPlay.StartProgramAndServer(out string host);
         APIServerAddrs.SwitchToThis(host);
-        General.LogoutUser().MoveNext();
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
     }
 

@@ -17,10 +17,7 @@ public sealed class TrainingPlay : IDisposable
 
     public TrainingPlay(GlobalConst.HA_TrainModule module)
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-        EngineHost.Reset();
-        server = StartServer(out Host);
-        ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
+        server = StartProgramAndServer(out Host);
         try
         {
             LogIn(module);
@@ -35,7 +32,6 @@ public sealed class TrainingPlay : IDisposable
     private void LogIn(GlobalConst.HA_TrainModule module)
     {
         APIServerAddrs.SwitchToThis(Host);
-        General.LogoutUser().MoveNext();
         Player.LoadScene("NoScene");   // the objects that survive every scene, as with the first scene
         UserDataSaver saver = UserDataSaver.instance;
 
@@ -63,9 +59,16 @@ public sealed class TrainingPlay : IDisposable
 
     public void Dispose() => server.Stop();
 
-    /// <summary>The server stand-in on a loopback address of its own, beside the Player's server and other test runs on this machine.</summary>
-    public static GameServer StartServer(out string host)
+    /// <summary>
+    /// A new program (data folder, engine, no login or image token) and the server stand-in on a loopback
+    /// address of its own, beside the Player's server and other test runs on this machine.
+    /// </summary>
+    public static GameServer StartProgramAndServer(out string host)
     {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
+        EngineHost.Reset();
+        General.LogoutUser().MoveNext();
+        ImgHelper.atAge = new DateTime(0);   // a new program asks the new image server for its token
         for (int tries = 1; ; tries++)
         {
             host = "127.0.0." + System.Random.Shared.Next(2, 255);
