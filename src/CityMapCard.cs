@@ -19,6 +19,9 @@ public class CityMapCard
 
     /// <summary>top, right, bottom, left</summary>
     public ConnectionKind[] connections = new ConnectionKind[4];
+    /// <summary>The step in x and y to the neighbouring cell on each side (top, right, bottom, left).</summary>
+    public static readonly int[] DX = { 0, 1, 0, -1 };
+    public static readonly int[] DY = { -1, 0, 1, 0 };
     public bool hasToken;
     public bool isStartPoint;
     public bool isGoalPoint;
@@ -42,12 +45,10 @@ public class CityMapCard
         get
         {
             List<CityMapCard> res = new List<CityMapCard>();
-            int[] dx = { 0, 1, 0, -1 };
-            int[] dy = { -1, 0, 1, 0 };
             for (int side = 0; side < 4; side++)
             {
-                int nx = x + dx[side];
-                int ny = y + dy[side];
+                int nx = x + DX[side];
+                int ny = y + DY[side];
                 CityMapCard other = null;
                 if ((map != null) && (nx >= 0) && (ny >= 0) && (nx < mapWidth) && (ny < mapHeight) &&
                     (connections[side] != ConnectionKind.noConnected))

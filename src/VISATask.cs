@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using HAExtensionMethods;
 
 /// <summary>
 /// One city map of a level: the cards with their roads, the cells the patient has to fill, the
@@ -10,9 +11,6 @@ public class VISATask
     public List<CityMapCard> map = new List<CityMapCard>();
     public List<int> cardsToInsertIdx = new List<int>();
     public int numMinSightsSteps;
-
-    private static readonly int[] DX = { 0, 1, 0, -1 };
-    private static readonly int[] DY = { -1, 0, 1, 0 };
 
     public VISATask(int level, VISATrainingSceneScript trainingScene)
     {
@@ -62,7 +60,7 @@ public class VISATask
         List<int> cells = new List<int>();
         for (int i = 0; i < map.Count; i++)
             cells.Add(i);
-        Shuffle(cells);
+        cells.MultiListShuffle();
         map[cells[0]].isStartPoint = true;
         map[cells[0]].hasToken = true;
         map[cells[1]].isGoalPoint = true;
@@ -70,7 +68,7 @@ public class VISATask
             map[cells[i + 2]].sightAtPlaceIdx = i;
 
         // cells to fill: only cells that one of the four stock pieces (2 to 4 roads) can fill
-        Shuffle(cells);
+        cells.MultiListShuffle();
         foreach (int idx in cells)
         {
             if (cardsToInsertIdx.Count >= desc.numMissingCards)
@@ -88,8 +86,8 @@ public class VISATask
 
     private static int NeighborIdx(int idx, int side, int w, int h)
     {
-        int x = idx % w + DX[side];
-        int y = idx / w + DY[side];
+        int x = idx % w + CityMapCard.DX[side];
+        int y = idx / w + CityMapCard.DY[side];
         if (x < 0 || y < 0 || x >= w || y >= h)
             return -1;
         return y * w + x;
@@ -99,17 +97,6 @@ public class VISATask
     {
         map[idx].connections[side] = CityMapCard.ConnectionKind.bothDirs;
         map[other].connections[(side + 2) % 4] = CityMapCard.ConnectionKind.bothDirs;
-    }
-
-    private static void Shuffle(List<int> list)
-    {
-        for (int i = list.Count - 1; i > 0; i--)
-        {
-            int j = UnityEngine.Random.Range(0, i + 1);
-            int t = list[i];
-            list[i] = list[j];
-            list[j] = t;
-        }
     }
 
     /// <summary>
