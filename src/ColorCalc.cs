@@ -14,7 +14,7 @@ public static class ColorCalc
             float max = Mathf.Max(c.r, Mathf.Max(c.g, c.b)), min = Mathf.Min(c.r, Mathf.Min(c.g, c.b));
             l = (max + min) / 2f;
             s = (max == min) ? 0f : (max - min) / (1f - Mathf.Abs(2f * l - 1f));
-            h = Hue(c, max, min);
+            Color.RGBToHSV(c, out h, out _, out _);   // HSL and HSV share the hue
             a = c.a;
         }
 
@@ -37,8 +37,11 @@ public static class ColorCalc
 
     public static RGBColor HSLToRGB(HSLColor hsl)
     {
-        float c = (1f - Mathf.Abs(2f * hsl.l - 1f)) * hsl.s, x = c * (1f - Mathf.Abs(Mathf.Repeat(hsl.h * 6f, 2f) - 1f)), m = hsl.l - c / 2f;
-        return new RGBColor { TheColor = Sector(hsl.h, c, x, m, hsl.a) };
+        // as HSV: the same hue, V = L + S * min(L, 1 - L) and S(HSV) = 2 * (1 - L / V)
+        float v = hsl.l + hsl.s * Mathf.Min(hsl.l, 1f - hsl.l);
+        Color c = Color.HSVToRGB(hsl.h, v == 0f ? 0f : 2f * (1f - hsl.l / v), v);
+        c.a = hsl.a;
+        return new RGBColor { TheColor = c };
     }
 
     public class HSVColor
@@ -47,40 +50,15 @@ public static class ColorCalc
 
         public HSVColor(Color c)
         {
-            float max = Mathf.Max(c.r, Mathf.Max(c.g, c.b)), min = Mathf.Min(c.r, Mathf.Min(c.g, c.b));
-            v = max;
-            s = (max == 0f) ? 0f : (max - min) / max;
-            h = Hue(c, max, min);
+            Color.RGBToHSV(c, out h, out s, out v);
             a = c.a;
         }
 
         internal Color ToColor()
         {
-            float c = v * s, x = c * (1f - Mathf.Abs(Mathf.Repeat(h * 6f, 2f) - 1f)), m = v - c;
-            return Sector(h, c, x, m, a);
-        }
-    }
-
-    static float Hue(Color c, float max, float min)
-    {
-        if (max == min) return 0f;
-        float d = max - min, hue;
-        if (max == c.r) hue = Mathf.Repeat((c.g - c.b) / d, 6f);
-        else if (max == c.g) hue = (c.b - c.r) / d + 2f;
-        else hue = (c.r - c.g) / d + 4f;
-        return hue / 6f;
-    }
-
-    static Color Sector(float h, float c, float x, float m, float a)
-    {
-        switch ((int)(Mathf.Repeat(h, 1f) * 6f))
-        {
-            case 0: return new Color(c + m, x + m, m, a);
-            case 1: return new Color(x + m, c + m, m, a);
-            case 2: return new Color(m, c + m, x + m, a);
-            case 3: return new Color(m, x + m, c + m, a);
-            case 4: return new Color(x + m, m, c + m, a);
-            default: return new Color(c + m, m, x + m, a);
+            Color c = Color.HSVToRGB(h, s, v);
+            c.a = a;
+            return c;
         }
     }
 
