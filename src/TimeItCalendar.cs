@@ -89,8 +89,10 @@ namespace TimeItCalendar
 
         static Color HexColor(string hex)
         {
-            int rgb = Convert.ToInt32(hex.TrimStart('#'), 16);
-            return new Color(((rgb >> 16) & 255) / 255f, ((rgb >> 8) & 255) / 255f, (rgb & 255) / 255f, 1f);
+            Color c;
+            if (!ColorUtility.TryParseHtmlString(hex, out c))
+                throw new FormatException("not a colour: " + hex);
+            return c;
         }
 
         public int FirstCWofMonth { get { return ISOWeek.GetWeekOfYear(new DateTime(date.Year, date.Month, 1)); } }
