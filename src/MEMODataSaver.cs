@@ -54,8 +54,9 @@ public class MEMODataSaver : MonoBehaviour
         TextAsset containerText = Resources.Load<TextAsset>("MEMO/ImageContainer");
         if (containerText != null)
         {
-            currentImageContainer = new MEMODataStructures.MEMOImageContainer(JsonMapper.ToObject(containerText.text));
-            editImageContainer = new MEMODataStructures.MEMOImageContainer(JsonMapper.ToObject(containerText.text));
+            JsonData containerJson = JsonMapper.ToObject(containerText.text);
+            currentImageContainer = new MEMODataStructures.MEMOImageContainer(containerJson);
+            editImageContainer = new MEMODataStructures.MEMOImageContainer(containerJson);
         }
     }
 
