@@ -47,7 +47,7 @@ public static class CalendarDrawerScript
         Image head = HA_UI_Helpers.CreateImage(aParent, "HeadlineImage", stdImageName, Vector2.zero, Vector2.one, Color.white, false);
         head.gameObject.AddComponent<LayoutElement>().flexibleHeight = 1.0f;
 
-        Text t = HA_UI_Helpers.CreateText(head.gameObject, "HeadlineText", aCal.headline, Vector2.zero, Vector2.one, false, false, stdFontHeight / 24, TextAnchor.MiddleCenter);
+        Text t = HA_UI_Helpers.CreateText(head.gameObject, "HeadlineText", aCal.headline, Vector2.zero, Vector2.one, false, false, stdFontHeight / 24);
         texts.Add(t);
         // With fewer than four weeks only the headline stays, and the returned null makes the
         // caller skip later font rescaling.
@@ -73,7 +73,7 @@ public static class CalendarDrawerScript
             // The width weights of 1 and 5 give the week-number cell one part and each of the
             // seven days five parts, so 36 parts per row.
             cwPanel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 1f;
-            Text tcw = HA_UI_Helpers.CreateText(cwPanel.gameObject, "cwText", string.Format(TextParser.Instance.GetValue("CalendarWeekShort"), i), Vector2.zero, Vector2.one, false, false, stdFontHeight / 48, TextAnchor.MiddleCenter);
+            Text tcw = HA_UI_Helpers.CreateText(cwPanel.gameObject, "cwText", string.Format(TextParser.Instance.GetValue("CalendarWeekShort"), i), Vector2.zero, Vector2.one, false, false, stdFontHeight / 48);
             texts.Add(tcw);
 
             DateTime dateOfCW = aCal.FirstDateOfCW(i);

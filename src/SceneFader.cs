@@ -231,7 +231,7 @@ public class SceneFader : MonoBehaviour
 			int fontSize = 25;
 			HA_UI_Helpers.CreateText(yesNoQuestionWindow.gameObject, "QuerstionText",
                 TextParser.Instance.GetValueModuleGlobal("LeaveTrainingConfirmation"),
-				pos, msgDimensions, false, false, fontSize, TextAnchor.MiddleCenter);
+				pos, msgDimensions, false, false, fontSize);
 			// yes button
 			HeadAppButton.ButtonDescription buttonDescrYes = new HeadAppButton.ButtonDescription (
                                                                  0, 
