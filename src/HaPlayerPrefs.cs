@@ -3,15 +3,11 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// The game's access to PlayerPrefs. Unlike PlayerPrefs, GetString gives "" for a missing key.
-/// Bools are kept as ints (0/1), dates as round-trip strings.
+/// The game's access to PlayerPrefs. Bools are kept as ints (0/1), dates as round-trip strings.
 /// </summary>
 public static class HaPlayerPrefs
 {
-    public static string GetString(string key, string defaultValue = "")
-    {
-        return PlayerPrefs.HasKey(key) ? (PlayerPrefs.GetString(key) ?? defaultValue) : defaultValue;
-    }
+    public static string GetString(string key, string defaultValue = "") { return PlayerPrefs.GetString(key, defaultValue); }
     public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
 
     public static int GetInt(string key, int defaultValue = 0) { return PlayerPrefs.GetInt(key, defaultValue); }
