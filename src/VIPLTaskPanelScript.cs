@@ -101,11 +101,9 @@ public class VIPLTaskPanelScript : MonoBehaviour, IBeginDragHandler, IDragHandle
     {
         VIPLPlaceholderHelper from = PlaceholderOf(theTask);
         VIPLPlaceholderHelper to = null;
-        Vector3[] corners = new Vector3[4];
         foreach (Image image in placeholders)
         {
-            image.rectTransform.GetWorldCorners(corners);
-            if (eventData.position.x >= corners[0].x && eventData.position.x <= corners[2].x && eventData.position.y >= corners[0].y && eventData.position.y <= corners[2].y)
+            if (RectTransformUtility.RectangleContainsScreenPoint(image.rectTransform, eventData.position))
             {
                 to = image.GetComponent<VIPLPlaceholderHelper>();
                 break;
