@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 
 /// <summary>
 /// Keeps accounts, users, patients, params, sessions and results in memory. It sends no e-mail (it
@@ -47,7 +46,7 @@ public class GameServer
         public string Email, Pass, PassSasl, LoginID, TherapistToken;
     }
 
-    private readonly List<HttpListener> listeners = new List<HttpListener>();
+    private Listeners listeners;
     private readonly object gate = new object();
     private readonly Random random = new Random();
     private int nextId = 1;
@@ -71,57 +70,37 @@ public class GameServer
         var server = new GameServer();
         if (ports.Length == 0)
             ports = DefaultPorts;
-        for (int i = 0; i < ports.Length; i++)
-        {
-            var listener = new HttpListener();
-            string baseUrl = $"http://{host}:{ports[i]}/", role = Roles[i];
-            listener.Prefixes.Add(baseUrl);
-            try { listener.Start(); }
-            catch { server.Stop(); throw; }   // a port in use: the ports opened so far close again
-            server.listeners.Add(listener);
-            Task.Run(() => server.Serve(listener, role, baseUrl));
-        }
+        server.listeners = new Listeners(host, ports, (i, context) => server.Answer(context, Roles[i], $"http://{host}:{ports[i]}/"));
         return server;
     }
 
-    public void Stop()
-    {
-        foreach (var listener in listeners)
-            listener.Close();
-    }
+    public void Stop() => listeners.Stop();
 
-    private async Task Serve(HttpListener listener, string role, string baseUrl)
+    private void Answer(HttpListenerContext context, string role, string baseUrl)
     {
-        while (listener.IsListening)
+        try
         {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            try
+            string path = context.Request.Url.AbsolutePath.TrimStart('/');
+            var bytes = new MemoryStream();
+            context.Request.InputStream.CopyTo(bytes);
+            string text = Encoding.UTF8.GetString(bytes.ToArray());
+            Console.WriteLine($"{context.Request.LocalEndPoint.Port} {context.Request.HttpMethod} /{path}");
+            (int status, byte[] body, string type) reply;
+            lock (gate)
             {
-                string path = context.Request.Url.AbsolutePath.TrimStart('/');
-                var bytes = new MemoryStream();
-                context.Request.InputStream.CopyTo(bytes);
-                string text = Encoding.UTF8.GetString(bytes.ToArray());
-                Console.WriteLine($"{context.Request.LocalEndPoint.Port} {context.Request.HttpMethod} /{path}");
-                (int status, byte[] body, string type) reply;
-                lock (gate)
-                {
-                    replyToken = null;
-                    reply = path == "api/uploadClinicLogo" && role == "user" ? UploadClinicLogo(context.Request.ContentType, bytes.ToArray())
-                        : Handle(role, baseUrl, path, string.IsNullOrWhiteSpace(text) ? new JsonObject() : Parse(text));
-                }
-                context.Response.StatusCode = reply.status;
-                context.Response.ContentType = reply.type;
-                if (reply.body.Length > 0)
-                    context.Response.OutputStream.Write(reply.body);
+                replyToken = null;
+                reply = path == "api/uploadClinicLogo" && role == "user" ? UploadClinicLogo(context.Request.ContentType, bytes.ToArray())
+                    : Handle(role, baseUrl, path, string.IsNullOrWhiteSpace(text) ? new JsonObject() : Parse(text));
             }
-            catch (Exception e)
-            {
-                Console.WriteLine("error: " + e.Message);
-                context.Response.StatusCode = 400;
-            }
-            context.Response.Close();
+            context.Response.StatusCode = reply.status;
+            context.Response.ContentType = reply.type;
+            if (reply.body.Length > 0)
+                context.Response.OutputStream.Write(reply.body);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("error: " + e.Message);
+            context.Response.StatusCode = 400;
         }
     }
 

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 
-public class SyllableSites
+public static class SyllableSites
 {
     /// <summary>The English site's port and the German site's.</summary>
     public static readonly int[] DefaultPorts = { 8010, 8011 };
@@ -15,47 +14,18 @@ public class SyllableSites
     private static readonly string[] GermanUnits = { "sch", "ch", "ck", "ph", "qu", "th" };
     private static readonly string[] EnglishHiatus = { "ia", "io", "iu", "eo", "ua", "uo" };
 
-    private readonly List<HttpListener> listeners = new List<HttpListener>();
+    public static Listeners Start(string host, params int[] ports) =>
+        new Listeners(host, ports.Length == 0 ? DefaultPorts : ports, (i, context) => Answer(context, i == 1));
 
-    public static SyllableSites Start(string host, params int[] ports)
+    private static void Answer(HttpListenerContext context, bool german)
     {
-        var sites = new SyllableSites();
-        if (ports.Length == 0)
-            ports = DefaultPorts;
-        for (int i = 0; i < ports.Length; i++)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://{host}:{ports[i]}/");
-            listener.Start();
-            sites.listeners.Add(listener);
-            bool german = i == 1;
-            Task.Run(() => Serve(listener, german));
-        }
-        return sites;
-    }
-
-    public void Stop()
-    {
-        foreach (var listener in listeners)
-            listener.Close();
-    }
-
-    private static async Task Serve(HttpListener listener, bool german)
-    {
-        while (listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
-            string word = german ? context.Request.QueryString["term"] : path.StartsWith("/words/") ? path.Substring(7) : null;
-            Console.WriteLine($"{context.Request.LocalEndPoint.Port} GET {path} {word}");
-            byte[] body = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(word) ? "not found" : Page(word, german));
-            context.Response.StatusCode = string.IsNullOrEmpty(word) ? 404 : 200;
-            context.Response.ContentType = "text/html; charset=utf-8";
-            context.Response.OutputStream.Write(body);
-            context.Response.Close();
-        }
+        string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+        string word = german ? context.Request.QueryString["term"] : path.StartsWith("/words/") ? path.Substring(7) : null;
+        Console.WriteLine($"{context.Request.LocalEndPoint.Port} GET {path} {word}");
+        byte[] body = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(word) ? "not found" : Page(word, german));
+        context.Response.StatusCode = string.IsNullOrEmpty(word) ? 404 : 200;
+        context.Response.ContentType = "text/html; charset=utf-8";
+        context.Response.OutputStream.Write(body);
     }
 
     private static string Page(string word, bool german)
