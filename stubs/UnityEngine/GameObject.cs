@@ -44,6 +44,12 @@ namespace UnityEngine
             if (active == value) return;
             bool was = activeInHierarchy;
             active = value;
+            ActivationChanged(was);
+        }
+
+        // After a change that may activate or deactivate the object in the hierarchy (SetActive, SetParent).
+        internal void ActivationChanged(bool was)
+        {
             bool now = activeInHierarchy;
             if (was == now) return;
             if (now) RunAwakeAndEnableTree(); else RunDisableTree();
@@ -190,10 +196,7 @@ namespace UnityEngine
         {
             if (destroyed) return;
             GameObject[] tree = Tree().ToArray();
-            foreach (GameObject go in tree)
-                if (go.activeInHierarchy)
-                    foreach (Component c in go.components.ToArray())
-                        if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.RunDisable(); }
+            RunDisableTree();
             foreach (GameObject go in tree.Reverse())
             {
                 foreach (Component c in go.components.ToArray()) { if (c is Transform) c.destroyed = true; else c.DestroyNow(); }

@@ -31,8 +31,7 @@ namespace UnityEngine
             Vector3 world = position;
             SetParentRaw(p);
             if (worldPositionStays) position = world;
-            bool now = gameObject.activeInHierarchy;
-            if (was != now) { if (now) gameObject.RunAwakeAndEnableTree(); else gameObject.RunDisableTree(); }
+            gameObject.ActivationChanged(was);
         }
 
         internal void SetParentRaw(Transform p)
