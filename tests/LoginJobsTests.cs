@@ -143,10 +143,7 @@ public class LoginJobsTests : IDisposable
         UserDataSaver.instance.StartCoroutine(General.PrepareSelfTrainingLogin(t => token = t));
         Assert.True(EngineHost.RunUntil(() => token != null, 10));
         SelfTrainingPrefs.Set(UserDataSaver.instance.loggedinUser, token);
-        System.Collections.Generic.List<HA_User> clients = null;
-        UserDataSaver.instance.StartCoroutine(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list));
-        Assert.True(EngineHost.RunUntil(() => clients != null, 10));
-        string id = Assert.Single(clients).ShortUserID;
+        string id = Assert.Single(TrainingPlay.PatientsOnServer()).ShortUserID;
 
         LogOut();
         string unknownId = id == "FFFF" ? "EEEE" : "FFFF";

@@ -46,14 +46,6 @@ public class PatientJobsTests : IDisposable
         Assert.Equal("ModuleChoiceScene", Scene);
     }
 
-    private List<HA_User> PatientsOnServer()
-    {
-        List<HA_User> clients = null;
-        UserDataSaver.instance.StartCoroutine(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list));
-        Assert.True(EngineHost.RunUntil(() => clients != null, 10));
-        return clients;
-    }
-
     [Fact]
     public void TherapistAddsFindsSortsAndRemovesPatients_ContinuesWithOne()
     {
@@ -72,7 +64,7 @@ public class PatientJobsTests : IDisposable
         Assert.Contains("Remove Carla Stein from your patient list?", Do("show deletePatExplanationText"));
         Do("call OnYesDelPatLocalButtonClicked", "wait 2");
         Assert.DoesNotContain("Carla", Do("show patientListButtonHolder"));
-        Assert.Equal("Bert Meier", Assert.Single(PatientsOnServer()).userCode);
+        Assert.Equal("Bert Meier", Assert.Single(TrainingPlay.PatientsOnServer()).userCode);
 
         ToModuleChoice();
         Assert.Contains("Bert Meier (1950)", Do("show headlineText"));
@@ -148,7 +140,7 @@ public class PatientJobsTests : IDisposable
         Assert.Contains("themeButtonsPanel/2/off", Do("show themeButtonsPanel/2"));
         Do("call OnContinueButtonClicked", "wait 3");
         Assert.Equal("ModuleChoiceScene", Scene);
-        HA_Patient patient = Assert.Single(PatientsOnServer()).patient;
+        HA_Patient patient = Assert.Single(TrainingPlay.PatientsOnServer()).patient;
         Assert.False(patient.GetThemeChoice(2));
         Assert.True(patient.GetThemeChoice(3));
     }
@@ -167,7 +159,7 @@ public class PatientJobsTests : IDisposable
         Assert.Contains("finishedButton", Do("show finishedButton"));
         Do("call OnFinishedButtonClicked", "wait 3");
         Assert.Contains("IADL score: 6", Do("show iADLButtonText"));
-        Assert.Equal(new List<int> { 6 }, Assert.Single(PatientsOnServer()).patient.IADLScores);
+        Assert.Equal(new List<int> { 6 }, Assert.Single(TrainingPlay.PatientsOnServer()).patient.IADLScores);
 
         Do("call OnIADLButtonClicked", "wait 3");
         Assert.Contains("three months after the last score", Do("show messagePanel/Message Text"));

@@ -22,29 +22,11 @@ public class ResultsJobsTests
         return log.ToString();
     }
 
-    /// <summary>A VIME session of the patient on the server, as the module saves it.</summary>
-    private static void SaveVimeSession(HA_User patientUser, int gamePoints)
-    {
-        UserDataSaver.instance.choosenUser = patientUser;
-        var container = new HA_VIME_Result_Container();
-        var result = container.CreateAndAppendResult(patientUser.patient, new HA_VIME_Param_Factory().BuildForPatient(patientUser.patient, 0), new VIME_ResultConstructorArgs(2, new VIME_LevelAvailable()));
-        result.NumRotates = 10;
-        result.DoSave = true;
-        bool saved = false;
-        TrainingPlay.Run(Saving(container.SaveAlleUnsaved(gamePoints, 0), () => saved = true), () => saved);
-    }
-
-    private static System.Collections.IEnumerator Saving(System.Collections.IEnumerator save, Action done)
-    {
-        yield return save;
-        done();
-    }
-
     [Fact]
     public void ResultsShowThePatientsSessionsPerModule_SendReportOpensTheServersTotals()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIME);
-        SaveVimeSession(play.PatientUser, 40);
+        TrainingPlay.SaveVimeSession(play.PatientUser, 40, 0);
         play.Player.LoadScene("ModuleChoiceScene");
         EngineHost.RunFor(3);
         play.Do("call OnResultButtonClicked");
@@ -64,14 +46,9 @@ public class ResultsJobsTests
     public void HighScoresListTheServersPointsOfOtherPatientsBesideThePatientsOwn()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIME);
-        var rival = new HA_User(HA_UserKind.ukPatient);
-        new HA_Patient(rival);
-        SaveUserSuccessResult saved = null;
-        TrainingPlay.Run(General.SaveUser(rival, UserDataSaver.instance.loggedinUser, UserDataSaver.instance, r => saved = r, () => { }), () => saved != null);
-        rival.SetUserID(saved.userID);
-        rival.patient.SetPatientID(saved.patientID);
-        SaveVimeSession(rival, 60);
-        SaveVimeSession(play.PatientUser, 40);
+        HA_User rival = TrainingPlay.NewPatient(UserDataSaver.instance.loggedinUser);
+        TrainingPlay.SaveVimeSession(rival, 60, 0);
+        TrainingPlay.SaveVimeSession(play.PatientUser, 40, 0);
 
         play.Player.LoadScene("ModuleChoiceScene");
         EngineHost.RunFor(3);

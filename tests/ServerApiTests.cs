@@ -1,10 +1,10 @@
 // The server API client (src/ObdaRo) against the server stand-in, through the address typed in the login scene.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using ObdaRo;
 using UnityEngine;
 using Xunit;
+using static TrainingPlay;
 
 [Collection("server stand-in")]
 public class ServerApiTests : IDisposable
@@ -14,36 +14,12 @@ public class ServerApiTests : IDisposable
 
     public ServerApiTests()
     {
-        server = TrainingPlay.StartProgramAndServer(out string host);
+        server = StartProgramAndServer(out string host);
         APIServerAddrs.SwitchToThis(host);
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
     }
 
     public void Dispose() => server.Stop();
-
-    private void Run(IEnumerator routine, Func<bool> done)
-    {
-        saver.StartCoroutine(routine);
-        Assert.True(EngineHost.RunUntil(done, 120));
-    }
-
-    private HA_User CreateTherapist(string email, string password)
-    {
-        var therapist = new HA_User(HA_UserKind.ukTherapist);
-        therapist.SetUserEmail(email);
-        therapist.SetUserPassword(password);
-        SaveUserSuccessResult saved = null;
-        Run(General.SaveUser(therapist, null, saver, r => saved = r, () => { }), () => saved != null);
-        therapist.SetUserID(saved.userID);
-        return therapist;
-    }
-
-    private LoginResult Login(string email, string password)
-    {
-        LoginResult result = null;
-        Run(General.LoginUser(email, password, saver, r => result = r), () => result != null);
-        return result;
-    }
 
     [Fact]
     public void TherapistIsCreatedLogsInThroughTheTypedAddressAndIsReadBack_WrongPasswordIsRefused()
@@ -66,25 +42,11 @@ public class ServerApiTests : IDisposable
         var therapist = CreateTherapist("thera@example.org", "secret");
         Assert.Equal(LoginResultStatus.Success, Login("thera@example.org", "secret").status);
 
-        var patientUser = new HA_User(HA_UserKind.ukPatient);
-        var patient = new HA_Patient(patientUser);
-        SaveUserSuccessResult saved = null;
-        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
-        patientUser.SetUserID(saved.userID);
-        patient.SetPatientID(saved.patientID);
+        HA_User patientUser = NewPatient(therapist);
+        HA_Patient patient = patientUser.patient;
+        Assert.Equal(patient.patientID, Assert.Single(PatientsOnServer()).patient.patientID);
 
-        List<HA_User> clients = null;
-        Run(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list), () => clients != null);
-        Assert.Equal(saved.patientID, Assert.Single(clients).patient.patientID);
-
-        saver.choosenUser = patientUser;
-        var container = new HA_VIME_Result_Container();
-        var result = container.CreateAndAppendResult(patient, new HA_VIME_Param_Factory().BuildForPatient(patient, 0), new VIME_ResultConstructorArgs(2, new VIME_LevelAvailable()));
-        result.NumRotates = 10;
-        result.NumErrorsCategoryMatch = 2;
-        result.DoSave = true;
-        bool savedAll = false;
-        Run(Saving(container.SaveAlleUnsaved(40, 0), () => savedAll = true), () => savedAll);
+        SaveVimeSession(patientUser, 40, 2);
 
         List<Session_Result_Overview> sessions = null;
         int numOnServer = 0;
@@ -110,8 +72,7 @@ public class ServerApiTests : IDisposable
         result.CorrectPercent = 50;
         result.numTasks++;
         result.CorrectPercent = 100;
-        bool savedAll = false;
-        Run(Saving(container.SaveAlleUnsaved(20, 0), () => savedAll = true), () => savedAll);
+        Run(container.SaveAlleUnsaved(20, 0));
 
         HA_APHA_Param readParam = null;
         int group = -1, exercise = -1;
@@ -146,29 +107,11 @@ public class ServerApiTests : IDisposable
         Assert.Equal(0, InitializeFor(first));
         visc.UpdateCurrentParam(visc.current_VISC_Param.CloneAndChangeScreeningsToUse("0;5"));
         visc.CreateAndAppendResult(VISCConst.VISCScreenings.WordPairs1);
-        bool saved = false;
-        Run(Saving(visc.Save_VISC_Result(), () => saved = true), () => saved);
+        Run(visc.Save_VISC_Result());
 
         visc.ForceTrainingSessionRestart();
         Assert.Equal(1, InitializeFor(first));
         Assert.Equal(new[] { VISCConst.VISCScreenings.WordPairs1, VISCConst.VISCScreenings.WordPairs2 }, visc.current_VISC_Param.ScreeningsToUseList);
         Assert.Equal(0, InitializeFor(second));
-    }
-
-    private HA_User NewPatient(HA_User therapist)
-    {
-        var patientUser = new HA_User(HA_UserKind.ukPatient);
-        var patient = new HA_Patient(patientUser);
-        SaveUserSuccessResult saved = null;
-        Run(General.SaveUser(patientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
-        patientUser.SetUserID(saved.userID);
-        patient.SetPatientID(saved.patientID);
-        return patientUser;
-    }
-
-    private static IEnumerator Saving(IEnumerator save, Action done)
-    {
-        yield return save;
-        done();
     }
 }

@@ -1,6 +1,7 @@
 // A therapist's patient logged in through the server stand-in, and a module's scenes played in process as the Player plays them.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using ObdaRo;
@@ -10,7 +11,7 @@ using Xunit;
 public sealed class TrainingPlay : IDisposable
 {
     public readonly ScenePlayer Player = new ScenePlayer();
-    public readonly HA_User PatientUser = new HA_User(HA_UserKind.ukPatient);
+    public readonly HA_User PatientUser;
     private readonly GameServer server;
     /// <summary>A loopback address of its own, beside the Player's server and other test runs on this machine.</summary>
     public readonly string Host;
@@ -20,7 +21,7 @@ public sealed class TrainingPlay : IDisposable
         server = StartProgramAndServer(out Host);
         try
         {
-            LogIn(module);
+            PatientUser = LogIn(module);
         }
         catch
         {
@@ -29,32 +30,70 @@ public sealed class TrainingPlay : IDisposable
         }
     }
 
-    private void LogIn(GlobalConst.HA_TrainModule module)
+    private HA_User LogIn(GlobalConst.HA_TrainModule module)
     {
         APIServerAddrs.SwitchToThis(Host);
         Player.LoadScene("NoScene");   // the objects that survive every scene, as with the first scene
         UserDataSaver saver = UserDataSaver.instance;
+        HA_User therapist = CreateTherapist("thera@example.org", "secret");
+        LoginResult login = Login("thera@example.org", "secret");
+        Assert.Equal(LoginResultStatus.Success, login.status);
+        HA_User patientUser = NewPatient(therapist);
+        saver.loggedinUser = login.user;
+        saver.choosenUser = patientUser;
+        saver.currentTrainModule = module;
+        return patientUser;
+    }
 
-        string email = "thera@example.org";
+    public static HA_User CreateTherapist(string email, string password)
+    {
         var therapist = new HA_User(HA_UserKind.ukTherapist);
         therapist.SetUserEmail(email);
-        therapist.SetUserPassword("secret");
+        therapist.SetUserPassword(password);
         SaveUserSuccessResult saved = null;
-        Run(General.SaveUser(therapist, null, saver, r => saved = r, () => { }), () => saved != null);
+        Run(General.SaveUser(therapist, null, UserDataSaver.instance, r => saved = r, () => { }), () => saved != null);
         therapist.SetUserID(saved.userID);
-        LoginResult login = null;
-        Run(General.LoginUser(email, "secret", saver, r => login = r), () => login != null);
-        Assert.Equal(LoginResultStatus.Success, login.status);
+        return therapist;
+    }
 
-        var patient = new HA_Patient(PatientUser);
+    public static LoginResult Login(string email, string password)
+    {
+        LoginResult result = null;
+        Run(General.LoginUser(email, password, UserDataSaver.instance, r => result = r), () => result != null);
+        return result;
+    }
+
+    /// <summary>A new patient of the therapist (speaking en-US), saved on the server.</summary>
+    public static HA_User NewPatient(HA_User therapist)
+    {
+        var patientUser = new HA_User(HA_UserKind.ukPatient);
+        var patient = new HA_Patient(patientUser);
         patient.SetSpeech("en-US");
-        saved = null;
-        Run(General.SaveUser(PatientUser, therapist, saver, r => saved = r, () => { }), () => saved != null);
-        PatientUser.SetUserID(saved.userID);
+        SaveUserSuccessResult saved = null;
+        Run(General.SaveUser(patientUser, therapist, UserDataSaver.instance, r => saved = r, () => { }), () => saved != null);
+        patientUser.SetUserID(saved.userID);
         patient.SetPatientID(saved.patientID);
-        saver.loggedinUser = login.user;
-        saver.choosenUser = PatientUser;
-        saver.currentTrainModule = module;
+        return patientUser;
+    }
+
+    /// <summary>The logged-in therapist's patients, as the server lists them.</summary>
+    public static List<HA_User> PatientsOnServer()
+    {
+        List<HA_User> clients = null;
+        Run(General.ReadClientsOfLoggedInTherapist((error, list) => clients = list), () => clients != null);
+        return clients;
+    }
+
+    /// <summary>A VIME session of the patient on the server, as the module saves it.</summary>
+    public static void SaveVimeSession(HA_User patientUser, int gamePoints, int numErrors)
+    {
+        UserDataSaver.instance.choosenUser = patientUser;
+        var container = new HA_VIME_Result_Container();
+        var result = container.CreateAndAppendResult(patientUser.patient, new HA_VIME_Param_Factory().BuildForPatient(patientUser.patient, 0), new VIME_ResultConstructorArgs(2, new VIME_LevelAvailable()));
+        result.NumRotates = 10;
+        result.NumErrorsCategoryMatch = numErrors;
+        result.DoSave = true;
+        Run(container.SaveAlleUnsaved(gamePoints, 0));
     }
 
     public void Dispose() => server.Stop();
@@ -81,6 +120,18 @@ public sealed class TrainingPlay : IDisposable
     {
         UserDataSaver.instance.StartCoroutine(routine);
         Assert.True(EngineHost.RunUntil(done, 120));
+    }
+
+    /// <summary>Runs the routine in frames to its end.</summary>
+    public static void Run(IEnumerator routine)
+    {
+        bool done = false;
+        IEnumerator ToEnd()
+        {
+            yield return routine;
+            done = true;
+        }
+        Run(ToEnd(), () => done);
     }
 
     /// <summary>Types a Player command and fails on an error it prints.</summary>
