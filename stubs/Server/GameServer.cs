@@ -259,15 +259,21 @@ public class GameServer
         return Ok(reply);
     }
 
-    private (int, byte[], string) PreLogin(JsonNode body, Pending p)
+    /// <summary>A pending registration or login gets a challenge; the reply names its token under tokenKey.</summary>
+    private JsonObject NewChallenge(Pending p, string tokenKey)
     {
         p.Challenge = new Challenge(random);
         string token = NewToken();
         pending[token] = p;
-        return Ok(new JsonObject { ["Challenge"] = p.Challenge.ToJson(), ["PreLoginToken"] = token, ["ClinicLogoBaseURL"] = clinicLogoBaseUrl });
+        return new JsonObject { ["Challenge"] = p.Challenge.ToJson(), [tokenKey] = token };
     }
 
-    private string clinicLogoBaseUrl;
+    private (int, byte[], string) PreLogin(string baseUrl, Pending p)
+    {
+        var reply = NewChallenge(p, "PreLoginToken");
+        reply["ClinicLogoBaseURL"] = baseUrl + "clinicLogo/";
+        return Ok(reply);
+    }
 
     /// <summary>A clinic logo sent as a form (UploadToken, ClinicLogoFile) with a token from api/getClinicLogoUploadToken; kept under a new file name.</summary>
     private (int, byte[], string) UploadClinicLogo(string contentType, byte[] body)
@@ -290,11 +296,11 @@ public class GameServer
         return Ok(new JsonObject { ["Filename"] = fileName });
     }
 
-    private (int, byte[], string) Login(Account account)
+    private JsonObject Login(Account account)
     {
         string token = NewToken();
         loginTokens[token] = account;
-        return Ok(new JsonObject { ["LoginToken"] = token, ["UserID"] = account.UserID });
+        return new JsonObject { ["LoginToken"] = token, ["UserID"] = account.UserID };
     }
 
     // ---------------------------------------------------------------- requests
@@ -313,7 +319,7 @@ public class GameServer
                     return Status(404);
                 Console.WriteLine($"e-mail not sent (stand-in): screening results to {Str(body, "DstEMail")}");
                 return Status(204);
-            case "user": clinicLogoBaseUrl = baseUrl + "clinicLogo/"; break;
+            case "user": break;
             default: return Status(404);
         }
 
@@ -322,17 +328,12 @@ public class GameServer
         switch (path)
         {
             case "api/preCreateUser":
-            {
-                var p = new Pending { Challenge = new Challenge(random), Email = Str(body, "UserEmail") };
-                string token = NewToken();
-                pending[token] = p;
-                return Ok(new JsonObject { ["Challenge"] = p.Challenge.ToJson(), ["PreCreateUserToken"] = token });
-            }
+                return Ok(NewChallenge(new Pending { Email = Str(body, "UserEmail") }, "PreCreateUserToken"));
             case "api/upsertUser":
             case "api/upsertUserAndPatient":
                 return Upsert(body);
             case "api/preLogin":
-                return PreLogin(body, new Pending { Email = Str(body, "UserEmail"), Pass = Str(body, "UserPass"), PassSasl = Str(body, "UserPassSASL") });
+                return PreLogin(baseUrl, new Pending { Email = Str(body, "UserEmail"), Pass = Str(body, "UserPass"), PassSasl = Str(body, "UserPassSASL") });
             case "api/loginUser":
             {
                 if (!pending.Remove(Str(body, "PreLoginToken"), out var p) || p.Email == null || !p.Challenge.IsAnsweredBy(body["PreLoginChallengeResp"]))
@@ -341,10 +342,10 @@ public class GameServer
                 if (account == null)
                     return Status(404);
                 bool passOk = account.PassHash != "" && (account.PassHash == p.Pass || (p.PassSasl != "" && account.PassSasl == p.PassSasl));
-                return passOk ? Login(account) : Status(403);
+                return passOk ? Ok(Login(account)) : Status(403);
             }
             case "api/preSelfTrainingLogin":
-                return PreLogin(body, new Pending { LoginID = Str(body, "SelfTrainingLoginID"), TherapistToken = Str(body, "SelfTrainingTherapistToken") });
+                return PreLogin(baseUrl, new Pending { LoginID = Str(body, "SelfTrainingLoginID"), TherapistToken = Str(body, "SelfTrainingTherapistToken") });
             case "api/selfTrainingLoginUser":
             {
                 if (!pending.Remove(Str(body, "PreLoginToken"), out var p) || p.LoginID == null || !p.Challenge.IsAnsweredBy(body["PreLoginChallengeResp"]))
@@ -353,8 +354,7 @@ public class GameServer
                                                          && ByUserID(a.TherapistID)?.SelfTrainingToken == p.TherapistToken);
                 if (account == null)
                     return Status(404);
-                var (status, bytes, type) = Login(account);
-                var reply = (JsonObject)Parse(Encoding.UTF8.GetString(bytes));
+                var reply = Login(account);
                 reply["SelfTrainingTherapistToken"] = p.TherapistToken;
                 return Ok(reply);
             }
