@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using HAExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -62,8 +63,7 @@ public class MEMOAllTrainingScript : MonoBehaviour
 
     protected IEnumerator FadeCenterPanel(bool fadeOut)
     {
-        centerPanel.alpha = fadeOut ? 0f : 1f;
-        yield return new WaitForSeconds(0.3f);
+        yield return centerPanel.CRCrossFadeAlpha(fadeOut ? 0f : 1f, 0.3f);
     }
 
     protected void SpeakCenterPanel()
