@@ -119,16 +119,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (GameObject go in Tree())
-            {
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                Component c = go.GetComponentHere(type);
-                if (c != null) return c;
-            }
-            return MakeMissing(type);
-        }
+        public Component GetComponentInChildren(Type type, bool includeInactive) => FirstIn(Tree(), type, includeInactive);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             Tree().Where(go => includeInactive || go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
@@ -143,19 +134,14 @@ namespace UnityEngine
         }
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
-        {
-            foreach (GameObject go in Ancestry())
-            {
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                Component c = go.GetComponentHere(type);
-                if (c != null) return c;
-            }
-            return MakeMissing(type);
-        }
+        public Component GetComponentInParent(Type type, bool includeInactive = false) => FirstIn(Ancestry(), type, includeInactive);
         public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) =>
             Ancestry().Where(go => includeInactive || go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
+
+        // The component on the first of these objects (the active ones, unless includeInactive) that holds one; on scene content, one is made.
+        Component FirstIn(IEnumerable<GameObject> objects, Type type, bool includeInactive) =>
+            objects.Where(go => includeInactive || go.activeInHierarchy).Select(go => go.GetComponentHere(type)).FirstOrDefault(c => c != null) ?? MakeMissing(type);
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
