@@ -1,4 +1,4 @@
-// TIME (anticipation, clock and calendar tasks) played in process from startup to the saved result, and its rules.
+// TIME (anticipation, clock and calendar tasks) played in process from startup to the saved result, its rules and its calendar splitter.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -18,6 +18,13 @@ public class TIMETests
         play.WaitForScene("TIMESelectLevelScene");
     }
 
+    private static void StartFirstLevel(TrainingPlay play, string areaButton)
+    {
+        StartArea(play, areaButton);
+        play.Do("click TIMESelectLevelSceneScript/levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
+        play.WaitForScene("TIMETrainingScene");
+    }
+
     private static void Answer(TrainingPlay play, int index)
     {
         play.Do("click answerButtonsPanel/answerButtonPanelPrefab(Clone)#" + (index + 1));
@@ -28,9 +35,7 @@ public class TIMETests
     public void ClockTaskAnsweredRightIsSavedAndTheNextStartResumesThere()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.TIME);
-        StartArea(play, "Clock Button");
-        play.Do("click TIMESelectLevelSceneScript/levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
-        play.WaitForScene("TIMETrainingScene");
+        StartFirstLevel(play, "Clock Button");
 
         TIME_QandA task = play.Field<TIME_QandA>("QandA");
         Assert.Equal(4, task.answers.Count);
@@ -96,9 +101,7 @@ public class TIMETests
     public void CalendarQuestionIsAnsweredFromTheDrawnMonth()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.TIME);
-        StartArea(play, "Calendar Button");
-        play.Do("click TIMESelectLevelSceneScript/levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
-        play.WaitForScene("TIMETrainingScene");
+        StartFirstLevel(play, "Calendar Button");
 
         TIME_QandA task = play.Field<TIME_QandA>("QandA");
         TimeItCalendar.CalQuestion asked = task.currentCal.easyCalQuestions.Single(q => q.q == task.question);
@@ -145,5 +148,18 @@ public class TIMETests
         bool right = clock.dateTime == task.hourMinute.dateTime;
         Assert.Equal(right, play.Field<HA_TIME_Result>("currentResult").wasCorrect);
         Assert.Equal(!right, clock.showFeedbackHands);
+    }
+
+    [Fact]
+    public void TimeCalendarSplitter_DragMovesItAndSizesBothSides_WithinItsLimits()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.TIME);
+        StartFirstLevel(play, "Calendar Button");
+        // Dragged 160 px to the left in the 1600 px play area: 40 %, the 100 px splitter between the sides.
+        play.Do("drag horizontalSplitter -160,0");
+        Assert.Equal("40", play.Player.Command("call horizontalSplitter.get_SplitterPosPercent"));
+        Assert.Equal((590f, 910f), (play.Field<RectTransform>("playRightPanel").sizeDelta.x, play.Field<RectTransform>("playLeftPanel").sizeDelta.x));
+        play.Do("drag horizontalSplitter 1000,0");
+        Assert.Equal("75", play.Player.Command("call horizontalSplitter.get_SplitterPosPercent"));
     }
 }

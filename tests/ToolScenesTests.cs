@@ -1,4 +1,4 @@
-// The strategy scene paged through and back and left by End, the colour test's HSL sliders, the text analysis against the syllable sites' stand-in, the zoom on the screening result and TIME's calendar splitter, played in process.
+// The strategy scene paged through and back and left by End, the colour test's HSL sliders, the text analysis against the syllable sites' stand-in and the zoom on the screening result, played in process.
 using System;
 using System.IO;
 using UnityEngine;
@@ -82,25 +82,5 @@ public class ToolScenesTests
         play.Do("tap resultImage");
         play.Do("tap resultImage");
         Assert.Equal("resultImage = (scaled 0.167)", play.Player.Command("show resultImage"));
-    }
-
-    [Fact]
-    public void TimeCalendarSplitter_DragMovesItAndSizesBothSides_WithinItsLimits()
-    {
-        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.TIME);
-        play.Player.LoadScene("TIMEStartupScene");
-        Assert.True(EngineHost.RunUntil(() => TIMEDataSaver.instance.current_TIME_Param != null, 60));
-        EngineHost.RunFor(1);
-        play.Do("click TIMEStartupSceneScript/Calendar Button");
-        play.Do("call OnDifficultyButtonClicked");
-        play.WaitForScene("TIMESelectLevelScene");
-        play.Do("click TIMESelectLevelSceneScript/levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
-        play.WaitForScene("TIMETrainingScene");
-        // Dragged 160 px to the left in the 1600 px play area: 40 %, the 100 px splitter between the sides.
-        play.Do("drag horizontalSplitter -160,0");
-        Assert.Equal("40", play.Player.Command("call horizontalSplitter.get_SplitterPosPercent"));
-        Assert.Equal((590f, 910f), (play.Field<RectTransform>("playRightPanel").sizeDelta.x, play.Field<RectTransform>("playLeftPanel").sizeDelta.x));
-        play.Do("drag horizontalSplitter 1000,0");
-        Assert.Equal("75", play.Player.Command("call horizontalSplitter.get_SplitterPosPercent"));
     }
 }
