@@ -54,7 +54,7 @@ namespace UnityEngine.SceneManagement
         internal static void Load(string sceneName)
         {
             Scene old = active;
-            foreach (GameObject go in EngineHost.RootObjects.Where(g => !g.dontDestroyOnLoad).ToArray()) go.DestroyNow();
+            foreach (GameObject go in old.GetRootGameObjects()) go.DestroyNow();
             if (old.isLoaded && old.name != "") sceneUnloaded?.Invoke(old);
             if (!loadedNames.Contains(sceneName)) loadedNames.Add(sceneName);
             active = new Scene { sceneName = sceneName, index = loadedNames.IndexOf(sceneName) };
