@@ -42,19 +42,6 @@ public class MEMOTests
     }
 
     [Fact]
-    public void FindTitleByImage_TheRightTitleScores()
-    {
-        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.MEMO);
-        play.Player.LoadScene("MEMOFindTitleByImage");
-        EngineHost.RunFor(2);
-        Assert.Equal("beach-house", play.Field<Image>("theImage").sprite.name);
-        int correct = play.Field<int>("correctButtonIndex");
-        Assert.Equal("The beach house", play.Field<Text[]>("clickableText")[correct].text);
-        Pick(play, "MEMOFindTitleByImageScript/Answer Panel " + correct + "/Answer Button", "OnAnswerClicked");
-        Assert.Equal("6", play.Field<Text>("scoreText").text);
-    }
-
-    [Fact]
     public void AskQuestions_RightAndWrongAnswersOfAllQuestions()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.MEMO);
@@ -91,17 +78,24 @@ public class MEMOTests
     }
 
     [Fact]
-    public void Points_WrongAnswersTakeHalf_TheTotalNeverDropsBelowZero()
+    public void FindTitleByImage_WrongAnswersTakeHalf_TheTotalNeverDropsBelowZero_TheRightTitleScores()
     {
         Assert.Equal((6, -3, 8, -4, 12, -6), (MEMOConst.FIND_CORRECT_POINTS, MEMOConst.FIND_WRONG_POINTS, MEMOConst.ASK_EASY_CORRECT_POINTS,
             MEMOConst.ASK_EASY_WRONG_POINTS, MEMOConst.ASK_HARD_CORRECT_POINTS, MEMOConst.ASK_HARD_WRONG_POINTS));
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.MEMO);
         play.Player.LoadScene("MEMOFindTitleByImage");
         EngineHost.RunFor(2);
-        int wrong = (play.Field<int>("correctButtonIndex") + 1) % 3;
-        Pick(play, "MEMOFindTitleByImageScript/Answer Panel " + wrong + "/Answer Button", "OnAnswerClicked");
+        string Button(int i) => "MEMOFindTitleByImageScript/Answer Panel " + i + "/Answer Button";
+        Assert.Equal("beach-house", play.Field<Image>("theImage").sprite.name);
+        int correct = play.Field<int>("correctButtonIndex");
+        Assert.Equal("The beach house", play.Field<Text[]>("clickableText")[correct].text);
+        Pick(play, Button((correct + 1) % 3), "OnAnswerClicked");
         Assert.Equal(0, play.Field<HA_MEMO_Result>("currentResult").GamePoints);
         Assert.Equal(MEMOConst.ContainerUsageElement.UsageFindTitleByImage, play.Field<HA_MEMO_Result>("currentResult").TaskKind);
         Assert.Equal("SlideShow Button", MEMOConst.LevelMarkerName(0));
+
+        EngineHost.RunFor(15);   // a wrong answer continues by itself after 15 s
+        Pick(play, Button(play.Field<int>("correctButtonIndex")), "OnAnswerClicked");
+        Assert.Equal("6", play.Field<Text>("scoreText").text);
     }
 }
