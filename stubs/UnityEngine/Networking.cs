@@ -240,9 +240,7 @@ namespace UnityEngine.Networking
         protected virtual string GetText()
         {
             byte[] bytes = GetData();
-            if (bytes == null) return null;
-            int skip = bytes.Length >= 3 && bytes[0] == 0xEF && bytes[1] == 0xBB && bytes[2] == 0xBF ? 3 : 0;
-            return System.Text.Encoding.UTF8.GetString(bytes, skip, bytes.Length - skip);
+            return bytes == null ? null : TextAsset.Decode(bytes);
         }
         protected virtual bool ReceiveData(byte[] data, int dataLength) => true;
         protected virtual void ReceiveContentLength(int contentLength) { }
