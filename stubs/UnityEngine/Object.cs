@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -12,7 +11,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextInstanceID = 1;
-        readonly int instanceID;
+        int instanceID;
         internal bool destroyed;
         string objectName = "";
 
@@ -98,7 +97,7 @@ namespace UnityEngine
             if (source == null)
             {
                 Object copy = (Object)original.MemberwiseClone();
-                typeof(Object).GetField("instanceID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, nextInstanceID++);
+                copy.instanceID = nextInstanceID++;
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
