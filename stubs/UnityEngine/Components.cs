@@ -6,15 +6,9 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public static Camera main
-        {
-            get
-            {
-                GameObject go = GameObject.all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == "MainCamera" && g.GetComponentHere(typeof(Camera)) != null);
-                if (go == null && EngineHost.MakeMissingRoot("Main Camera", "MainCamera") is GameObject made) go = made;
-                return go?.GetComponent<Camera>();
-            }
-        }
+        public static Camera main =>
+            GameObject.all.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == "MainCamera").Select(g => (Camera)g.GetComponentHere(typeof(Camera))).FirstOrDefault(c => c != null)
+            ?? EngineHost.MakeMissingRoot("Main Camera", "MainCamera")?.GetComponent<Camera>();
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; } = true;
         public float fieldOfView { get; set; } = 60f;
