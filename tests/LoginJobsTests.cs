@@ -1,49 +1,17 @@
 // The login and registration jobs, played in process as the Player plays them, against the server stand-in.
 using System;
 using System.IO;
-using System.Linq;
 using ObdaRo;
 using UnityEngine;
 using Xunit;
 
 [Collection("server stand-in")]
-public class LoginJobsTests : IDisposable
+public class LoginJobsTests : ProgramPlay
 {
-    private readonly string Host;
-    private readonly GameServer server;
-    private ScenePlayer player;
-
-    public LoginJobsTests()
-    {
-        server = TrainingPlay.StartProgramAndServer(out Host);
-        StartProgram();
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         GameServer.GraceDaysWithoutEmailConfirm = 2;
-        server.Stop();
-    }
-
-    /// <summary>A start of the program: the Player at LoginScene; what PlayerPrefs hold stays.</summary>
-    private void StartProgram()
-    {
-        player = new ScenePlayer();
-        player.LoadScene("LoginScene");
-    }
-
-    private string Do(params string[] lines) => string.Join("\n", lines.Select(player.Command));
-
-    private string Scene => player.Command("scene");
-
-    private void ToThisMachine() => Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + Host, "call OnChangeServerOKButtonClicked");
-
-    private void RegisterTherapist(string email, string password)
-    {
-        Do("call OnProVersionClicked", "call OnRegisterButtonClicked", "wait 2");
-        Assert.Equal("UserEditScene", Scene);
-        Do("set emailInputField " + email, "set passwordInputField " + password, "set passwordRepeatInputField " + password,
-           "set therapistNameInputField Anna Berg", "set acceptToogle true", "call OnContinueButtonClicked", "wait 3");
+        base.Dispose();
     }
 
     /// <summary>The logged-in therapist adds a patient in PatientEditScene.</summary>
@@ -53,12 +21,6 @@ public class LoginJobsTests : IDisposable
            "set emailInputField " + email, "set passwordInputField " + password, "set passwordRepeatInputField " + password,
            "call OnContinueButtonClicked", "wait 3");
         Assert.Equal("PatientListScene", Scene);
-    }
-
-    private void LogOut()
-    {
-        Do("load LoginScene", "call OnRememberMeChanged false", "call DoHandleLogout", "wait 1");
-        StartProgram();
     }
 
     private void LogIn(string email, string password) =>

@@ -2,35 +2,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using ObdaRo;
 using UnityEngine;
 using Xunit;
 
 [Collection("server stand-in")]
-public class PatientJobsTests : IDisposable
+public class PatientJobsTests : ProgramPlay
 {
-    private readonly string Host;
-    private readonly GameServer server;
-    private ScenePlayer player;
-
     public PatientJobsTests()
     {
-        server = TrainingPlay.StartProgramAndServer(out Host);
-        player = new ScenePlayer();
-        player.LoadScene("LoginScene");
-        Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + Host, "call OnChangeServerOKButtonClicked",
-           "call OnProVersionClicked", "call OnRegisterButtonClicked", "wait 2",
-           "set emailInputField tina@example.org", "set passwordInputField geheim1", "set passwordRepeatInputField geheim1",
-           "set therapistNameInputField Tina Vogt", "set acceptToogle true", "call OnContinueButtonClicked", "wait 3");
+        ToThisMachine();
+        RegisterTherapist("tina@example.org", "geheim1");
         Assert.Equal("PatientListScene", Scene);
     }
-
-    public void Dispose() => server.Stop();
-
-    private string Do(params string[] lines) => string.Join("\n", lines.Select(player.Command));
-
-    private string Scene => player.Command("scene");
 
     private void AddPatient(string name, int yearOfBirth)
     {
@@ -82,8 +66,7 @@ public class PatientJobsTests : IDisposable
         string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
         Assert.False(string.IsNullOrEmpty(logo));
 
-        player = new ScenePlayer();   // the program again: the remembered login reads the therapist from the server
-        player.LoadScene("LoginScene");
+        StartProgram();   // the program again: the remembered login reads the therapist from the server
         Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
         Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
         Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
@@ -121,9 +104,7 @@ public class PatientJobsTests : IDisposable
            "click innerLargeButtonsPanel/VISC/VISC", "wait 3");
         Assert.Equal("VISCSelectScreeningScene", Scene);
 
-        Do("load LoginScene", "call OnRememberMeChanged false", "call DoHandleLogout", "wait 1");
-        player = new ScenePlayer();
-        player.LoadScene("LoginScene");
+        LogOut();
         Do("call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2", "set patientNameInputField Paul Meier", "set yOBInputField 1950",
            "set emailInputField paul@example.org", "set passwordInputField geheim2", "set passwordRepeatInputField geheim2",
            "set acceptToogle true", "call OnContinueButtonClicked", "wait 3", "click messagePanel/Message Buttons/Message Panel Button 2",

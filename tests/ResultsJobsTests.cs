@@ -1,7 +1,6 @@
 // Results, high scores, screening results, subscriptions and the self-update check, played in process as the Player plays them, against the server stand-in.
 using System;
 using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -80,41 +79,31 @@ public class ResultsJobsTests
     [Fact]
     public void SubscriptionPricesFollowTheCountry_BuyingIsRefusedUnpaid_InvoiceIsRequested_LicenceCodesAreRefused()
     {
-        GameServer server = TrainingPlay.StartProgramAndServer(out string host);
-        try
-        {
-            var player = new ScenePlayer();
-            player.LoadScene("LoginScene");
-            string Do(params string[] lines) => string.Join("\n", lines.Select(player.Command));
-            Do("call OnChangeServerButtonClicked", "set serverAddressInputField " + host, "call OnChangeServerOKButtonClicked",
-               "call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2",
-               "set patientNameInputField Paul Meier", "set yOBInputField 1950", "set emailInputField paul@example.org",
-               "set passwordInputField geheim1", "set passwordRepeatInputField geheim1", "set acceptToogle true",
-               "call OnContinueButtonClicked", "wait 5", "call OnBuyLicenseButtonClicked", "wait 2");
-            Assert.Equal("SubscriptionsManagerScene", Do("scene"));
-            Assert.Contains("Price Text = \"US$ 39\"", Do("show SubscriptionsManagerSceneScript/HeadApp Button"));
+        using var program = new ProgramPlay();
+        program.ToThisMachine();
+        program.Do("call OnHomeVersionClicked", "call OnRegisterButtonClicked", "wait 2",
+                   "set patientNameInputField Paul Meier", "set yOBInputField 1950", "set emailInputField paul@example.org",
+                   "set passwordInputField geheim1", "set passwordRepeatInputField geheim1", "set acceptToogle true",
+                   "call OnContinueButtonClicked", "wait 5", "call OnBuyLicenseButtonClicked", "wait 2");
+        Assert.Equal("SubscriptionsManagerScene", program.Scene);
+        Assert.Contains("Price Text = \"US$ 39\"", program.Do("show SubscriptionsManagerSceneScript/HeadApp Button"));
 
-            Do("click SubscriptionsManagerSceneScript/HeadApp Button", "set toggleSubscription true", "call OnLicenseChoosenButtonClicked",
-               "set countryDropdown Germany", "set ifStreet Hauptstr. 1", "set ifZIP 10115", "set ifCity Berlin",
-               "set toggleOnlinePurchase true", "call OnBuyButtonClicked", "wait 3");
-            Assert.Contains("Error: no License purchased.", Do("show messagePanel"));
-            Do("click messagePanel/Message Buttons/Message Panel Button", "wait 2", "call OnBuyLicenseButtonClicked", "wait 2");
-            Assert.Contains("Price Text = \"27 €\"", Do("show SubscriptionsManagerSceneScript/NeuroVitalis Button"));
+        program.Do("click SubscriptionsManagerSceneScript/HeadApp Button", "set toggleSubscription true", "call OnLicenseChoosenButtonClicked",
+                   "set countryDropdown Germany", "set ifStreet Hauptstr. 1", "set ifZIP 10115", "set ifCity Berlin",
+                   "set toggleOnlinePurchase true", "call OnBuyButtonClicked", "wait 3");
+        Assert.Contains("Error: no License purchased.", program.Do("show messagePanel"));
+        program.Do("click messagePanel/Message Buttons/Message Panel Button", "wait 2", "call OnBuyLicenseButtonClicked", "wait 2");
+        Assert.Contains("Price Text = \"27 €\"", program.Do("show SubscriptionsManagerSceneScript/NeuroVitalis Button"));
 
-            // A code whose checksum fails is stopped in the program; the server refuses any code sent to it.
-            Do("set ifLicensecode 123456789", "call OnIFLicensecodeValueChanged 123456789");
-            Assert.Contains("is not active", Do("click licenseChoosenButton"));
-            bool refused = false;
-            TrainingPlay.Run(Purchases.CashInLicenseCode("123456789", (kind, interval, length) => { }, () => refused = true), () => refused);
+        // A code whose checksum fails is stopped in the program; the server refuses any code sent to it.
+        program.Do("set ifLicensecode 123456789", "call OnIFLicensecodeValueChanged 123456789");
+        Assert.Contains("is not active", program.Do("click licenseChoosenButton"));
+        bool refused = false;
+        TrainingPlay.Run(Purchases.CashInLicenseCode("123456789", (kind, interval, length) => { }, () => refused = true), () => refused);
 
-            Do("click SubscriptionsManagerSceneScript/NeuroVitalis Button", "call OnLicenseChoosenButtonClicked",
-               "set toggleOnlinePurchase false", "call OnBuyButtonClicked", "wait 3");
-            Assert.Contains("The invoice is on its way", Do("show messagePanel"));
-        }
-        finally
-        {
-            server.Stop();
-        }
+        program.Do("click SubscriptionsManagerSceneScript/NeuroVitalis Button", "call OnLicenseChoosenButtonClicked",
+                   "set toggleOnlinePurchase false", "call OnBuyButtonClicked", "wait 3");
+        Assert.Contains("The invoice is on its way", program.Do("show messagePanel"));
     }
 
     [Fact]
