@@ -102,9 +102,9 @@ namespace UnityEngine
             if (!sceneContent || destroyed || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface) return null;
             Component made = AddComponent(type);
             // The scene's image shows its art: a blank placeholder sprite stands for it.
-            if (made is UI.Image image) image.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+            if (made is UI.Image image) image.sprite = Sprite.Blank();
             // The scene's audio source holds its clip: a blank one-second clip stands for it.
-            if (made is AudioSource source) source.clip = AudioClip.Create(name, 44100, 1, 44100, false);
+            if (made is AudioSource source) source.clip = AudioClip.Blank(name);
             return made;
         }
 

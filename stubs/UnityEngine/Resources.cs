@@ -49,9 +49,9 @@ namespace UnityEngine
             if (placeholders.TryGetValue(key, out Object made) && made) return made;
             string n = NameOf(path);
             Object asset;
-            if (type == typeof(Sprite)) { var t = new Texture2D(64, 64) { name = n }; asset = Sprite.Create(t, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f)); }
+            if (type == typeof(Sprite)) { var sprite = Sprite.Blank(); sprite.texture.name = n; asset = sprite; }
             else if (type == typeof(Texture2D) || type == typeof(Texture)) asset = new Texture2D(64, 64);
-            else if (type == typeof(AudioClip)) asset = AudioClip.Create(n, 44100, 1, 44100, false);
+            else if (type == typeof(AudioClip)) asset = AudioClip.Blank(n);
             else if (type == typeof(Font)) asset = new Font(n);
             else if (type == typeof(Material)) asset = new Material((Shader)null);
             else if (type == typeof(GameObject) || type == typeof(Object)) asset = EngineHost.MakePrefab(n);

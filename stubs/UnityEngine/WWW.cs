@@ -42,7 +42,7 @@ namespace UnityEngine
             }
         }
         public Texture2D textureNonReadable => texture;
-        public AudioClip GetAudioClip() => AudioClip.Create(Path.GetFileNameWithoutExtension(url), 44100, 1, 44100, false);
+        public AudioClip GetAudioClip() => AudioClip.Blank(Path.GetFileNameWithoutExtension(url));
         public void LoadImageIntoTexture(Texture2D texture) { if (isDone && bytes.Length > 0) texture.LoadImage(bytes); }
         public void Dispose() => request.Dispose();
 
