@@ -39,6 +39,18 @@ public class APHATests
         return move.x.ToString(CultureInfo.InvariantCulture) + "," + move.y.ToString(CultureInfo.InvariantCulture);
     }
 
+    /// <summary>The module's training scene at the group's exercise, the patient's data read first.</summary>
+    static void StartExercise(TrainingPlay play, int group, int exercise)
+    {
+        play.Player.LoadScene("APHAStartupScene");
+        Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
+        EngineHost.RunFor(3);
+        APHADataSaver.instance.currentGroup = group;
+        APHADataSaver.instance.currentExercise = exercise;
+        play.Player.LoadScene("APHATrainingScene");
+        play.WaitForScene("APHATrainingScene");
+    }
+
     [Fact]
     public void PlayFromStartupToSavedResult_ThreeWrongAnswersStepDownAndTheNextStartResumes()
     {
@@ -104,13 +116,7 @@ public class APHATests
         for (int pass = 0; pass < 2; pass++)
         {
             using var play = new TrainingPlay(module);
-            play.Player.LoadScene("APHAStartupScene");
-            Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
-            EngineHost.RunFor(3);
-            APHADataSaver.instance.currentGroup = group;
-            APHADataSaver.instance.currentExercise = exercise;
-            play.Player.LoadScene("APHATrainingScene");
-            play.WaitForScene("APHATrainingScene");
+            StartExercise(play, group, exercise);
             if (rightWords != null)
             {
                 ClickAnswer(play, pass == 0, rightWords.Split(';'));
@@ -138,13 +144,7 @@ public class APHATests
         for (int pass = 0; pass < 2; pass++)
         {
             using var play = new TrainingPlay(GlobalConst.HA_TrainModule.APH2);
-            play.Player.LoadScene("APHAStartupScene");
-            Assert.True(EngineHost.RunUntil(() => APHADataSaver.instance.current_APHA_Param != null, 60));
-            EngineHost.RunFor(3);
-            APHADataSaver.instance.currentGroup = 3;
-            APHADataSaver.instance.currentExercise = 2;
-            play.Player.LoadScene("APHATrainingScene");
-            play.WaitForScene("APHATrainingScene");
+            StartExercise(play, 3, 2);
             string shown = play.Player.Command("show playArea");   // the drop targets in their row's order
             string[] words = shown.Contains("DragImagebirds") ? new[] { "birds", "sing", "in", "spring" } : new[] { "we", "drink", "hot", "tea" };
             if (pass == 1)
