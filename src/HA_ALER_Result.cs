@@ -127,6 +127,7 @@ public class HA_ALER_Result : TrainingResult<HA_ALER_Param, int>
 
     public int GetSessionLevel() { return CurrentDifficulty * ALERConst.NUM_LEVELS + CurrentLevel; }
     public int GetLevel() { return GetSessionLevel(); }
+    public int GetGamePoints() { return GamePoints; }
     public HA_ALER_Param GetParam() { return Param; }
     public DateTime GetStartDT() { return startDT; }
     public bool NeedsSaving() { return DataSetChanged; }

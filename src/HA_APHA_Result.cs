@@ -161,6 +161,11 @@ public class HA_APHA_Result : TrainingResult<HA_APHA_Param, int>
         return CorrectPercent;
     }
 
+    public int GetGamePoints()
+    {
+        return GamePoints;
+    }
+
     public bool IsAssociatedWithPatient(HA_Patient patient)
     {
         return PatientID == patient.patientID;

@@ -158,6 +158,10 @@ public class HA_ATFO_Result : TrainingResult<HA_ATFO_Param, int> {
         return CurrentLevel;
     }
 
+    public int GetGamePoints() {
+        return GamePoints;
+    }
+
     public string TaskImgId { get; private set; }
     public ATFO_PuzzleLevelStars puzzleLevelStars { get; private set; }
 

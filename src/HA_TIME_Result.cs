@@ -97,6 +97,7 @@ public class HA_TIME_Result : TrainingResult<HA_TIME_Param, int>
     public float GetCorrectPercent() { return correct ? 100 : 0; }
     public int GetSessionLevel() { return TIMEConst.SessionLevel(CurrentDifficulty, CurrentLevel); }
     public int GetLevel() { return GetSessionLevel(); }
+    public int GetGamePoints() { return GamePoints; }
     public HA_TIME_Param GetParam() { return Param; }
     public DateTime GetStartDT() { return startDT; }
     public bool NeedsSaving() { return DataSetChanged; }

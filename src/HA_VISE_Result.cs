@@ -160,6 +160,10 @@ public class HA_VISE_Result : TrainingResult<HA_VISE_Param, int> {
         return CurrentLevel;
     }
 
+    public int GetGamePoints() {
+        return GamePoints;
+    }
+
     public string TaskImgId { get; private set; }
     public VISE_PuzzleLevelStars PuzzleLevelStars { get; private set; }
 

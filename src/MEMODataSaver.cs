@@ -34,6 +34,7 @@ public class MEMODataSaver : MonoBehaviour
             {
                 memoParam = aMEMO_Param_Collection.GetParamForPatient(HA_User.GetChoosen.patient, 0);
                 aMEMO_Result_Collection.OnlyKeepResultsForThisPatient(HA_User.GetChoosen.patient);
+                aMEMO_Result_Collection.ForceTrainingSessionRestart();
                 GamePoints = 0;
             }
             return memoParam;

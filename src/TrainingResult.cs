@@ -12,5 +12,6 @@ public interface TrainingResult<ParamType, ParamExtraArgsType> where ParamType :
     DateTime GetStartDT();
     int GetLevel();
     float GetCorrectPercent();
+    int GetGamePoints();
     bool IsAssociatedWithPatient(HA_Patient patient);
 }

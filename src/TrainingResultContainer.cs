@@ -72,11 +72,20 @@ public class TrainingResultContainer<ResultType,ParamType,ConstructorExtraArgsTy
                 {
                     yield return new WWWHelperType().SaveParam(param, trainAPIApiNameHint, param.SetIDAfterSave);
                 }
-                // The first result saved starts the server session; the session's game points go
-                // with it. A failed request leaves the result unsaved for the next pass.
+                // The first result saved starts the server session. The server adds the points of
+                // the session's results itself, so the session's points beyond them (those carried
+                // in) go with it. A failed request leaves the result unsaved for the next pass.
                 if (sessionID.IsUnset())
                 {
-                    yield return new WWWHelperType().SaveNewSession(res, currentSessionsTotalGamePoints, patient, trainAPIApiNameHint, (HA_DataID newSessionID, HA_DataID newResultID, bool badParallelSession) =>
+                    int additionalSessionGamePoints = currentSessionsTotalGamePoints;
+                    foreach (ResultType unsaved in Results)
+                    {
+                        if (unsaved.NeedsSaving())
+                        {
+                            additionalSessionGamePoints -= unsaved.GetGamePoints();
+                        }
+                    }
+                    yield return new WWWHelperType().SaveNewSession(res, additionalSessionGamePoints, patient, trainAPIApiNameHint, (HA_DataID newSessionID, HA_DataID newResultID, bool badParallelSession) =>
                     {
                         sessionID = newSessionID;
                         res.SetIDAfterSave(newResultID, sessionID);

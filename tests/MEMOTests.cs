@@ -39,6 +39,23 @@ public class MEMOTests
         List<Session_Result_Overview> sessions = null;
         TrainingPlay.Run(ObdaRo.MEMO.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.MEMO, 0, (n, list) => sessions = list), () => sessions != null);
         Assert.Equal(67f, Mathf.Round(Assert.Single(sessions).CorrectPercent));
+        Assert.Equal(9, sessions[0].GamePoints);
+
+        // The therapist's next patient: a session of his own.
+        HA_User nextPatient = TrainingPlay.NewPatient(UserDataSaver.instance.loggedinUser);
+        UserDataSaver.instance.choosenUser = nextPatient;
+        play.Player.LoadScene("MEMOFindImageByTitle");
+        EngineHost.RunFor(2);
+        for (int photo = 0; photo < 3; photo++)
+        {
+            Pick(play, Button(play.Field<int>("correctButtonIndex")), "OnImageClicked");
+            play.Do("call OnContinueButtonClicked");
+            EngineHost.RunFor(2);
+        }
+        EngineHost.RunFor(1);
+        sessions = null;
+        TrainingPlay.Run(ObdaRo.MEMO.GetSessionsOverview(nextPatient.patient, 5, 0, GlobalConst.HA_TrainModule.MEMO, 0, (n, list) => sessions = list), () => sessions != null);
+        Assert.Equal(18, Assert.Single(sessions).GamePoints);
     }
 
     [Fact]

@@ -37,6 +37,7 @@ public class VisualModulesTests
         List<Session_Result_Overview> sessions = null;
         TrainingPlay.Run(ObdaRo.VIME.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.VIME, 0, (n, list) => sessions = list), () => sessions != null);
         Assert.Equal(0, Assert.Single(sessions).Level);
+        Assert.Equal(VIMEDataSaver.instance.GamePoints, sessions[0].GamePoints);   // the training's final score, counted once
 
         VIMEDataSaver.instance.ForceTrainingSessionRestart();
         play.Player.LoadScene("VIMESelectLevelScene");
