@@ -274,7 +274,7 @@ public class PatientListSceneScript : MonoBehaviour
             {
                 btnEntry.image.color = ColorCalc.SetSaturation(GlobalConst.HACOLOR_GOLD, 0.25F);
                 ChoosenUser = pat;
-                TextParser.Instance.SetTextToValue(currentPatientLabelText, string.Format(TextParser.Instance.GetValue("Current Patient Label"), pat.userCode));
+                TextParser.Instance.SetTextToValue(currentPatientLabelText, string.Format(TextParser.Instance.GetValue("Current Patient Label"), pat.GetUserCode(toggleDataprotection.isOn)));
                 FillIADLInfo();
                 // The index into patButtonList, which holds only the patients that passed the search filter.
                 lastTreatedPatIdx = patButtonList.Count - 1;
@@ -545,7 +545,7 @@ public class PatientListSceneScript : MonoBehaviour
         lastPatClickedTime = System.DateTime.Now;
 
         ChoosenUser = clickedUser;
-        TextParser.Instance.SetTextToValue(currentPatientLabelText, string.Format(TextParser.Instance.GetValue("Current Patient Label"), clickedUser.userCode));
+        TextParser.Instance.SetTextToValue(currentPatientLabelText, string.Format(TextParser.Instance.GetValue("Current Patient Label"), clickedUser.GetUserCode(toggleDataprotection.isOn)));
         // This keeps the selection when the list is rebuilt, for example after sorting or a
         // search, without changing the value stored on the logged-in user.
         localLastTreatedPatientUserID = clickedUser.userID;

@@ -1499,12 +1499,11 @@ public class TextParser : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs only once per app run, only after a locale has been chosen, and only when the global
-    /// texts name the logo addresses.
+    /// Runs only once per app run, and only after a locale has been chosen.
     /// </summary>
     void DownloadSeasonalLogos()
     {
-        if (sceneLocaleIdx > -1 && logoDownloadStarted == false && GlobalTextPool.GetMarker(GLOBAL_SCENE_NAME, "HeadAppLogoLargeURL") != null)
+        if (sceneLocaleIdx > -1 && logoDownloadStarted == false)
         {
             logoDownloadStarted = true;
 

@@ -580,7 +580,7 @@ public class UserDataSaver : MonoBehaviour
         // Alle Trainingsmodule zusammenkratzen
         List<Session_Result_Overview> sessionsMixed = new List<Session_Result_Overview>();
         // This loop relies on ATFO being the first enum value and on the values running without
-        // gaps up to NumElements.
+        // gaps up to Unknown.
         for(GlobalConst.HA_TrainModule module = GlobalConst.HA_TrainModule.ATFO; module < GlobalConst.HA_TrainModule.Unknown; ++module)
         {
             if(!GlobalConst.IsScreeningModule(module) && GetShowResultKind(module))
@@ -643,7 +643,7 @@ public class UserDataSaver : MonoBehaviour
                 // Exclude Lern module
                 do
                 {
-                    // The int Range excludes NumElements and LERN is drawn again, so every enum
+                    // The int Range excludes Unknown and LERN is drawn again, so every enum
                     // module except LERN can come up, including screening ones.
                     fakeResult.trainModule = (GlobalConst.HA_TrainModule)UnityEngine.Random.Range(0, (int)GlobalConst.HA_TrainModule.Unknown);
                 } while (fakeResult.trainModule == GlobalConst.HA_TrainModule.LERN);

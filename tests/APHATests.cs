@@ -96,13 +96,13 @@ public class APHATests
     [InlineData(GlobalConst.HA_TrainModule.APH0, 2, 0, null, "0 0|1 1|2 2", "0 1|1 0|2 2")]
     [InlineData(GlobalConst.HA_TrainModule.APH1, 3, 0, null,   // "The sun shines. Is it warm?": marks into gaps, a click raises a letter
         ". 0;16|? 0;30|ClickLettert|ClickLetteri#2", ". 0;3|. 0;8|? 0;16")]   // more wrong letters than places to mend
-    [InlineData(GlobalConst.HA_TrainModule.APH2, 1, 0, null, "el 0|e 1|phant 2", "phant 0|e 1|el 2")]   // elephant
+    [InlineData(GlobalConst.HA_TrainModule.APH2, 1, 0, null, "com 0|pu 1|ter 2", "ter 0|pu 1|com 2")]   // computer
     [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 0, null, "a a|p p|p p#2|l l|e e", "e a|p p|p p#2|l l|a e")]   // apple
     [InlineData(GlobalConst.HA_TrainModule.APH2, 2, 3, null,   // red, tan, pink, blue
         "r r|e e|d d|t t|a a|n n|p p|i i|n n#2|k k|b b|l l|u u|e e#2", "d r|e e|r d|n t|a a|t n|p p|i i|n n#2|k k|b b|l l|u u|e e#2")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 4, 1, null,   // the missing letters of zebra, rabbit, sheep, goat, horse, camel, mouse, tiger
-        "b zebra|a zebra#2|r rabbit|i rabbit#2|t rabbit#3|s sheep|e sheep#2|o goat|a goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2",
-        "a zebra|b zebra#2|t rabbit|i rabbit#2|r rabbit#3|s sheep|e sheep#2|a goat|o goat#2|o horse|s horse#2|c camel|a camel#2|o mouse|u mouse#2|t tiger|i tiger#2")]
+        "z zebra|a zebra#2|r rabbit|a rabbit#2|b rabbit#3|s sheep|e sheep#2|a goat|t goat#2|r horse|s horse#2|a camel|m camel#2|s mouse|e mouse#2|t tiger|r tiger#2",
+        "a zebra|z zebra#2|b rabbit|a rabbit#2|r rabbit#3|s sheep|e sheep#2|a goat|t goat#2|r horse|s horse#2|a camel|m camel#2|s mouse|e mouse#2|t tiger|r tiger#2")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 3, 0, null,   // each animal onto its sound
         "0 0|1 1|2 2|3 3|4 4|5 5|6 6|7 7|8 8", "0 1|1 0|2 2|3 3|4 4|5 5|6 6|7 7|8 8")]
     [InlineData(GlobalConst.HA_TrainModule.APH0, 4, 0, null,   // fruit, animals, tools, clothes: each word into its group's column (places G, G+4, ... G+16)

@@ -187,4 +187,21 @@ public class LoginJobsTests : ProgramPlay
         Assert.Equal("new text", texts.GetValue("LoginScene", "Changed"));
         Assert.StartsWith("missing translation", texts.GetValue("LoginScene", "EmptyEmailField"));
     }
+
+    [Fact]
+    public void SeasonalLogosTheTextsNameAreFetchedAtStart()
+    {
+        // The first try (ProgramPlay's start) reaches no such host; the download tries again after 20 s.
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "gw.trainingapp.example=" + Host + ":8000");
+        try
+        {
+            Do("wait 21");
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "HeadAppLogoLarge.png")));
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "HeadAppIconSmall.png")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        }
+    }
 }

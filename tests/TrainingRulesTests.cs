@@ -133,6 +133,7 @@ public class TrainingRulesTests
         VISEDataSaver.instance.imagesToMatchPool = VISEDataSaver.instance.imagesToRotatePool = VISEDataSaver.instance.imagesForCrazyPool = new EmptyPool();
         play.Player.LoadScene("VISEStartupScene");
         Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null, 60));
+        EngineHost.RunFor(2);   // the scene sets its sliders from the param once the rest is read
         foreach (string slider in new[] { "Math", "Money", "Rotation" })
             play.Do("set percentage" + slider + "Slider 0");
         play.Do("call OnPercentageSliderChanged 0");

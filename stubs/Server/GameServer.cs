@@ -325,6 +325,8 @@ public class GameServer
 
         if (path.StartsWith("clinicLogo/"))
             return clinicLogos.TryGetValue(path.Substring("clinicLogo/".Length), out byte[] logo) ? (200, logo, "image/png") : Status(404);
+        if (path.StartsWith("seasonalLogo/"))   // the logos the global texts name (HeadAppLogoLargeURL, HeadAppIconSmallURL): blank
+            return (200, Images.Png(path), "image/png");
         switch (path)
         {
             case "api/preCreateUser":
