@@ -55,23 +55,34 @@ public class PatientJobsTests : ProgramPlay
     }
 
     [Fact]
-    public void TherapistEditsHisDataAndUploadsAClinicLogo()
+    public void TherapistEditsHisDataAndUploadsAClinicLogo_ItShowsAfterARememberedLogin()
     {
         string picture = Path.Combine(Directory.CreateTempSubdirectory().FullName, "logo.png");
         File.WriteAllBytes(picture, new Texture2D(4, 2).EncodeToPNG());
-        Do("call OnTherapistButtonClicked", "wait 2", "set facilityInputField Praxis Vogt",
-           "call LoadLogoScript.OnLogoButtonClicked", "wait 1", "pick " + picture, "call LoadLogoScript.OnLoadLogoButtonClicked", "wait 2",
-           "call OnContinueButtonClicked", "wait 3");
-        Assert.Equal("PatientListScene", Scene);
-        string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
-        Assert.False(string.IsNullOrEmpty(logo));
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "gw.trainingapp.example=" + Host + ":8000");   // the clinic logo server stays prod
+        try
+        {
+            Do("call OnTherapistButtonClicked", "wait 2", "set facilityInputField Praxis Vogt",
+               "call LoadLogoScript.OnLogoButtonClicked", "wait 1", "pick " + picture, "call LoadLogoScript.OnLoadLogoButtonClicked", "wait 2",
+               "call OnContinueButtonClicked", "wait 3");
+            Assert.Equal("PatientListScene", Scene);
+            string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
+            Assert.False(string.IsNullOrEmpty(logo));
 
-        StartProgram();   // the program again: the remembered login reads the therapist from the server
-        Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
-        Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
-        Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
-        using var http = new System.Net.Http.HttpClient();
-        Assert.NotEmpty(http.GetByteArrayAsync("http://" + Host + ":8000/clinicLogo/" + logo).Result);
+            typeof(General).GetProperty("TherapistLogoImageBaseURL").SetValue(null, null);   // a new program knows it only from the server's answers
+            StartProgram();   // the program again: the remembered login reads the therapist from the server
+            Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
+            Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
+            Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
+            Do("call LoadLogoScript.OnLogoButtonClicked", "wait 2");
+            var logoImage = (UnityEngine.UI.Image)typeof(LoadLogoScript).GetField("logoImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(UnityEngine.Object.FindObjectOfType<LoadLogoScript>());
+            Assert.Equal((4, 2), (logoImage.sprite.texture.width, logoImage.sprite.texture.height));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        }
     }
 
     [Fact]

@@ -173,7 +173,7 @@ namespace ObdaRo
                 HaPlayerPrefs.SetString(PLAYERPREFS_LOCAL_HEADAPP_SERVER_ADDR, addr);
             }
             CurrentAddr = addr;
-            _ClinicLogoServer = string.Format("http://{0}:8000/", addr);
+            _ClinicLogoServer = PROD_CLINIC_LOGO_SERVER; // just stays prod
             _MemoImgUploadServer = string.Format("http://{0}:8002/", addr);
             _UserDataServer = string.Format("http://{0}:8000/", addr);
             _ImageServer = string.Format("http://{0}:5000/", addr);

@@ -268,9 +268,11 @@ public class GameServer
         return new JsonObject { ["Challenge"] = p.Challenge.ToJson(), [tokenKey] = token };
     }
 
-    private (int, byte[], string) PreLogin(string baseUrl, Pending p)
+    private (int, byte[], string) PreLogin(string baseUrl, Pending p) => WithConfig(baseUrl, NewChallenge(p, "PreLoginToken"));
+
+    /// <summary>A reply the client reads its config from (pre-login, pre-register, readUser): where the clinic logos are served.</summary>
+    private (int, byte[], string) WithConfig(string baseUrl, JsonObject reply)
     {
-        var reply = NewChallenge(p, "PreLoginToken");
         reply["ClinicLogoBaseURL"] = baseUrl + "clinicLogo/";
         return Ok(reply);
     }
@@ -328,7 +330,7 @@ public class GameServer
         switch (path)
         {
             case "api/preCreateUser":
-                return Ok(NewChallenge(new Pending { Email = Str(body, "UserEmail") }, "PreCreateUserToken"));
+                return WithConfig(baseUrl, NewChallenge(new Pending { Email = Str(body, "UserEmail") }, "PreCreateUserToken"));
             case "api/upsertUser":
             case "api/upsertUserAndPatient":
                 return Upsert(body);
@@ -392,7 +394,7 @@ public class GameServer
                 var target = Str(body, "UserID") == "" ? actor : ByUserID(Str(body, "UserID"));
                 if (!CanAccess(actor, target))
                     return Status(403);
-                return Ok(new JsonObject { ["User"] = UserJson(target) });
+                return WithConfig(baseUrl, new JsonObject { ["User"] = UserJson(target) });
             }
             case "api/readPatient":
             {
