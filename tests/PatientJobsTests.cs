@@ -124,17 +124,26 @@ public class PatientJobsTests : ProgramPlay
     }
 
     [Fact]
-    public void ThemeIsPickedAndKeptWithThePatient_ContinuesToTheSceneStoredForAfterIt()
+    public void ThemeIsPickedAndKeptWithThePatient_ContinuesToTheSceneStoredForAfterIt_SMEMGetsItsPictures()
     {
         AddPatient("Bert Meier", 1950);
         ToModuleChoice();
-        Do("call OnThemeChoiceButtonClicked", "wait 3", "click themeButtonsPanel/2");
+        Do("call OnThemeChoiceButtonClicked", "wait 3");
+        foreach (int theme in new[] { 0, 1, 2, 3, 4, 6, 7, 8, 9, 10 })   // Animals, Professions, Beauty, Sports and Surprise stay
+            Do("click themeButtonsPanel/" + theme);
         Assert.Contains("themeButtonsPanel/2/off", Do("show themeButtonsPanel/2"));
         Do("call OnContinueButtonClicked", "wait 3");
         Assert.Equal("ModuleChoiceScene", Scene);
         HA_Patient patient = Assert.Single(TrainingPlay.PatientsOnServer()).patient;
         Assert.False(patient.GetThemeChoice(2));
-        Assert.True(patient.GetThemeChoice(3));
+        Assert.True(patient.GetThemeChoice(5));
+
+        Do("load SMEMStartupScene SMEM");
+        Assert.True(EngineHost.RunUntil(() => SMEMDataSaver.instance.imgPool != null, 60));
+        var shown = new HashSet<string>();
+        for (int i = 0; i < 8; i++)   // each call the pool's next picture, round its list
+            TrainingPlay.Run(SMEMDataSaver.instance.imgPool.GetImageTiles(1, 0, 0, ObdaRo.ImageLabelStatus.All, "en-US", tiles => shown.Add(tiles[0].GetLabel().Split(' ')[0]), () => { }));
+        Assert.Subset(new HashSet<string> { "Hund", "Katze", "Vogel", "Arzt", "Kamm", "Ball", "Geschenk" }, shown);   // the stand-in's pictures of those themes
     }
 
     [Fact]

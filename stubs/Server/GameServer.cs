@@ -734,7 +734,7 @@ public class GameServer
         switch (path)
         {
             case "api/imgList":
-                return Ok(Images.ImgList(Str(body, "training")));
+                return Ok(Images.ImgList(Str(body, "training"), body["contentCats"]));
             case "api/imgListAPHA":
                 return Ok(Images.ImgListAPHA(body["words"]));
             case "api/getImg":

@@ -9,7 +9,11 @@ using System.Text.Json.Nodes;
 public static class Images
 {
     /// <summary>The image list: one word per image; every tile of an image carries that word with its tile number.</summary>
-    public static readonly string[] Words = { "Apfel", "Baum", "Haus", "Hund", "Katze", "Auto", "Ball", "Blume", "Brot", "Tisch", "Stuhl", "Vogel" };
+    public static readonly string[] Words = { "Apfel", "Baum", "Haus", "Hund", "Katze", "Auto", "Ball", "Blume", "Brot", "Tisch", "Stuhl", "Vogel",
+                                              "Wurst", "Saft", "Kuchen", "Mantel", "Buch", "Arzt", "Kamm", "Geschenk" };
+    /// <summary>The theme (the client's content category) of each image of the list.</summary>
+    private static readonly string[] Themes = { "FoodWoMeat", "Plants", "MyWorld", "Animals", "Animals", "Vehicles", "Sports", "Plants", "FoodWoMeat", "DailyLiving", "DailyLiving", "Animals",
+                                                "FoodWMeat", "Drinks", "Sweets", "Clothes", "Hobbies", "Professions", "Beauty", "Surprise" };
 
     public static string[] DifficultyNames(string training) => training == "ATFO"
         ? new[] { "D1", "D2", "D3", "D4", "D5", "D6", "D7", "D8" }
@@ -21,14 +25,17 @@ public static class Images
 
     public static int IndexOf(string id) => int.TryParse(id?.Replace("img", ""), out int i) && i >= 0 && i < Words.Length ? i : -1;
 
-    public static JsonObject ImgList(string training)
+    /// <summary>The images of the themes asked (contentCats), for each difficulty.</summary>
+    public static JsonObject ImgList(string training, JsonNode contentCats)
     {
+        var themes = contentCats.AsArray().Select(c => (string)c).ToList();
+        var chosen = Enumerable.Range(0, Words.Length).Where(i => themes.Contains(Themes[i])).ToList();
         var ids = new JsonObject();
         var labelsOk = new JsonObject();
         foreach (var name in DifficultyNames(training))
         {
-            ids[name] = new JsonArray(Enumerable.Range(0, Words.Length).Select(i => (JsonNode)IdOf(i)).ToArray());
-            labelsOk[name] = new JsonArray(Words.Select(_ => (JsonNode)true).ToArray());
+            ids[name] = new JsonArray(chosen.Select(i => (JsonNode)IdOf(i)).ToArray());
+            labelsOk[name] = new JsonArray(chosen.Select(_ => (JsonNode)true).ToArray());
         }
         return new JsonObject { ["doKeepListOrdering"] = false, ["ids"] = ids, ["tileLblsOK"] = labelsOk };
     }

@@ -12,6 +12,7 @@
 //   MarkSceneContent(go)         marks an object made in place of scene or prefab content: a component that the code
 //                                looks up on it and lacks is added, a missing child that Transform.Find names is made;
 //                                while the scene holds such an object, GameObject.Find/FindWithTag make what is missing.
+//   PictureTitle(texture)        the Title text of the PNG loaded into the texture (what a downloaded picture shows), else null.
 //   IsSceneContent(go), QuitRequested (set by Application.Quit), Reset() (destroys everything, time to zero,
 //                                PlayerPrefs re-read from the current GAME_DATA_DIR; for tests).
 // To fill a script's fields before its Awake, make its object inactive, add the script, fill, then SetActive(true).
@@ -48,6 +49,7 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => Input.queued.Add(key);
         public static void MarkSceneContent(GameObject go) => go.sceneContent = true;
         public static bool IsSceneContent(GameObject go) => go.sceneContent;
+        public static string PictureTitle(Texture2D texture) => texture?.title;
 
         public static void Frame()
         {
