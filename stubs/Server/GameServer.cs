@@ -718,9 +718,9 @@ public class GameServer
             imageTokens.Add(token);
             return (200, Encoding.UTF8.GetBytes(token), "text/plain");
         }
-        var tile = Regex.Match(path, @"^tile/(img\d+)/(\d+)\.png$");
-        if (tile.Success && Images.IndexOf(tile.Groups[1].Value) >= 0)
-            return (200, Images.Png(Images.Words[Images.IndexOf(tile.Groups[1].Value)] + " " + tile.Groups[2].Value), "image/png");
+        var tile = Regex.Match(path, @"^tile/(\w+)/(\d+)\.png$");
+        if (tile.Success && Images.WordOf(tile.Groups[1].Value) != null)
+            return (200, Images.Png(Images.WordOf(tile.Groups[1].Value) + " " + tile.Groups[2].Value), "image/png");
         switch (path)
         {
             case "api/setImgDiffi":
@@ -739,8 +739,7 @@ public class GameServer
                 return Ok(Images.ImgListAPHA(body["words"]));
             case "api/getImg":
             {
-                int index = Images.IndexOf(Str(body, "id"));
-                return index < 0 ? Status(404) : Ok(Images.GetImg(baseUrl, index, Str(body, "training"), body["tiles"]));
+                return Images.WordOf(Str(body, "id")) == null ? Status(404) : Ok(Images.GetImg(baseUrl, Str(body, "id"), Str(body, "training"), body["tiles"]));
             }
             case "api/getPauseImgs":
                 return Ok(new JsonObject { ["CatNames"] = new JsonArray("Bilder"), ["Cats"] = new JsonObject { ["Bilder"] = new JsonArray(Images.Words.Select(w => (JsonNode)w).ToArray()) } });

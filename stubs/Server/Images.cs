@@ -23,7 +23,16 @@ public static class Images
 
     public static string IdOf(int index) => "img" + index;
 
-    public static int IndexOf(string id) => int.TryParse(id?.Replace("img", ""), out int i) && i >= 0 && i < Words.Length ? i : -1;
+    /// <summary>The picture made for a word asked (APHA's words): "w" and the word's UTF-8 in hex.</summary>
+    private static string IdOf(string word) => "w" + Convert.ToHexString(Encoding.UTF8.GetBytes(word));
+
+    /// <summary>The word an image ID shows (an image of the list, or a picture made for a word asked); null for none.</summary>
+    public static string WordOf(string id)
+    {
+        if (id.StartsWith("w") && id.Length % 2 == 1 && id.Skip(1).All(Uri.IsHexDigit))
+            return Encoding.UTF8.GetString(Convert.FromHexString(id.Substring(1)));
+        return int.TryParse(id.Replace("img", ""), out int i) && i >= 0 && i < Words.Length ? Words[i] : null;
+    }
 
     /// <summary>The images of the themes asked (contentCats), for each difficulty.</summary>
     public static JsonObject ImgList(string training, JsonNode contentCats)
@@ -40,23 +49,23 @@ public static class Images
         return new JsonObject { ["doKeepListOrdering"] = false, ["ids"] = ids, ["tileLblsOK"] = labelsOk };
     }
 
+    /// <summary>For each word asked, a picture labelled with it.</summary>
     public static JsonObject ImgListAPHA(JsonNode words)
     {
         var imgs = new JsonObject();
         foreach (var word in words.AsArray().Select(w => (string)w))
         {
-            int i = Array.FindIndex(Words, w => string.Equals(w, word, StringComparison.OrdinalIgnoreCase));
-            if (i >= 0 && !imgs.ContainsKey(word))
-                imgs[word] = new JsonArray(new JsonObject { ["id"] = IdOf(i), ["idx"] = 0 });
+            if (!imgs.ContainsKey(word))
+                imgs[word] = new JsonArray(new JsonObject { ["id"] = IdOf(word), ["idx"] = 0 });
         }
         return new JsonObject { ["doKeepListOrdering"] = false, ["imgs4words"] = imgs };
     }
 
     /// <summary>Labels of every tile (index = tile number) and one URL per requested tile, in order.</summary>
-    public static JsonObject GetImg(string baseUrl, int index, string training, JsonNode tiles)
+    public static JsonObject GetImg(string baseUrl, string id, string training, JsonNode tiles)
     {
-        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(Words[index] + " " + t)).ToArray());
-        var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{IdOf(index)}/{(int)t}.png").ToArray());
+        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(WordOf(id) + " " + t)).ToArray());
+        var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{id}/{(int)t}.png").ToArray());
         return new JsonObject { ["tileLabels"] = labels, ["urls"] = urls };
     }
 
