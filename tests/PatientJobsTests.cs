@@ -147,6 +147,19 @@ public class PatientJobsTests : ProgramPlay
     }
 
     [Fact]
+    public void TherapistChoosesALicence_GetsToTheAddressForm_BuyingOnlineIsRefused()
+    {
+        AddPatient("Bert Meier", 1950);
+        ToModuleChoice();
+        Do("call OnBuyLicenseButtonClicked", "wait 3", "click SubscriptionsManagerSceneScript/HeadApp Button", "call OnLicenseChoosenButtonClicked", "wait 2");
+        Assert.DoesNotContain("can't be changed online", Do("show"));
+        Assert.Contains("ifStreet = []", Do("show ifStreet"));
+        Do("set ifFacility Praxis Berg", "set ifName Anna Berg", "set countryDropdown Germany", "set ifStreet Hauptstr. 1", "set ifZIP 10115",
+           "set ifCity Berlin", "set toggleOnlinePurchase true", "call OnBuyButtonClicked", "wait 3");
+        Assert.Contains("Error: no License purchased.", Do("show messagePanel"));
+    }
+
+    [Fact]
     public void IadlIsAnsweredAndItsScoreKeptWithThePatient_AgainRefusedBeforeThreeMonths()
     {
         AddPatient("Dora Lang", 1940);

@@ -178,7 +178,7 @@ public class GameServer
 
     private Account ByEmail(string email) => email == "" ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
 
-    /// <summary>The user as the client reads it; licence fields are the server's own: no licence, no subscription.</summary>
+    /// <summary>The user as the client reads it, with the fields it saved (MaxPatientCount too); licence fields are the server's own: no licence, no subscription.</summary>
     private JsonObject UserJson(Account a)
     {
         var user = (JsonObject)a.User.DeepClone();
@@ -186,7 +186,6 @@ public class GameServer
         user["PatientID"] = a.PatientID;
         user["ShortUserIDOverride"] = a.ShortID;
         user["UserEmailConfirmDate"] = Iso(a.EmailConfirmDeadline);
-        user["MaxPatientCount"] = 1;
         user["MorePatientsLicensePurchaseNeededUntil"] = Iso(DateTime.MinValue);
         user["UserSubscriptionManager"] = "NoSubscription";
         user["TherapistLicenseCoversHomeUsage"] = false;
