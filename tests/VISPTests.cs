@@ -1,5 +1,6 @@
 // VISP (word groups, symbol words, crosswords) played in process from the level choice to the saved result, against the server stand-in; then its level rules.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +47,37 @@ public class VISPTests
         EngineHost.RunFor(1);
         Assert.True(VISPDataSaver.instance.levelAvailable[1]);
         Assert.Contains("= \"2\"", play.Player.Command("show levelSelectButtonsPanel"));
+    }
+
+    [Fact]
+    public void CrosswordWordThatIsNoEnglishWordIsNotKnown_TwoSuchCrosswordsGoALevelDown()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISP);
+        play.Player.LoadScene("VISPSelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VISPDataSaver.instance.current_VISP_Param != null, 60));
+        EngineHost.RunFor(1);
+        VISPDataSaver.instance.level = 5;   // level 6: crosswords
+        play.Player.LoadScene("VISPTrainingScene");
+        play.WaitForScene("VISPTrainingScene");
+        for (int crossword = 0; crossword < 2; crossword++)
+        {
+            EngineHost.RunFor(12);   // the instruction closes by itself
+            for (int pass = 0; pass < 2; pass++)   // a click on the field already chosen turns to the crossing word: once more for any left empty
+                foreach (var word in play.Field<List<List<VISPCrosswordLetterScript>>>("crosswordLetterScripts"))
+                    foreach (var field in word)
+                        if (field.Letter == ' ')
+                        {
+                            play.Do("click crosswordPanel/" + field.name);
+                            play.Do("key Q");   // QQQ...: no English word
+                        }
+            play.Do("call OnContinueButtonClicked");
+            EngineHost.RunFor(10);
+            Assert.Contains("not known", play.Player.Command("show crosswordFeedbackText"));
+            play.Do("call OnContinueButtonClicked");
+            EngineHost.RunFor(3);
+            play.Do("click instructionPanel.instructionEndButton");   // the next crossword
+        }
+        Assert.Equal(4, VISPDataSaver.instance.level);
     }
 
     [Fact]

@@ -61,6 +61,9 @@ public class GameServer
     private readonly HashSet<string> logoUploadTokens = new HashSet<string>();
     private readonly Dictionary<string, byte[]> clinicLogos = new Dictionary<string, byte[]>();
     private string replyToken;
+    /// <summary>The dictionary the crossword's words are looked up in: Debian's wamerican word list.</summary>
+    private static readonly Lazy<HashSet<string>> EnglishWords = new Lazy<HashSet<string>>(() =>
+        new HashSet<string>(File.ReadLines("/usr/share/dict/american-english"), StringComparer.OrdinalIgnoreCase));
 
     public static GameServer Start(params int[] ports) => Start("127.0.0.1", ports);
 
@@ -482,7 +485,7 @@ public class GameServer
             case "api/dictionaryLookupVISP":
                 return Ok(new JsonObject
                 {
-                    ["WordsAreValid"] = new JsonArray(body["Words"].AsArray().Select(w => (JsonNode)(((string)w).Length >= 2 && ((string)w).All(char.IsLetter))).ToArray())
+                    ["WordsAreValid"] = new JsonArray(body["Words"].AsArray().Select(w => (JsonNode)EnglishWords.Value.Contains((string)w)).ToArray())
                 });
             // Purchases and licence codes: the stand-in sells nothing and grants nothing.
             case "api/readPaymentCountries":
