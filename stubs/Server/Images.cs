@@ -64,8 +64,9 @@ public static class Images
     /// <summary>Labels of every tile (index = tile number) and one URL per requested tile, in order.</summary>
     public static JsonObject GetImg(string baseUrl, string id, string training, JsonNode tiles)
     {
-        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(WordOf(id) + " " + t)).ToArray());
-        var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{id}/{(int)t}.png").ToArray());
+        int Part(int tile) => training == "VISE" ? tile / 2 : tile;   // VISE pairs tiles 2k and 2k+1: one picture
+        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(WordOf(id) + " " + Part(t))).ToArray());
+        var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{id}/{Part((int)t)}.png").ToArray());
         return new JsonObject { ["tileLabels"] = labels, ["urls"] = urls };
     }
 
