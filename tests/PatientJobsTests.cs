@@ -55,23 +55,34 @@ public class PatientJobsTests : ProgramPlay
     }
 
     [Fact]
-    public void TherapistEditsHisDataAndUploadsAClinicLogo()
+    public void TherapistEditsHisDataAndUploadsAClinicLogo_ItShowsAfterARememberedLogin()
     {
         string picture = Path.Combine(Directory.CreateTempSubdirectory().FullName, "logo.png");
         File.WriteAllBytes(picture, new Texture2D(4, 2).EncodeToPNG());
-        Do("call OnTherapistButtonClicked", "wait 2", "set facilityInputField Praxis Vogt",
-           "call LoadLogoScript.OnLogoButtonClicked", "wait 1", "pick " + picture, "call LoadLogoScript.OnLoadLogoButtonClicked", "wait 2",
-           "call OnContinueButtonClicked", "wait 3");
-        Assert.Equal("PatientListScene", Scene);
-        string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
-        Assert.False(string.IsNullOrEmpty(logo));
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "gw.trainingapp.example=" + Host + ":8000");   // the clinic logo server stays prod
+        try
+        {
+            Do("call OnTherapistButtonClicked", "wait 2", "set facilityInputField Praxis Vogt",
+               "call LoadLogoScript.OnLogoButtonClicked", "wait 1", "pick " + picture, "call LoadLogoScript.OnLoadLogoButtonClicked", "wait 2",
+               "call OnContinueButtonClicked", "wait 3");
+            Assert.Equal("PatientListScene", Scene);
+            string logo = UserDataSaver.instance.loggedinUser.TherapistLogoImageID;
+            Assert.False(string.IsNullOrEmpty(logo));
 
-        StartProgram();   // the program again: the remembered login reads the therapist from the server
-        Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
-        Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
-        Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
-        using var http = new System.Net.Http.HttpClient();
-        Assert.NotEmpty(http.GetByteArrayAsync("http://" + Host + ":8000/clinicLogo/" + logo).Result);
+            typeof(General).GetProperty("TherapistLogoImageBaseURL").SetValue(null, null);   // a new program knows it only from the server's answers
+            StartProgram();   // the program again: the remembered login reads the therapist from the server
+            Do("wait 3", "call OnTherapistButtonClicked", "wait 2");
+            Assert.Contains("[Praxis Vogt]", Do("show facilityInputField"));
+            Assert.Equal(logo, UserDataSaver.instance.loggedinUser.TherapistLogoImageID);
+            Do("call LoadLogoScript.OnLogoButtonClicked", "wait 2");
+            var logoImage = (UnityEngine.UI.Image)typeof(LoadLogoScript).GetField("logoImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(UnityEngine.Object.FindObjectOfType<LoadLogoScript>());
+            Assert.Equal((4, 2), (logoImage.sprite.texture.width, logoImage.sprite.texture.height));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        }
     }
 
     [Fact]
@@ -113,17 +124,39 @@ public class PatientJobsTests : ProgramPlay
     }
 
     [Fact]
-    public void ThemeIsPickedAndKeptWithThePatient_ContinuesToTheSceneStoredForAfterIt()
+    public void ThemeIsPickedAndKeptWithThePatient_ContinuesToTheSceneStoredForAfterIt_SMEMGetsItsPictures()
     {
         AddPatient("Bert Meier", 1950);
         ToModuleChoice();
-        Do("call OnThemeChoiceButtonClicked", "wait 3", "click themeButtonsPanel/2");
+        Do("call OnThemeChoiceButtonClicked", "wait 3");
+        foreach (int theme in new[] { 0, 1, 2, 3, 4, 6, 7, 8, 9, 10 })   // Animals, Professions, Beauty, Sports and Surprise stay
+            Do("click themeButtonsPanel/" + theme);
         Assert.Contains("themeButtonsPanel/2/off", Do("show themeButtonsPanel/2"));
         Do("call OnContinueButtonClicked", "wait 3");
         Assert.Equal("ModuleChoiceScene", Scene);
         HA_Patient patient = Assert.Single(TrainingPlay.PatientsOnServer()).patient;
         Assert.False(patient.GetThemeChoice(2));
-        Assert.True(patient.GetThemeChoice(3));
+        Assert.True(patient.GetThemeChoice(5));
+
+        Do("load SMEMStartupScene SMEM");
+        Assert.True(EngineHost.RunUntil(() => SMEMDataSaver.instance.imgPool != null, 60));
+        var shown = new HashSet<string>();
+        for (int i = 0; i < 8; i++)   // each call the pool's next picture, round its list
+            TrainingPlay.Run(SMEMDataSaver.instance.imgPool.GetImageTiles(1, 0, 0, ObdaRo.ImageLabelStatus.All, "en-US", tiles => shown.Add(tiles[0].GetLabel().Split(' ')[0]), () => { }));
+        Assert.Subset(new HashSet<string> { "Hund", "Katze", "Vogel", "Arzt", "Kamm", "Ball", "Geschenk" }, shown);   // the stand-in's pictures of those themes
+    }
+
+    [Fact]
+    public void TherapistChoosesALicence_GetsToTheAddressForm_BuyingOnlineIsRefused()
+    {
+        AddPatient("Bert Meier", 1950);
+        ToModuleChoice();
+        Do("call OnBuyLicenseButtonClicked", "wait 3", "click SubscriptionsManagerSceneScript/HeadApp Button", "call OnLicenseChoosenButtonClicked", "wait 2");
+        Assert.DoesNotContain("can't be changed online", Do("show"));
+        Assert.Contains("ifStreet = []", Do("show ifStreet"));
+        Do("set ifFacility Praxis Berg", "set ifName Anna Berg", "set countryDropdown Germany", "set ifStreet Hauptstr. 1", "set ifZIP 10115",
+           "set ifCity Berlin", "set toggleOnlinePurchase true", "call OnBuyButtonClicked", "wait 3");
+        Assert.Contains("Error: no License purchased.", Do("show messagePanel"));
     }
 
     [Fact]

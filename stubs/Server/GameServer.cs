@@ -61,6 +61,9 @@ public class GameServer
     private readonly HashSet<string> logoUploadTokens = new HashSet<string>();
     private readonly Dictionary<string, byte[]> clinicLogos = new Dictionary<string, byte[]>();
     private string replyToken;
+    /// <summary>The dictionary the crossword's words are looked up in: Debian's wamerican word list.</summary>
+    private static readonly Lazy<HashSet<string>> EnglishWords = new Lazy<HashSet<string>>(() =>
+        new HashSet<string>(File.ReadLines("/usr/share/dict/american-english"), StringComparer.OrdinalIgnoreCase));
 
     public static GameServer Start(params int[] ports) => Start("127.0.0.1", ports);
 
@@ -178,7 +181,7 @@ public class GameServer
 
     private Account ByEmail(string email) => email == "" ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
 
-    /// <summary>The user as the client reads it; licence fields are the server's own: no licence, no subscription.</summary>
+    /// <summary>The user as the client reads it, with the fields it saved (MaxPatientCount too); licence fields are the server's own: no licence, no subscription.</summary>
     private JsonObject UserJson(Account a)
     {
         var user = (JsonObject)a.User.DeepClone();
@@ -186,7 +189,6 @@ public class GameServer
         user["PatientID"] = a.PatientID;
         user["ShortUserIDOverride"] = a.ShortID;
         user["UserEmailConfirmDate"] = Iso(a.EmailConfirmDeadline);
-        user["MaxPatientCount"] = 1;
         user["MorePatientsLicensePurchaseNeededUntil"] = Iso(DateTime.MinValue);
         user["UserSubscriptionManager"] = "NoSubscription";
         user["TherapistLicenseCoversHomeUsage"] = false;
@@ -268,9 +270,11 @@ public class GameServer
         return new JsonObject { ["Challenge"] = p.Challenge.ToJson(), [tokenKey] = token };
     }
 
-    private (int, byte[], string) PreLogin(string baseUrl, Pending p)
+    private (int, byte[], string) PreLogin(string baseUrl, Pending p) => WithConfig(baseUrl, NewChallenge(p, "PreLoginToken"));
+
+    /// <summary>A reply the client reads its config from (pre-login, pre-register, readUser): where the clinic logos are served.</summary>
+    private (int, byte[], string) WithConfig(string baseUrl, JsonObject reply)
     {
-        var reply = NewChallenge(p, "PreLoginToken");
         reply["ClinicLogoBaseURL"] = baseUrl + "clinicLogo/";
         return Ok(reply);
     }
@@ -330,7 +334,7 @@ public class GameServer
         switch (path)
         {
             case "api/preCreateUser":
-                return Ok(NewChallenge(new Pending { Email = Str(body, "UserEmail") }, "PreCreateUserToken"));
+                return WithConfig(baseUrl, NewChallenge(new Pending { Email = Str(body, "UserEmail") }, "PreCreateUserToken"));
             case "api/upsertUser":
             case "api/upsertUserAndPatient":
                 return Upsert(body);
@@ -394,7 +398,7 @@ public class GameServer
                 var target = Str(body, "UserID") == "" ? actor : ByUserID(Str(body, "UserID"));
                 if (!CanAccess(actor, target))
                     return Status(403);
-                return Ok(new JsonObject { ["User"] = UserJson(target) });
+                return WithConfig(baseUrl, new JsonObject { ["User"] = UserJson(target) });
             }
             case "api/readPatient":
             {
@@ -483,7 +487,7 @@ public class GameServer
             case "api/dictionaryLookupVISP":
                 return Ok(new JsonObject
                 {
-                    ["WordsAreValid"] = new JsonArray(body["Words"].AsArray().Select(w => (JsonNode)(((string)w).Length >= 2 && ((string)w).All(char.IsLetter))).ToArray())
+                    ["WordsAreValid"] = new JsonArray(body["Words"].AsArray().Select(w => (JsonNode)EnglishWords.Value.Contains((string)w)).ToArray())
                 });
             // Purchases and licence codes: the stand-in sells nothing and grants nothing.
             case "api/readPaymentCountries":
@@ -718,9 +722,9 @@ public class GameServer
             imageTokens.Add(token);
             return (200, Encoding.UTF8.GetBytes(token), "text/plain");
         }
-        var tile = Regex.Match(path, @"^tile/(img\d+)/(\d+)\.png$");
-        if (tile.Success && Images.IndexOf(tile.Groups[1].Value) >= 0)
-            return (200, Images.Png(Images.Words[Images.IndexOf(tile.Groups[1].Value)] + " " + tile.Groups[2].Value), "image/png");
+        var tile = Regex.Match(path, @"^tile/(\w+)/(\d+)\.png$");
+        if (tile.Success && Images.WordOf(tile.Groups[1].Value) != null)
+            return (200, Images.Png(Images.WordOf(tile.Groups[1].Value) + " " + tile.Groups[2].Value), "image/png");
         switch (path)
         {
             case "api/setImgDiffi":
@@ -734,13 +738,12 @@ public class GameServer
         switch (path)
         {
             case "api/imgList":
-                return Ok(Images.ImgList(Str(body, "training")));
+                return Ok(Images.ImgList(Str(body, "training"), body["contentCats"]));
             case "api/imgListAPHA":
                 return Ok(Images.ImgListAPHA(body["words"]));
             case "api/getImg":
             {
-                int index = Images.IndexOf(Str(body, "id"));
-                return index < 0 ? Status(404) : Ok(Images.GetImg(baseUrl, index, Str(body, "training"), body["tiles"]));
+                return Images.WordOf(Str(body, "id")) == null ? Status(404) : Ok(Images.GetImg(baseUrl, Str(body, "id"), Str(body, "training"), body["tiles"]));
             }
             case "api/getPauseImgs":
                 return Ok(new JsonObject { ["CatNames"] = new JsonArray("Bilder"), ["Cats"] = new JsonObject { ["Bilder"] = new JsonArray(Images.Words.Select(w => (JsonNode)w).ToArray()) } });
