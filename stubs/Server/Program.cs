@@ -11,7 +11,7 @@ public static class Program
         Console.WriteLine("server stand-in on " + host + ", ports " + string.Join(", ", GameServer.DefaultPorts) + "; Ctrl+C stops it");
         var syllableSites = SyllableSites.Start(host);
         Console.WriteLine("syllable sites' stand-in on " + host + ", ports " + string.Join(", ", SyllableSites.DefaultPorts));
-        Console.WriteLine("for the clinic logo upload and AnalyzeText's sites start the Player with GAME_HOSTS=\"gw.trainingapp.example=" + host + ":8000 www.howmanysyllables.com=" + host + ":8010 www.silbentrennung24.de=" + host + ":8011\"");
+        Console.WriteLine("for the clinic logo upload, the seasonal logos and AnalyzeText's sites start the Player with GAME_HOSTS=\"gw.trainingapp.example=" + host + ":8000 www.howmanysyllables.com=" + host + ":8010 www.silbentrennung24.de=" + host + ":8011\"");
         var stop = new ManualResetEventSlim();
         Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
         stop.Wait();
