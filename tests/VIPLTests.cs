@@ -68,6 +68,11 @@ public class VIPLTests
         EngineHost.RunFor(1);
         Assert.Equal(0, VIPLDataSaver.instance.finishedLevel[1]);
         Assert.Contains("= \"2\"", play.Player.Command("show levelSelectButtonsPanel"));
+
+        // the points the session brings are told, and the dialog goes on by itself after 10 s
+        play.Do("click levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)#2");
+        Assert.Contains("You bring", play.Player.Command("show instructionPanel/instructionText"));
+        Assert.True(EngineHost.RunUntil(() => !VIPLDataSaver.instance.showGiftPoints, 20));   // its continue button pressed itself
     }
 
     [Fact]
