@@ -77,6 +77,21 @@ public class VisualModulesTests
     }
 
     [Fact]
+    public void VIATStartedToLeft_ShapesStartOnTheRight()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIAT);
+        play.Player.LoadScene("VIATSelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VIATDataSaver.instance.current_VIAT_Param != null, 20));
+        EngineHost.RunFor(1);
+        play.Do("set toLeftCheckbox true");
+        Assert.Equal("toRightCheckbox = [ ]", play.Player.Command("show toRightCheckbox"));
+        play.Do("click levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)");
+        play.WaitForScene("VIATTrainingScene");
+        Assert.Equal((int)VIATDirection.Right, VIATDataSaver.instance.current_VIAT_Param.Direction);
+        Assert.All(play.Field<RectTransform>("movePanel").GetComponentsInChildren<VIATItemScript>(), item => Assert.True(item.GetComponent<RectTransform>().anchoredPosition.x > 0));
+    }
+
+    [Fact]
     public void VISAPlayedFromLevelChoiceToSavedResult_LevelUp_ThenWrongPieceCountedOnceAndLongWalk_LevelDown_ReadBackAtNextStart()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISA);
