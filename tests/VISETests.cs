@@ -28,8 +28,7 @@ public class VISETests
         int first = 0, partner = pairOf.IndexOf(pairOf[0], 1), other = pairOf.FindIndex(p => p != pairOf[0]);
         ClickPair(play, first, other);
         Assert.Equal(1, result.NumWrongChoices);
-        play.Do("call OnGameContinueButtonClicked");
-        EngineHost.RunFor(3);
+        EngineHost.RunFor(13);   // the continue button presses itself 10 s after a wrong pair
         ClickPair(play, first, partner);
         play.Do("call OnGameContinueButtonClicked");   // the last pair is left: the puzzle is done
         EngineHost.RunFor(5);
