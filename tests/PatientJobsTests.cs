@@ -50,6 +50,12 @@ public class PatientJobsTests : ProgramPlay
         Assert.DoesNotContain("Carla", Do("show patientListButtonHolder"));
         Assert.Equal("Bert Meier", Assert.Single(TrainingPlay.PatientsOnServer()).userCode);
 
+        // Data protection hides the name in the list and in the current patient's label, on the list's build and on a click.
+        Assert.Contains("Current patient: B* M*", Do("set toggleDataprotection true", "call OnToggleDataprotectionValueChanged true", "show currentPatientLabelText"));
+        Assert.Contains("Current patient: B* M*", Do("click patientListButtonHolder/patientListboxElementPrefab(Clone)", "show currentPatientLabelText"));
+        Assert.DoesNotContain("Bert", Do("show patientListButtonHolder"));
+        Do("set toggleDataprotection false", "call OnToggleDataprotectionValueChanged false");
+
         ToModuleChoice();
         Assert.Contains("Bert Meier (1950)", Do("show headlineText"));
     }
