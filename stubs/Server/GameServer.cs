@@ -723,8 +723,8 @@ public class GameServer
             return (200, Encoding.UTF8.GetBytes(token), "text/plain");
         }
         var tile = Regex.Match(path, @"^tile/(\w+)/(\d+)\.png$");
-        if (tile.Success && Images.WordOf(tile.Groups[1].Value) != null)
-            return (200, Images.Png(Images.WordOf(tile.Groups[1].Value) + " " + tile.Groups[2].Value), "image/png");
+        if (tile.Success && Images.WordOf(tile.Groups[1].Value) is string word)
+            return (200, Images.Png(word + " " + tile.Groups[2].Value), "image/png");
         switch (path)
         {
             case "api/setImgDiffi":

@@ -65,7 +65,8 @@ public static class Images
     public static JsonObject GetImg(string baseUrl, string id, string training, JsonNode tiles)
     {
         int Part(int tile) => training == "VISE" ? tile / 2 : tile;   // VISE pairs tiles 2k and 2k+1: one picture
-        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(WordOf(id) + " " + Part(t))).ToArray());
+        string word = WordOf(id);
+        var labels = new JsonArray(Enumerable.Range(0, TileCount(training)).Select(t => (JsonNode)(word + " " + Part(t))).ToArray());
         var urls = new JsonArray(tiles.AsArray().Select(t => (JsonNode)$"{baseUrl}tile/{id}/{Part((int)t)}.png").ToArray());
         return new JsonObject { ["tileLabels"] = labels, ["urls"] = urls };
     }
