@@ -354,13 +354,13 @@ public class ATFOTrainingSceneScript : MonoBehaviour
 		// indexes always get ImageLabelStatus.All.
 		if (diffInd < 2)
 			imgLabelState = (CurrentParam.AphasiaMode == ATFO_AphasiaMode.amImageImage) ?
-				ObdaRo.ImageLabelStatus.WithoutCompleteLabels :
+				ObdaRo.ImageLabelStatus.WithoutText :
 				ObdaRo.ImageLabelStatus.All;
 		else if (diffInd == 2)
 		{
 			imgLabelState =
 				(CurrentParam.AphasiaMode == ATFO_AphasiaMode.amImageImage) ?
-				ObdaRo.ImageLabelStatus.All :
+				ObdaRo.ImageLabelStatus.SwitchBetweenImageOrText :
 				ObdaRo.ImageLabelStatus.All;
 		}
 

@@ -35,4 +35,22 @@ public class ATFOTests
         TrainingPlay.Run(ObdaRo.ATFO.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.ATFO, 0, (n, list) => sessions = list), () => sessions != null);
         Assert.Equal(50f, Assert.Single(sessions).CorrectPercent);
     }
+
+    [Fact]
+    public void ImageImageMode_TheEasyLevelGetsItsPictures()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.ATFO);
+        play.Player.LoadScene("ATFOStartupScene");
+        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null && ATFODataSaver.instance.imgPool != null, 60));
+        play.Do("click ATFOStartupSceneScript/ImageImage Toggle");
+        play.Do("click ATFOStartupSceneScript/Easy Button");
+        play.Do("call OnDifficultyButtonClicked");
+        play.WaitForScene("ATFOTrainingScene");
+        Assert.Equal(ATFO_AphasiaMode.amImageImage, ATFODataSaver.instance.current_ATFO_Param.AphasiaMode);
+        Assert.DoesNotContain("no more pictures", play.Player.Command("show messagePanel"));
+
+        play.Do("click ATFOTrainingSceneScript/searchArea/" + play.Field<int>("correctIndex"));
+        EngineHost.RunFor(3);
+        Assert.Equal(8, ATFODataSaver.instance.GamePoints);
+    }
 }

@@ -144,10 +144,10 @@ public class TrainingRulesTests
         play.Do("call OnGameContinueButtonClicked");
         play.WaitForScene("ModuleChoiceScene");
 
-        UserDataSaver.instance.currentTrainModule = GlobalConst.HA_TrainModule.ATFO;   // image-image finds no picture without labels
+        UserDataSaver.instance.currentTrainModule = GlobalConst.HA_TrainModule.ATFO;
+        ATFODataSaver.instance.imgPool = new EmptyPool();
         play.Player.LoadScene("ATFOStartupScene");
-        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null && ATFODataSaver.instance.imgPool != null, 60));
-        play.Do("click ATFOStartupSceneScript/ImageImage Toggle");
+        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null, 60));
         play.Do("click ATFOStartupSceneScript/Easy Button");
         play.Do("call OnDifficultyButtonClicked");
         play.WaitForScene("ATFOTrainingScene");

@@ -10,7 +10,11 @@ namespace ObdaRo
     {
         All,
         WithCompleteLabels,
-        WithoutCompleteLabels
+        WithoutCompleteLabels,
+        // ATFO's image-image mode names these; they change only how labels are printed, so the pool
+        // draws from all image sets for them.
+        WithoutText = All,
+        SwitchBetweenImageOrText = All
     }
 
     /// <summary>One image of the image server; ImgSet_Base implements it.</summary>
