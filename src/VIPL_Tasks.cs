@@ -315,8 +315,9 @@ public class VIPL_Tasks
                 }
             } while (VIPLTasks.Count < levelDescription.numDates);
             // An attempt that did not reach the number of linked tasks is thrown away, even when
-            // it has enough appointments.
-            if (numConnected > 0)
+            // it has enough appointments; so is one whose last linked partner went past the number
+            // of appointments, which the training has cards for.
+            if (numConnected > 0 || VIPLTasks.Count != levelDescription.numDates)
                 VIPLTasks.Clear();
         } while ((VIPLTasks.Count < levelDescription.numDates) && (numTrials < 100));
         Debug.Log(numTrials + " trial(s) to generate tasklist");

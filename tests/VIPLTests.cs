@@ -115,6 +115,21 @@ public class VIPLTests
         Assert.True(connected.IsWrong);
     }
 
+    [Fact]
+    public void Level13_EveryPlanHoldsAsManyAppointmentsAsCards()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VIPL);
+        play.Player.LoadScene("VIPLSelectLevelScene");
+        Assert.True(EngineHost.RunUntil(() => VIPLDataSaver.instance.current_VIPL_Param != null, 60));
+        play.Player.LoadScene("VIPLTrainingScene");
+        for (int plan = 0; plan < 150; plan++)
+        {
+            play.Do("set levelInputField 13");
+            play.Do("call OnRestartLevelButtonClicked");
+            Assert.Equal(play.Field<List<RectTransform>>("taskPanels").Count, play.Field<VIPL_Tasks>("workTasks").VIPLTasks.Count);
+        }
+    }
+
     /// <summary>The plan checked; the patient reads the feedback while its result is saved.</summary>
     private static void Check(TrainingPlay play)
     {
