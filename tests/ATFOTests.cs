@@ -10,11 +10,7 @@ public class ATFOTests
     public void PlayFromStartupToSavedResult_WrongPickThenRightPick()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.ATFO);
-        play.Player.LoadScene("ATFOStartupScene");
-        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null && ATFODataSaver.instance.imgPool != null, 60));
-        play.Do("click ATFOStartupSceneScript/Easy Button");
-        play.Do("call OnDifficultyButtonClicked");
-        play.WaitForScene("ATFOTrainingScene");
+        StartEasy(play);
 
         int correct = play.Field<int>("correctIndex");
         List<UnityEngine.UI.Button> tiles = play.Field<List<UnityEngine.UI.Button>>("pieceButtons");
@@ -40,17 +36,24 @@ public class ATFOTests
     public void ImageImageMode_TheEasyLevelGetsItsPictures()
     {
         using var play = new TrainingPlay(GlobalConst.HA_TrainModule.ATFO);
-        play.Player.LoadScene("ATFOStartupScene");
-        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null && ATFODataSaver.instance.imgPool != null, 60));
-        play.Do("click ATFOStartupSceneScript/ImageImage Toggle");
-        play.Do("click ATFOStartupSceneScript/Easy Button");
-        play.Do("call OnDifficultyButtonClicked");
-        play.WaitForScene("ATFOTrainingScene");
+        StartEasy(play, "click ATFOStartupSceneScript/ImageImage Toggle");
         Assert.Equal(ATFO_AphasiaMode.amImageImage, ATFODataSaver.instance.current_ATFO_Param.AphasiaMode);
         Assert.DoesNotContain("no more pictures", play.Player.Command("show messagePanel"));
 
         play.Do("click ATFOTrainingSceneScript/searchArea/" + play.Field<int>("correctIndex"));
         EngineHost.RunFor(3);
         Assert.Equal(8, ATFODataSaver.instance.GamePoints);
+    }
+
+    /// <summary>The startup scene, the settings commands given, and the easy level's training.</summary>
+    private static void StartEasy(TrainingPlay play, params string[] settings)
+    {
+        play.Player.LoadScene("ATFOStartupScene");
+        Assert.True(EngineHost.RunUntil(() => ATFODataSaver.instance.current_ATFO_Param != null && ATFODataSaver.instance.imgPool != null, 60));
+        foreach (string setting in settings)
+            play.Do(setting);
+        play.Do("click ATFOStartupSceneScript/Easy Button");
+        play.Do("call OnDifficultyButtonClicked");
+        play.WaitForScene("ATFOTrainingScene");
     }
 }
