@@ -144,6 +144,13 @@ public class ALERDataSaver : MonoBehaviour
 
         yield return firstResultPerSingleSession;
 
+        if (difficulty < 0) {
+            difficulty = 0;
+        }
+        if (level < 0) {
+            level = 0;
+        }
+
         doneCallback();
     }
 
