@@ -1188,7 +1188,7 @@ public class ALERTrainingSceneScript : MonoBehaviour
 				break;
 
 			case TrainingState.TS_Pause:
-				OnPauseFinished();
+				unsplashImageLoader.OnEndPauseButtonClicked();
 				break;
 				
 			default:
