@@ -131,6 +131,12 @@ public class APHADataSaver : MonoBehaviour
                 GiftGamePoints = 0;
                 showGiftPoints = false;
             }
+            // Without a stored level, training starts at the first group and exercise.
+            if (currentGroup == -1 || currentExercise == -1)
+            {
+                currentGroup = 0;
+                currentExercise = 0;
+            }
 
             // Falls back to the stored or default settings when the server supplied none.
             if (current_APHA_Param == null)
