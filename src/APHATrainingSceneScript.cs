@@ -98,6 +98,10 @@ public class APHATrainingSceneScript : MonoBehaviour
     /// remind the beginning of the pause process
     /// </summary>
     private DateTime pauseStartTime = DateTime.MinValue;
+    /// <summary>
+    /// remind the training state before the pause for continuing at the same point
+    /// </summary>
+    private TrainingState stateBeforePause = TrainingState.TS_ShowingTask;
 
     bool trainingDurationIsOver;
 
@@ -197,7 +201,14 @@ public class APHATrainingSceneScript : MonoBehaviour
         // it.
         pauseStartTime = DateTime.MinValue;
         keyboardInput.SelectButton(buttonBeforePause);
-        StartCoroutine(ShowTask());
+        // The continue button may have moved the training on during the pause; then its state stays.
+        if (currentTrainingState == TrainingState.TS_Pause)
+        {
+            if (stateBeforePause == TrainingState.TS_ShowingTask)
+                StartCoroutine(ShowTask());
+            else
+                currentTrainingState = stateBeforePause;
+        }
         WriteDebugLog("Pause ended");
     }
     /// <summary>
@@ -212,6 +223,7 @@ public class APHATrainingSceneScript : MonoBehaviour
         {
             return;
         }
+        stateBeforePause = currentTrainingState;
         currentTrainingState = TrainingState.TS_Pause;
         pauseStartTime = DateTime.Now;
         unsplashImageLoader.ShowPauseImages(DataSaver.TrainingEndTime, () => OnPauseFinished());
