@@ -250,6 +250,7 @@ public class ATFOStartupSceneScript : MonoBehaviour
     {
         // Reset first, because the flag survives earlier clicks that were cancelled with Escape.
         skipSelectLevelScene = false;
+        ESCpressed = false;
 
         // The difficulty comes from the selected object's name, so renaming a button silently
         // leaves the previous difficulty in place.
