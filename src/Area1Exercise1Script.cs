@@ -57,10 +57,10 @@ public class Area1Exercise1Script : CommonAreaExerciseScript
 					secondPart.Add(parts[0][i]);
 					orig.Add(parts[0][i]);
 				}
-				bool bValidShuffle = false;
+				bool bValidShuffle = orig.Distinct().Count() < 2;
 				// Reshuffles until at least one position differs from the original order. A word
 				// of one character, or one made only of the same letter, can never differ and
-				// would loop forever.
+				// is shown as it is.
 				while(!bValidShuffle)
 				{
 					secondPart.MultiListShuffle();
