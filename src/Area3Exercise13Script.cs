@@ -34,6 +34,9 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
 
     private const string IMG_BTN_TEXT = "ImageButtonText";
 
+    // True while no variant of the current refilled list could be laid out.
+    private bool allRejectedSinceRefill = false;
+
     #endregion
 
     #region variants
@@ -130,6 +133,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
         {
             FillExercises();
             firstTaskShowHint = true;
+            allRejectedSinceRefill = true;
         }
 
         currentVariant = variants[0];
@@ -270,7 +274,8 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
             if (sourcePieceTopLeft.x < 0)
             {
                 Debug.LogError(CurrentVariant.groupName + ": words are too long, taking another group");
-                this.ShowExercise();
+                if (variants.Count > 0 || !allRejectedSinceRefill)
+                    this.ShowExercise();
                 return;
             }
         }
@@ -278,7 +283,8 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
         if (!DrawDropTargets(dropTargetSize, dropTargetTopLeft))
         {
             Debug.LogError(CurrentVariant.groupName + ": words are too long, taking another group");
-            this.ShowExercise();
+            if (variants.Count > 0 || !allRejectedSinceRefill)
+                this.ShowExercise();
             return;
         }
 
@@ -308,6 +314,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
         FirstTaskShowHint();
 
         taskFinished = false;
+        allRejectedSinceRefill = false;
     }
 
     /// <summary>
