@@ -204,7 +204,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
                 idxs.Add(i);
 
             //make sure at least one needle will differ from it's correct source needle
-            bool mixOk = true;
+            bool mixOk = mixedWords.Count > 1;
             while (mixOk)
             {
                 mixedWords.MultiListShuffle(idxs);
