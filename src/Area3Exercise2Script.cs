@@ -379,11 +379,13 @@ public class Area3Exercise2Script : CommonAreaExerciseScript
             bool wrongRows = false;
             // A swap is only considered when neither row matches its own word. A single correct
             // row keeps the normal order.
-            if (CurrentVariant.completeWords[0] != droppedWords[0] && CurrentVariant.completeWords[1] != droppedWords[1])
+            string plainWord0 = string.Concat(CurrentVariant.syllables[0].ToArray());
+            string plainWord1 = string.Concat(CurrentVariant.syllables[1].ToArray());
+            if (plainWord0 != droppedWords[0] && plainWord1 != droppedWords[1])
             {
                 // A whole word that landed in the other row is enough to treat the rows as
                 // swapped.
-                wrongRows = (CurrentVariant.completeWords[0] == droppedWords[1] || CurrentVariant.completeWords[1] == droppedWords[0]);
+                wrongRows = (plainWord0 == droppedWords[1] || plainWord1 == droppedWords[0]);
                 if (!wrongRows)
                 {
                     // check on syllable level, which possible arrangement is the more correct one
@@ -399,7 +401,7 @@ public class Area3Exercise2Script : CommonAreaExerciseScript
                             {
                                 correct1++;
                             }
-                            if (dropLists[(coll == 0)? 1:0][row] == CurrentVariant.syllables[coll==1? 0:1][row])
+                            if (dropLists[(coll == 0)? 1:0][row] == CurrentVariant.syllables[coll][row])
                             {
                                 correct2++;
                             }
@@ -518,7 +520,7 @@ public class Area3Exercise2Script : CommonAreaExerciseScript
                 }
                 // The syllable landed in a row other than its word's caption, so the two captions
                 // swap places to follow the user's choice.
-                if (idx != idxNew)
+                if (idxNew > -1 && idx != idxNew)
                 {
                     //change position of image texts wit corresponding syllable in their pic
                     RectTransform rt0 = imageBtnTexts[0].gameObject.GetComponent<RectTransform>();
