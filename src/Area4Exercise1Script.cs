@@ -176,6 +176,8 @@ public class Area4Exercise1Script : CommonAreaExerciseScript
                         // IndexOf gives -1 when "!" is missing, which is also rejected here.
                         if (excl < 4)
                             Debug.LogError("Area4.Exercise5: less than 4 elements in front of '!' at" + vrs);
+                        else if (excl == vr.Count - 1)
+                            Debug.LogError("Area4.Exercise5: no elements behind '!' at" + vrs);
                         else
                         {
                             List<string> front = new List<string>();
@@ -189,14 +191,28 @@ public class Area4Exercise1Script : CommonAreaExerciseScript
                             var combi = aPattern + ";" + back[0] + ";";
                             for (int i = 0; i < 4; i++)
                                 combi += front[i] + ";";
-                            variants.Add(new A4E1Variant(combi, scriptArea, scriptExerciseNo, sPattern));
+                            try
+                            {
+                                variants.Add(new A4E1Variant(combi, scriptArea, scriptExerciseNo, sPattern));
+                            }
+                            catch (Exception ex)
+                            {
+                                Debug.LogError(ex.Message);
+                            }
                         }
                     }
                 }
             }
             else
                 foreach (var vr in TextParser.Instance.GetValues(areaMarker, exerciseMarker))
-                    variants.Add(new A4E1Variant(vr, scriptArea, scriptExerciseNo, sPattern));
+                    try
+                    {
+                        variants.Add(new A4E1Variant(vr, scriptArea, scriptExerciseNo, sPattern));
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.LogError(ex.Message);
+                    }
         }
         catch (Exception ex)
         {
