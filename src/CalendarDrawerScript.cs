@@ -56,10 +56,15 @@ public static class CalendarDrawerScript
             return null;
         }
         List<Image> weekPanels = new List<Image>();
-        // Week numbers run as a plain ascending range, so a month spanning a year boundary yields
-        // no rows when the last number is smaller than the first.
-        for (int i = aCal.FirstCWofMonth; i <= aCal.LastCWofMonth; i++)
+        // Rows are counted from the number of weeks; week numbers are taken back from the last week,
+        // and rows before week 1 of a new year continue from the first week instead.
+        for (int w = 0; w < numWeeks; w++)
         {
+            int i = aCal.LastCWofMonth - (numWeeks - 1 - w);
+            if (i < 1)
+            {
+                i = aCal.FirstCWofMonth + w;
+            }
             // The transparent row only carries the horizontal layout; a flexible height of 3
             // against the headline's 1 makes each week row three times as tall.
             Image week = HA_UI_Helpers.CreateImage(aParent, "WeekPanel" + i, (Sprite)null, Vector2.zero, Vector2.one, new Color32(0, 0, 0, 0), true);

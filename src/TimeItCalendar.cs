@@ -97,14 +97,25 @@ namespace TimeItCalendar
 
         public int FirstCWofMonth { get { return ISOWeek.GetWeekOfYear(new DateTime(date.Year, date.Month, 1)); } }
         public int LastCWofMonth { get { return ISOWeek.GetWeekOfYear(new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month))); } }
-        public int NumCalendarWeeks { get { return LastCWofMonth - FirstCWofMonth + 1; } }
+        public int NumCalendarWeeks
+        {
+            get
+            {
+                // Past the ISO year's last week the numbers start again at 1.
+                int weeks = LastCWofMonth - FirstCWofMonth;
+                if (weeks < 0) weeks += ISOWeek.GetWeeksInYear(ISOWeek.GetYear(new DateTime(date.Year, date.Month, 1)));
+                return weeks + 1;
+            }
+        }
 
         /// <summary>
         /// The Monday of calendar week cwNo in the calendar's year.
         /// </summary>
         public DateTime FirstDateOfCW(int cwNo)
         {
-            return ISOWeek.ToDateTime(ISOWeek.GetYear(date), cwNo, DayOfWeek.Monday);
+            // A number below the month's first week lies in the next ISO year.
+            int year = ISOWeek.GetYear(new DateTime(date.Year, date.Month, 1)) + (cwNo < FirstCWofMonth ? 1 : 0);
+            return ISOWeek.ToDateTime(year, cwNo, DayOfWeek.Monday);
         }
 
         public List<CalEntry> GetCalEntriesOfDate(DateTime day)
