@@ -154,6 +154,7 @@ public class EYEWStartupSceneScript : MonoBehaviour
 
     void ShowStartInstruction()
     {
+        ESCpressed = false;
         string message = "";
 
         if (EYEWDataSaver.instance.showGiftPoints)
@@ -185,9 +186,8 @@ public class EYEWStartupSceneScript : MonoBehaviour
     void CloseInstructionPanel()
     {
         messagePanel.gameObject.SetActive(false);
-        // Once Escape has been pressed on this screen the flag is never reset, so every later
-        // close of the instruction panel returns focus to the chosen difficulty button instead of
-        // loading a scene.
+        // If Escape has been pressed since the instruction panel was shown, closing it returns
+        // focus to the chosen difficulty button instead of loading a scene.
         if (!ESCpressed)
         {
             EYEWDataSaver.instance.LoadRandomEnvironment(EYEWDataSaver.instance.difficulty, false);
