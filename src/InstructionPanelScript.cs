@@ -42,6 +42,7 @@ public class InstructionPanelScript : MonoBehaviour
     private HeadlineKind headlineKind = HeadlineKind.HKnone;
     private int currentInstructionLine = 0;
     private Vector2 innerInstructionPanelSize = Vector2.zero;
+    private int lineChainId = 0;
 
     private string headlineFormat = "<size=40><b>{0} {1}</b></size>\n\n";
 
@@ -136,6 +137,7 @@ public class InstructionPanelScript : MonoBehaviour
             // Restarting from line 0 also turns auto-continue off until the last line has been
             // shown again.
             currentInstructionLine = 0;
+            lineChainId++;
             instructionEndButton.AutoContinueEnabled = false;
             ShowAndSpeakInstruction();
         }
@@ -235,6 +237,7 @@ public class InstructionPanelScript : MonoBehaviour
 
     IEnumerator WaitAndSpeakNextLine(string s)
     {
+        int chainId = lineChainId;
         float waitTime = 0;
         // Assumes about 15 characters per second, so a 30-character line waits 2 seconds; empty
         // lines advance on the next frame.
@@ -242,6 +245,9 @@ public class InstructionPanelScript : MonoBehaviour
             waitTime = s.Length/15f; // estimate time to speak string
 
         yield return new WaitForSeconds(waitTime);
+
+        if (chainId != lineChainId)
+            yield break;
 
         ShowNextLine();
     }
