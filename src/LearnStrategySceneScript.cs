@@ -314,7 +314,8 @@ public class LearnStrategySceneScript : MonoBehaviour {
 	if (Input.GetKeyDown(KeyCode.Plus) || Input.GetKeyDown(KeyCode.KeypadPlus))
 	{
 		TextParser.Instance.ClearSpeakList();
-	    ShowCurrentPage();
+	    if (currentPage >= 0)
+	      TextParser.Instance.SpeakTextOfAllChilds(pages[currentPage]);
 	}
 
 	// Cells are resized only when the panel size changes; BuildPageButtonsPanel forces this by
