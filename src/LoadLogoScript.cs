@@ -178,6 +178,13 @@ public class LoadLogoScript : MonoBehaviour
 			}
 			var filename = System.IO.Path.GetFileName(fullFilePath);
 
+			Sprite sp = LoadNewSprite(LoadTexture(fullFilePath));
+			if (sp != null)
+			{
+				logoImage.sprite = sp;
+				logoImage.color = Color.white;
+			}
+
 			userWithLogo.TherapistLogoImageDisplayName = filename;
 			logoImageIdText.text = filename;
 			paperPanelSize = Vector2.zero; //force recalculation
