@@ -208,6 +208,7 @@ public class MEMOImageListSceneScript : MonoBehaviour
             }
             // Restores the stored selection; the getter clamps it, so an out-of-range value
             // selects item 0.
+            lastClickTime = DateTime.MinValue;
             OnListButtonClicked(LastChoosenButtonInList); //first choosen button
 
         }
@@ -335,7 +336,6 @@ public class MEMOImageListSceneScript : MonoBehaviour
     /// </summary>
     public void OnDeleteYesButtonClicked()
     {
-        todayDeletedItemsCount++;
         List<MEMODataStructures.MEMOImageData> theList = MEMODataSaver.instance.editImageContainer.MEMOImageDatas;
 
         MEMODataStructures.MEMOImageData i = MEMODataSaver.instance.currentImageData;
@@ -351,6 +351,8 @@ public class MEMOImageListSceneScript : MonoBehaviour
         }
 
         FillButtonList();
+        todayDeletedItemsCount++;
+        EnableContinueButtons();
 
         deleteCollectionPanel.SetActive(false);
         dataHasBeenChanged = true;
