@@ -189,6 +189,7 @@ public class MEMOQuestionListSceneScript : MonoBehaviour
             }
             // Restores the stored selection; the getter clamps it, so an out-of-range value
             // selects item 0.
+            lastClickTime = DateTime.MinValue;
             OnListButtonClicked(LastChoosenButtonInList); //first choosen button    
         }
         EnableContinueButtons();
