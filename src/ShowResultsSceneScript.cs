@@ -479,7 +479,7 @@ public class ShowResultsSceneScript : MonoBehaviour
                     break;
 
                 case ActiveButton.abDuration:
-                    val = (float)allResults[j].Duration.Minutes;
+                    val = (float)(int)allResults[j].Duration.TotalMinutes;
                     break;
 
                 default:
@@ -739,9 +739,9 @@ public class ShowResultsSceneScript : MonoBehaviour
 
                 foreach(Session_Result_Overview results in allResults)
                 {
-                    if (max < results.Duration.Minutes)
+                    if (max < (int)results.Duration.TotalMinutes)
                     {
-                        max = results.Duration.Minutes;
+                        max = (int)results.Duration.TotalMinutes;
                     }
                 }
                 // Same headroom and rounding as for points. For example, a longest session of 50
