@@ -166,7 +166,16 @@ public class TIMEDataSaver : MonoBehaviour
                       }
                   }
               });
-        
+
+        if (difficulty < 0)
+        {
+            difficulty = 0;
+        }
+        if (level < 0)
+        {
+            level = 0;
+        }
+
         doneCallback();       
     }
 
