@@ -14,10 +14,14 @@ public class TabToNextSelectable : MonoBehaviour {
 	[SerializeField]
 	Selectable nextSelectable;
 
+	// Frame in which Tab last moved focus, shared by all instances.
+	static int lastTabFrame = -1;
+
 	// Update is called once per frame
 	void Update () {
 		if (EventSystem.current.currentSelectedGameObject == this.gameObject)
-		if (Input.GetKeyDown(KeyCode.Tab)){
+		if (Input.GetKeyDown(KeyCode.Tab) && lastTabFrame != Time.frameCount){
+			lastTabFrame = Time.frameCount;
 			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)){
 				if (previousSelectable != null){
 					// Input fields are activated rather than just selected so the caret appears
