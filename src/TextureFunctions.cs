@@ -292,7 +292,9 @@ public static class TextureFunctions
         } while (wwwFailed);
 
         // Pixels are copied into a fresh RGBA32 texture before Dispose releases the request.
-        Texture2D texTexture = new Texture2D(www.texture.width, www.texture.height, TextureFormat.RGBA32, false);
+        Texture2D downloaded = www.texture;
+        Texture2D texTexture = new Texture2D(downloaded.width, downloaded.height, TextureFormat.RGBA32, false);
+        UnityEngine.Object.Destroy(downloaded);
         www.LoadImageIntoTexture(texTexture);
         www.Dispose();
 
