@@ -103,6 +103,7 @@ public class UserEditSceneScript : MonoBehaviour {
             therapistStreetInputField.text = user.userStreet;
             therapistZIPInputField.text = user.userZIP;
             therapistCityInputField.text = user.userCity;
+            logoSizeSlider.SetValueWithoutNotify(user.TherapistLogoWidthPercent);
             // The self-training toggle is shown only for PatientAtClinicAndHome coverage. Its
             // state reflects this device, not the user.
             selfTrainingToggle.gameObject.SetActive(user.SubscriptionCoverage == SubscriptionCoverage.PatientAtClinicAndHome);
@@ -190,12 +191,12 @@ public class UserEditSceneScript : MonoBehaviour {
 
         loggedinUser.TherapistLogoWidthPercent = Mathf.RoundToInt(logoSizeSlider.value);
 
-        // A null or empty token clears self-training on this device. This happens on every save,
-        // not only when the toggle was changed.
+        // A staged token is applied on save; with the toggle off, self-training is cleared on this
+        // device. This happens on every save, not only when the toggle was changed.
         if (!string.IsNullOrEmpty(SelfTrainingTherapistTokenToSet)) {
             SelfTrainingPrefs.Set(loggedinUser, SelfTrainingTherapistTokenToSet);
         }
-        else {
+        else if (!selfTrainingToggle.isOn) {
             SelfTrainingPrefs.Unset();
         }
         

@@ -21,14 +21,15 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
+        public void SetValueWithoutNotify(float input) { Set(input, false); }
 
-        void Set(float input)
+        void Set(float input, bool sendCallback = true)
         {
             float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
             if (m_WholeNumbers) newValue = Mathf.Round(newValue);
             if (m_Value == newValue) return;
             m_Value = newValue;
-            m_OnValueChanged.Invoke(newValue);
+            if (sendCallback) m_OnValueChanged.Invoke(newValue);
         }
     }
 
