@@ -522,7 +522,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
 
     void StartMovement()
     {
-        if (scripts != null)
+        if (scripts != null && !trainingDurationIsOver)
         {
             foreach (VIATItemScript s in scripts)
                 s.StartMovement(DS.current_VIAT_Param.Direction == (int)VIATDirection.Left ? 1 : -1);
@@ -751,6 +751,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
 
         WriteDebugLog("training duration: time is over");
         trainingDurationIsOver = true;
+        StopMovement();
         EvaluateAndSaveResult();
     }
 
