@@ -732,6 +732,8 @@ public class VIMETrainingSceneScript : MonoBehaviour
 
     private void EvaluateAndSaveResult(bool showEndMessage = true)
     {
+        // A result is saved once: the timer starts again with the next level.
+        StopCoroutine("EndTrainingAfterTime");
         instructionPanel.gameObject.SetActive(false);
         // Saves the result and decides whether the level goes up, down or stays; the returned kind
         // selects the message marker.
