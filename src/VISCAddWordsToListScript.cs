@@ -65,9 +65,9 @@ public class VISCAddWordsToListScript : MonoBehaviour
             //Fehlersuche:
             t = t.Replace("aü", "aue");
             t = t.Replace("eü", "eue");
-            t = t.Replace("iü", "eue");
-            t = t.Replace("oü", "eue");
-            t = t.Replace("uü", "eue");
+            t = t.Replace("iü", "iue");
+            t = t.Replace("oü", "oue");
+            t = t.Replace("uü", "uue");
             t = t.Replace("qü", "que");
             t = t.Replace("zü", "zue");
             // Undoes part of the "zü" to "zue" rewrite above for these following letters, so "zü"
