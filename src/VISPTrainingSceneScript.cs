@@ -550,11 +550,11 @@ public class VISPTrainingSceneScript : MonoBehaviour
 
         DS.MixCryptedLetters();
         // Letters plus the backspace key are spread over the keyboard panels. When the division
-        // leaves exactly one key over, each panel gets one more slot so the extra key still fits.
+        // leaves keys over, each panel gets one more slot so the extra keys still fit.
         // Example: 9 letters plus backspace gives 10 keys. With 3 panels that is 3 per panel with
         // 1 left over, so each panel gets 4 slots and the last 2 slots are blank hidden keys.
         int numPerPanel = (DS.letterList.Count+1) / keyboardPanels.Length;
-        if ((DS.letterList.Count + 1) % keyboardPanels.Length == 1) // if one left, make sure that its in the last panel
+        if ((DS.letterList.Count + 1) % keyboardPanels.Length > 0) // if any left, make sure that they are in the last panel
             numPerPanel++;
         for (int j = 0; j < keyboardPanels.Length; j++)
         {
