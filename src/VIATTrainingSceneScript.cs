@@ -650,6 +650,8 @@ public class VIATTrainingSceneScript : MonoBehaviour
 
     void EvaluateAndSaveResult(bool showEndMessage = true)
     {
+        // A result is saved once: the timer starts again with the next level.
+        StopCoroutine(nameof(EndTrainingAfterTime));
         instructionPanel.gameObject.SetActive(false);
       
         int trainingLevel = DS.level;

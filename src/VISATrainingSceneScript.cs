@@ -644,6 +644,8 @@ public class VISATrainingSceneScript : MonoBehaviour
     /// </summary>
     void EvaluateAndSaveResult()
     {
+        // A result is saved once: the timer starts again with the next level.
+        StopCoroutine("EndTrainingAfterTime");
         instructionPanel.gameObject.SetActive(false);
 
         HA_LevelChangeKind lastLevelChange = DS.SwitchDifficulies_SaveResult(currentResult);

@@ -1120,6 +1120,8 @@ public class VISPTrainingSceneScript : MonoBehaviour
 
     void EvaluateAndSaveResult()
     {
+        // A result is saved once: the timer starts again with the next level.
+        StopCoroutine("EndTrainingAfterTime");
         instructionPanel.gameObject.SetActive(false);
         HA_LevelChangeKind lvlKind = DS.SwitchDifficulies_SaveResult(currentResult);
         // The enum value indexes this table directly, so the marker order must match the
