@@ -177,6 +177,15 @@ public class ATFODataSaver : MonoBehaviour
             }
         });
 
+        if (difficulty < 0)
+        {
+            difficulty = 0;
+        }
+        if (level < 0)
+        {
+            level = 0;
+        }
+
         // Runs only after both the download and the sessions overview have finished.
         doneCallback();
     }

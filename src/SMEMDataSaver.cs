@@ -205,6 +205,15 @@ public class SMEMDataSaver : MonoBehaviour
                 }
             });
 
+        if (difficulty < 0)
+        {
+            difficulty = 0;
+        }
+        if (level < 0)
+        {
+            level = 0;
+        }
+
         doneCallback();
     }
 
