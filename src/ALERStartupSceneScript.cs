@@ -263,6 +263,7 @@ public class ALERStartupSceneScript : MonoBehaviour
     public void OnDifficultyButtonClicked()
     {
         skipSelectLevelScene = false;
+        ESCpressed = false;
         switch ( EventSystem.current.currentSelectedGameObject.name )
         {
             case "Easy Button":

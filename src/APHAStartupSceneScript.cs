@@ -262,6 +262,7 @@ public class APHAStartupSceneScript : MonoBehaviour
     }
 
     public void OnGroupButtonClicked(int groupNo)   {
+        ESCpressed = false;
         // Group -1 comes from the resume or screening recommendation button; it keeps the stored
         // currentGroup and goes straight to training.
         skipSelectLevelScene = true;

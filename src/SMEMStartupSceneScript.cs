@@ -188,6 +188,7 @@ public class SMEMStartupSceneScript : MonoBehaviour {
 
   public void OnDifficultyButtonClicked() {
     skipSelectLevelScene = false;
+    ESCpressed=false;
     // The difficulty is taken from the selected button's name, so the names must match these cases
     // exactly; Resume keeps the stored difficulty.
     switch (EventSystem.current.currentSelectedGameObject.name) {

@@ -145,6 +145,7 @@ public class TIMEStartupSceneScript : MonoBehaviour
     public void OnDifficultyButtonClicked()
     {
         skipSelectLevelScene = false;
+        ESCpressed = false;
 
         int difficulty = -1;
         for (int i = 0; i < difficultyButtons.Length; i++)

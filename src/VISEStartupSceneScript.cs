@@ -266,6 +266,7 @@ public class VISEStartupSceneScript : MonoBehaviour
     public void OnDifficultyButtonClicked()
     {
         skipSelectLevelScene = false;
+        ESCpressed = false;
         // The case depends on the GameObject name of the selected button, so renaming a button in
         // the scene breaks this.
         switch (EventSystem.current.currentSelectedGameObject.name)
