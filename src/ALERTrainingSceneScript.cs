@@ -81,6 +81,7 @@ public class ALERTrainingSceneScript : MonoBehaviour
 
 	private bool trainingDurationIsOver;
 	private DateTime pauseStartTime = DateTime.MinValue;
+	private TrainingState stateBeforePause;
 	
 	private Button gameBackButtonCurrent;
 	private HeadAppButton gameContinueButtonCurrent;
@@ -147,7 +148,11 @@ public class ALERTrainingSceneScript : MonoBehaviour
 		pauseStartTime = DateTime.MinValue;
 		
 		keyboardInput.SelectButton(buttonBeforePause);
-		StartCoroutine(ShowTaskInstruction());
+		// A pause during the level message goes back to it, so its continue loads the next level.
+		if (stateBeforePause == TrainingState.TS_ShowingEvaluation || stateBeforePause == TrainingState.TS_ShowingEvaluation_Startup)
+			currentTrainingState = TrainingState.TS_ShowingEvaluation;
+		else
+			StartCoroutine(ShowTaskInstruction());
 		
 		WriteDebugLog("Pause ended");
 	}
@@ -159,6 +164,7 @@ public class ALERTrainingSceneScript : MonoBehaviour
 		{
 			return;
 		}
+		stateBeforePause = currentTrainingState;
 		currentTrainingState = TrainingState.TS_Pause;
 		StopCoroutine("Interstim_Stim_Reaction");
 		MakeStimInvisible();

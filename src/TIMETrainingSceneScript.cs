@@ -76,6 +76,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
 	RectTransform canvasRectTransform;
 	// pause
 	DateTime pauseStartTime = DateTime.MinValue;
+	TrainingState stateBeforePause;
 	bool neglectRight;
 	TrainingState currentTrainingState;
 	Vector2 lastScreenCanvasSize = Vector2.zero;
@@ -142,7 +143,11 @@ public class TIMETrainingSceneScript : MonoBehaviour
 		currentResult.pauseDuration += Convert.ToInt32(DateTime.Now.Subtract(pauseStartTime).TotalSeconds);
 		pauseStartTime = DateTime.MinValue;
 		keyboardInput.SelectButton(buttonBeforePause);
-		ShowTask();
+		// A pause during the level message goes back to it, so its continue loads the next level.
+		if (currentTrainingState == TrainingState.TS_Pause && stateBeforePause == TrainingState.TS_ShowingEvaluation)
+			currentTrainingState = stateBeforePause;
+		else
+			ShowTask();
 		WriteDebugLog("Pause ended");
 	}
 
@@ -152,6 +157,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
 		// A pause is refused after the training time has ended or while a pause is already
 		// running. pauseStartTime equal to MinValue means not paused.
 		if (trainingDurationIsOver || pauseStartTime > DateTime.MinValue) return;
+		stateBeforePause = currentTrainingState;
 		currentTrainingState = TrainingState.TS_Pause;
 		pauseStartTime = DateTime.Now;
 		unsplashImageLoader.ShowPauseImages(DataSaver.TrainingEndTime, ()=> OnPauseFinished());
