@@ -78,6 +78,16 @@ public class ALERTests
         List<Session_Result_Overview> sessions = null;
         TrainingPlay.Run(ObdaRo.ALER.GetSessionsOverview(play.PatientUser.patient, 5, 0, GlobalConst.HA_TrainModule.ALER, 0, (n, list) => sessions = list), () => sessions != null);
         Assert.Equal(70f, Mathf.Floor(Assert.Single(sessions).CorrectPercent));
+
+        // A pause under the level message: the continue button ends it once, back at the message,
+        // and the next continue starts the next round.
+        play.Do("call OnPauseButtonClick");
+        play.Do("call OnGameContinueButtonClicked");
+        Assert.False(play.Field<UnsplashImageLoader>("unsplashImageLoader").pausePanel.activeSelf);
+        Assert.Equal("TS_ShowingEvaluation", State(play));
+        play.Do("call unsplashImageLoader.OnEndPauseButtonClicked");
+        play.Do("call OnGameContinueButtonClicked");
+        Assert.NotSame(result, play.Field<HA_ALER_Result>("currentResult"));
     }
 
     private static HA_ALER_Result Round(ALERDataSaver saver, int numErrors)

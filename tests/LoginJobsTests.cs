@@ -106,6 +106,9 @@ public class LoginJobsTests : ProgramPlay
         Assert.True(EngineHost.RunUntil(() => token != null, 10));
         SelfTrainingPrefs.Set(UserDataSaver.instance.loggedinUser, token);
         string id = Assert.Single(TrainingPlay.PatientsOnServer()).ShortUserID;
+        // Saving the therapist's data with the self-training toggle untouched keeps the device.
+        Do("call OnTherapistButtonClicked", "wait 2", "call OnContinueButtonClicked", "wait 3");
+        Assert.True(SelfTrainingPrefs.IsSelftrainingDevice);
 
         LogOut();
         string unknownId = id == "FFFF" ? "EEEE" : "FFFF";

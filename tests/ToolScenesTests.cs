@@ -1,4 +1,4 @@
-// The strategy scene paged through and back and left by End, the colour test's HSL sliders, the text analysis against the syllable sites' stand-in and the zoom on the screening result, played in process.
+// The strategy scene paged through and back and left by End, the colour test's HSL sliders, the word-list tool, the text analysis against the syllable sites' stand-in and the zoom on the screening result, played in process.
 using System;
 using System.IO;
 using UnityEngine;
@@ -27,6 +27,21 @@ public class ToolScenesTests
         Assert.True(pages[page - 1].activeSelf && !pages[page].activeSelf);
         play.Do("call OnEndButtonClicked");
         play.WaitForScene("ModuleChoiceScene");
+    }
+
+    [Fact]
+    public void WordListTool_AGermanListIsCleanedSortedAndSavedWithItsVowelSequences()
+    {
+        string dir = Path.Combine(Directory.CreateTempSubdirectory().FullName, "de-DE");
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "words.txt");
+        File.WriteAllText(file, "Pirouette\nBaeren\nbaeren\nzu\nHaus-Tuer\n");
+        var player = new ScenePlayer();
+        player.LoadScene("VISCAddWordsToList");
+        player.Command("set allInputField " + file);
+        player.Command("call OnLoadButtonClicked");
+        player.Command("call OnSaveButtonClicked");
+        Assert.Equal(new[] { "bären", "pirouette" }, File.ReadAllLines(file));
     }
 
     [Fact]
