@@ -134,8 +134,8 @@ public class APHAStartupSceneScript : MonoBehaviour
             // Zero size with a flexible LayoutElement lets the button's layout stretch the icon
             // panel instead of the fixed size given above.
             imgPanelRect.SetSize(Vector2.zero, CoordinateSystem.IgnoreAnchorsAndPivot);
-            var iplle = imgPanelRect.gameObject.AddComponent<LayoutElement>();
-            iplle.flexibleWidth = 1f;
+            var imgPanelLayout = imgPanelRect.gameObject.AddComponent<LayoutElement>();
+            imgPanelLayout.flexibleWidth = 1f;
             
             string iconName = APHAConst.APHAIconName[APHADataSaver.instance.currentModuleNo][i];
             Image img = HA_UI_Helpers.CreateImage(imgPanelRect.gameObject, "Icon" + i, APHAConst.GetIconSprite(iconName), position, imgDim, Color.white);
@@ -159,8 +159,8 @@ public class APHAStartupSceneScript : MonoBehaviour
             // because of the Layout System we can set a rectangle exact by setting a panel to the same size
             RectTransform iconImgPanelRect = HA_UI_Helpers.CreateRectTransform(hab.gameObject, "Resume Button Image Panel", Vector2.zero, iconImgDim);
             iconImgPanelRect.SetSize(Vector2.zero, CoordinateSystem.IgnoreAnchorsAndPivot);
-            var iiplle = iconImgPanelRect.gameObject.AddComponent<LayoutElement>();
-            iiplle.flexibleWidth = 1f;
+            var iconPanelLayout = iconImgPanelRect.gameObject.AddComponent<LayoutElement>();
+            iconPanelLayout.flexibleWidth = 1f;
             
             Image iconImg = HA_UI_Helpers.CreateImage(iconImgPanelRect.gameObject, "Resume Button Image", APHAConst.GetIconSprite("APHA_Resume_Button"), iconPosition, iconImgDim, Color.white);
             iconImg.gameObject.GetComponent<RectTransform>().FitParent();

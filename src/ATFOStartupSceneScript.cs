@@ -218,7 +218,7 @@ public class ATFOStartupSceneScript : MonoBehaviour
         }
 
         string levelArea;
-        HA_Patient pCB = UserDataSaver.instance.choosenUser.patient;
+        HA_Patient patient = UserDataSaver.instance.choosenUser.patient;
         if (skipSelectLevelScene)
         {
             levelArea = "ATFOTrainingScene";
@@ -234,7 +234,7 @@ public class ATFOStartupSceneScript : MonoBehaviour
         }
 
         // 5 Minute rule
-        if (ATFODataSaver.instance.difficulty > 0 && pCB.ThemeChoiceShouldBeShown() && UserDataSaver.instance.themeChoiceCloseTime.AddMinutes(5) < System.DateTime.Now)
+        if (ATFODataSaver.instance.difficulty > 0 && patient.ThemeChoiceShouldBeShown() && UserDataSaver.instance.themeChoiceCloseTime.AddMinutes(5) < System.DateTime.Now)
         {
             UserDataSaver.instance.sceneToShowAfterThemeChoice = levelArea;
             SceneFader.instance.LoadScene("ThemeChoiceScene");

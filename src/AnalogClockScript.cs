@@ -615,10 +615,10 @@ public class AnalogClockScript : MonoBehaviour
 			}
 			correctRangeIndicator.fillAmount = dif / 12;
 
-			int dimc = a.Hour * 60 + a.Minute;
+			int startMinuteOfDay = a.Hour * 60 + a.Minute;
 			// Rotates the fill start to the range start on a 12-hour dial, 0.5 degrees per minute
 			// clockwise, e.g. 2:00 -> 120 minutes -> 360 - 60 = 300 degrees.
-			correctRangeIndicatorRT.localEulerAngles = new Vector3(0, 0, 360 - dimc * 360f / 720);
+			correctRangeIndicatorRT.localEulerAngles = new Vector3(0, 0, 360 - startMinuteOfDay * 360f / 720);
 		}
 	}
 

@@ -349,9 +349,9 @@ public class Area1Exercise15Script : CommonAreaExerciseScript
                 List<string> parts = TextParser.TrimAndEraseEmpty(new List<string>(groups[iGroup].Split(';')));
                 // Everything from a "!" part onward is dropped before the count check, so those
                 // entries never become items.
-                int iIig = parts.IndexOf("!");
-                if (iIig > -1) {
-                    parts.RemoveRange(iIig, parts.Count - iIig);
+                int excl = parts.IndexOf("!");
+                if (excl > -1) {
+                    parts.RemoveRange(excl, parts.Count - excl);
                 }
 
                 // One name plus at least five items are needed; extra items are discarded after

@@ -462,7 +462,7 @@ public static class HA_UI_Helpers
         // shift from border
         Vector2 minShift = new Vector2(pw / 15.0f, pw / 15.0f);
         // The close button sits 3 units inside the top-right corner.
-        Vector2 shiftWomPotPosition = new Vector2((pw - 3) - minShift.x, 3);
+        Vector2 closeButtonPosition = new Vector2((pw - 3) - minShift.x, 3);
 
         // increase field to large button size
         Image bgImage = CreateImage(playArea, ENLARGED_PICTURE_BUTTON_NAME, TextParser.Instance.headAppBgElements, Vector2.zero, playAreaSize, Color.white, false);
@@ -606,7 +606,7 @@ public static class HA_UI_Helpers
 
         HABranding.BrandSelectable(
             HA_UI_Helpers.CreateHeadAppButton(bgImage.gameObject, "ImgCloseBtn", "X",
-                shiftWomPotPosition, minShift, false, false, 50, TextAnchor.MiddleCenter, Color.white, false, null, () => { 
+                closeButtonPosition, minShift, false, false, 50, TextAnchor.MiddleCenter, Color.white, false, null, () => { 
                     GameObject.Destroy(bgImage.gameObject);
                     pictureButton.gameObject.SetActive(true);
                     SceneFader.instance.useCommonEscapeHandler = true;

@@ -143,14 +143,14 @@ public class LoginSceneScript : MonoBehaviour
 
     private void ShowMessageAndQuit(string msg)
     {
-        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+        HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
             new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate ()
             {
                 ApplicationQuit();
             })
         };
-        tmpMessagePanel.ShowMessage(msg, true, ochList);
+        tmpMessagePanel.ShowMessage(msg, true, messageButtons);
     }
 
     private void StartupAutologinProOffline()
@@ -323,7 +323,7 @@ public class LoginSceneScript : MonoBehaviour
         {
             // we are on mobile, where agressive updating needs to be enforced; let the user update if they want to:
 
-            HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
                 new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("InstallSelfUpdateNow"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate ()
                 {
@@ -337,7 +337,7 @@ public class LoginSceneScript : MonoBehaviour
                     this.OnLoginButtonClicked ();
                 })
             };
-            tmpMessagePanel.ShowMessage (TextParser.Instance.GetValue ("SelfUpdateStartingNow"), true, ochList);
+            tmpMessagePanel.ShowMessage (TextParser.Instance.GetValue ("SelfUpdateStartingNow"), true, messageButtons);
         }
         else
         {
@@ -460,7 +460,7 @@ public class LoginSceneScript : MonoBehaviour
         StartCoroutine (ObdaRo.General.SendPasswordResetEmail (email,
         delegate (bool doDisplayCustomTxtMsg, string customTxtMsg, bool openBrowser, string url)
         {
-            HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+            HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
                 new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                 delegate ()
                 {
@@ -475,16 +475,16 @@ public class LoginSceneScript : MonoBehaviour
 
             if (doDisplayCustomTxtMsg)
             {
-                tmpMessagePanel.ShowMessage (customTxtMsg, true, ochList);
+                tmpMessagePanel.ShowMessage (customTxtMsg, true, messageButtons);
             }
             else
             {
-                tmpMessagePanel.ShowMessage (TextParser.Instance.GetValue ("PasswortResetLinkSent"), true, ochList);
+                tmpMessagePanel.ShowMessage (TextParser.Instance.GetValue ("PasswortResetLinkSent"), true, messageButtons);
             }
         },
         delegate ()
             {
-                HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+                HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
                     new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
                     delegate ()
                     {
@@ -496,7 +496,7 @@ public class LoginSceneScript : MonoBehaviour
                         this.OnRegisterButtonClicked ();
                     })
                 };
-                tmpMessagePanel.ShowMessage (String.Format(TextParser.Instance.GetValue ("UnknownEmail"), email), true, ochList);
+                tmpMessagePanel.ShowMessage (String.Format(TextParser.Instance.GetValue ("UnknownEmail"), email), true, messageButtons);
             })
         );
     }
@@ -748,7 +748,7 @@ public class LoginSceneScript : MonoBehaviour
 
     private void ShowUnknownEmailMsg()
     {
-        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+        HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
             new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 tmpMessagePanel.gameObject.SetActive (false);
@@ -758,12 +758,12 @@ public class LoginSceneScript : MonoBehaviour
                 this.OnRegisterButtonClicked ();
             })
         };
-        tmpMessagePanel.ShowMessage(String.Format(TextParser.Instance.GetValue ("UnknownEmail"), emailInputField.text), true, ochList);
+        tmpMessagePanel.ShowMessage(String.Format(TextParser.Instance.GetValue ("UnknownEmail"), emailInputField.text), true, messageButtons);
     }
     
     private void ShowWrongPasswordMsg()
     {
-        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+        HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
             new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TextParser.Instance.GetValue ("EmailPasswordRetry"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate () {
                 tmpMessagePanel.gameObject.SetActive (false);
@@ -773,12 +773,12 @@ public class LoginSceneScript : MonoBehaviour
                 this.OnRegisterButtonClicked ();
             })
         };
-        tmpMessagePanel.ShowMessage(String.Format(TextParser.Instance.GetValue ("WrongPassword"), emailInputField.text), true, ochList);
+        tmpMessagePanel.ShowMessage(String.Format(TextParser.Instance.GetValue ("WrongPassword"), emailInputField.text), true, messageButtons);
     }
 
     private void ShowLoginResult (string displayMsgTxt, string urlToOpen)
     {
-        HeadAppButton.ButtonDescription[] ochList = new HeadAppButton.ButtonDescription[] {
+        HeadAppButton.ButtonDescription[] messageButtons = new HeadAppButton.ButtonDescription[] {
             new HeadAppButton.ButtonDescription (GlobalConst.CHECK_ICON, null, 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded,
             delegate ()
             {
@@ -790,7 +790,7 @@ public class LoginSceneScript : MonoBehaviour
                 tmpMessagePanel.gameObject.SetActive (false);
             })
         };
-        tmpMessagePanel.ShowMessage (displayMsgTxt, true, ochList);
+        tmpMessagePanel.ShowMessage (displayMsgTxt, true, messageButtons);
     }
 
     private void ChangeUserKindToTherapistOnServer(string emailAddress, string password)

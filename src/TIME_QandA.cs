@@ -206,14 +206,14 @@ public class TIME_QandA
                             }
 
                             // set opposite 20 min fraction
-                            int min20 = hourMinute.Minute / 5;
-                            if (min20 == 0)
-                                min20 += 12;
-                            int hour20 = hourMinute.Hour * 5 + Mathf.RoundToInt(hourMinute.Minute / 12.0f);
-                            if (hour20 >= 60)
-                                hour20 -= 60;
+                            int swappedHour = hourMinute.Minute / 5;
+                            if (swappedHour == 0)
+                                swappedHour += 12;
+                            int swappedMinute = hourMinute.Hour * 5 + Mathf.RoundToInt(hourMinute.Minute / 12.0f);
+                            if (swappedMinute >= 60)
+                                swappedMinute -= 60;
 
-                            var hourMinuteOp = new HourMinute(dateTimeFormat, min20, hour20);
+                            var hourMinuteOp = new HourMinute(dateTimeFormat, swappedHour, swappedMinute);
                             // If swapping yields the same time, five minutes are added so the
                             // distractor differs from the correct answer.
                             if (hourMinuteOp.isEqualTo(hourMinute))

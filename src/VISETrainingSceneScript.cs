@@ -535,10 +535,10 @@ public class VISETrainingSceneScript : MonoBehaviour {
 
         // Upper index limit of each value band. The list is ascending, so for example b50 ends up
         // as the last index with a value of 50 or less. Bands without entries keep the last index.
-        int b40 = localMoneyTaskList.Count - 1;
-        int b200 = b40;
-        int b100 = b40;
-        int b50 = b40;
+        int b400 = localMoneyTaskList.Count - 1;
+        int b200 = b400;
+        int b100 = b400;
+        int b50 = b400;
         for (int i = 0; i < localMoneyTaskList.Count; i++) {
             int value = localMoneyTaskList[i].moneyValue;
             if (value <= 50) {
@@ -548,7 +548,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
             } else if (value <= 200) {
                 b200 = i;
             } else if (value <= 400) {
-                b40 = i;
+                b400 = i;
             }
         }
 
@@ -581,7 +581,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
                 break;
             default:
                 taskRangeFrom = b200;
-                taskRangeTo = b40;
+                taskRangeTo = b400;
                 moneyTaskOperation = VISEMoneyOperation.VMOOshowAlternateNotes;
                 moneyTaskOperation2 = VISEMoneyOperation.VMOOshowWithMulti;
                 break;

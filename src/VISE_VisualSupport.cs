@@ -166,10 +166,10 @@ public class VISEMoneyTask
             alternateBankNotes.Clear();
             return;
         }
-        int R = 0;
+        int tries = 0;
         // Random splits keep the sum the same and raise the note count; at most 20 tries, stopping
         // once there are seven notes.
-        while (alternateBankNotes.Count < 7 && R++ < 20)
+        while (alternateBankNotes.Count < 7 && tries++ < 20)
         {
             randomValue = UnityEngine.Random.Range(0, 6);
             switch (randomValue)
