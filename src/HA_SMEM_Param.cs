@@ -136,7 +136,7 @@ public class HA_SMEM_Param : TrainingParam<SMEM_GameMode> {
     private void SetAllValuesToDefault(HA_Patient aPatient, SMEM_GameMode gameMode) {
         ParamID = new HA_DataID();
         PatientID = aPatient.patientID;
-        TrainDuration = 1 - 31; //ESL-208 allow 30 Minutes
+        TrainDuration = 1 - 31; // allow 30 Minutes
         GameMode = gameMode;
         AphasiaMode = SMEM_AphasiaMode.amImageImage;
         AuditiveMode = false;

@@ -33,7 +33,7 @@ public class SceneFader : MonoBehaviour
 	public bool useCommonEscapeHandler = true;
 
 	private HeadappInputModule inputModule;
-	// need this flag to prevent double invocation of LoadSceneBefore (bugfix #1692).
+	// need this flag to prevent double invocation of LoadSceneBefore.
 	// Do not extend this mechanism to every reaction of an object or we loose responsivity
 	private float allowNextReactionAtTime;
 
@@ -116,7 +116,7 @@ public class SceneFader : MonoBehaviour
 	{
 		// no entry in stack in case of ThemeChoiceScene's reload as part of a RollOver-Action
 		if (oldScene == "ThemeChoiceScene") { return;}
-		// bugfix #1236 prevent one scene appearing twice in the scene display batum
+		// prevent one scene appearing twice in the scene display batum
 		scenesWhereICameFrom.Remove(oldScene);
 		// Removing before adding keeps each scene at most once and moves a revisited scene to the
 		// top, so back never cycles through the same scene twice.
@@ -143,9 +143,9 @@ public class SceneFader : MonoBehaviour
 
 	public void LoadSceneBefore(Button backButton = null, bool invokeMessagePanelButton = true)
 	{
-		// hack for a switch to prevent double invocation (bugfix #1692)
+		// hack for a switch to prevent double invocation
 		if (allowNextReactionAtTime > Time.time)                { return;  }
-		// hack for a switch to prevent concurrent handling of back-button and deciding message panel (bugfix #1634)
+		// hack for a switch to prevent concurrent handling of back-button and deciding message panel
 		if (yesNoQuestionWindow != null)                        { return;  }
 		// An open message panel takes precedence: back only presses its button and waits 0.3 s
 		// before the next reaction, without leaving the scene.
@@ -372,7 +372,7 @@ public class SceneFader : MonoBehaviour
 
 	private IEnumerator FadeSceneInOut(string sceneToLoad, bool memorizeOrigin = true)
     {
-		// bugfix #1706 (deactivates crash-reload in Mirror-activity on mobile device only, not on rift)
+		// deactivates crash-reload in Mirror-activity on mobile device only, not on rift
 		if (sceneToLoadInProgress == sceneToLoad)
 			yield break;
 		sceneToLoadInProgress = sceneToLoad;
