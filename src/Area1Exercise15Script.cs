@@ -312,7 +312,7 @@ public class Area1Exercise15Script : CommonAreaExerciseScript
     {
         bool allAtDestination = true;
         foreach (Image img in dragSourceImages) {       
-            float itemPosY = -(float)img.gameObject.GetComponent<RectTransform>().anchoredPosition.y;
+            float itemPosY = -img.gameObject.GetComponent<RectTransform>().anchoredPosition.y;
             // A word still counts as undelivered while it lies below the top of the lower row; y
             // is negated because anchored y grows upward while layout y grows downward.
             if (itemPosY > row4colTopLeft[0].y)

@@ -359,7 +359,7 @@ public class Area3Exercise25Script : CommonAreaExerciseScript
         }
 
         // Share placed correctly as a percentage, e.g. 4 of 6 correct gives 400 / 6 = 66.67.
-        float percentCorrect = ((float)(nCorrect * 100) / (float)(1.0f * dragSourceImages.Count));
+        float percentCorrect = ((float)(nCorrect * 100) / dragSourceImages.Count);
         var pos = finishedButton.gameObject.GetCenterScreenCoors();
         OnAnswerClicked.Invoke(percentCorrect, pos);
     }

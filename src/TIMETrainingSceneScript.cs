@@ -938,9 +938,9 @@ public class TIMETrainingSceneScript : MonoBehaviour
 				} else {
 					// The first text, likely a heading, gets 1/25 of the panel height and all
 					// others 1/50. Example: a 900-high panel gives 36 and 18.
-					var newCalendarTextSize = (int) Mathf.RoundToInt(lastCalendarPanelHeight / (float) 25) ;
+					var newCalendarTextSize = Mathf.RoundToInt(lastCalendarPanelHeight / 25) ;
 					for (int i = 0; i < calendarTexts.Count; i++) {
-						if (i == 1) newCalendarTextSize = (int) Mathf.RoundToInt(lastCalendarPanelHeight / (float) 50);
+						if (i == 1) newCalendarTextSize = Mathf.RoundToInt(lastCalendarPanelHeight / 50);
 						calendarTexts[i].fontSize = newCalendarTextSize;
 						calendarTexts[i].resizeTextMaxSize = newCalendarTextSize;
 					}

@@ -119,7 +119,7 @@ public class UIZoomImage : MonoBehaviour, IScrollHandler, IPointerDownHandler
     
     public void OnScroll(PointerEventData eventData)
     {
-        float zoom = (float)eventData.scrollDelta.y * zoomSpeed;
+        float zoom = eventData.scrollDelta.y * zoomSpeed;
         ChangeImageScale(zoom);
     }
 

@@ -171,7 +171,7 @@ public class VIATSelectLevelSceneScript : MonoBehaviour
 
 			// Duration goes back to minutes, negative when unlimited, e.g. slider 3 and toggle off
 			// gives -15.
-			int dur = (int) Mathf.RoundToInt(durationSlider.value*5) ;
+			int dur = Mathf.RoundToInt(durationSlider.value*5) ;
 			if (!durationToggle.isOn)
 				dur *= -1 ;
 			HA_VIAT_Param param = VIATDataSaver.instance.current_VIAT_Param.CloneAndChangeTrainDuration(dur) ;
