@@ -343,7 +343,7 @@ public class ATFOTrainingSceneScript : MonoBehaviour
 		if (ds.CurrentPuzzleLevelStars == CurrentParam.StarsPerLevel - 1)
 		{
 			int nextLevel = ds.level + 1;
-			if (nextLevel >= 8)
+			if (nextLevel >= ATFOConst.NUM_LEVELS_PER_DIFFICULTY)
 				nextLevel = 0;
 			numNextLevelNeededImgs = ATFOConst.PUZZLE_GAME_BTN_COUNT[nextLevel];
 		}

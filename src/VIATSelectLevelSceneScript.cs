@@ -119,7 +119,7 @@ public class VIATSelectLevelSceneScript : MonoBehaviour
 
 		btnToPreselectIdx = -1;
 
-		for(int buttonIdx = 0; buttonIdx < 14; buttonIdx++)
+		for(int buttonIdx = 0; buttonIdx < VIATConst.NUM_RESULT_LEVELS; buttonIdx++)
 		{
             Button levelButton = Instantiate(levelSelectButtonPrefab);
 

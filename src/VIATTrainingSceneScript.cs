@@ -233,7 +233,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
         DS.level = int.Parse(levelInputField.text) - 1;
         if (DS.level < 0)
             DS.level = 0;
-        else if (DS.level >= 14)
+        else if (DS.level >= VIATConst.NUM_RESULT_LEVELS)
             DS.level = 13;
         levelInputField.text = (DS.level + 1).ToString();
         DS.levelAvailable[DS.level] = true;

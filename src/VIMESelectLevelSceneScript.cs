@@ -90,7 +90,7 @@ public class VIMESelectLevelSceneScript : MonoBehaviour {
 
     btnToPreselectIdx = -1;
 
-    for (int buttonIdx = 0; buttonIdx < 24; ++buttonIdx) {
+    for (int buttonIdx = 0; buttonIdx < VIMEConst.NUM_RESULT_LEVELS; ++buttonIdx) {
       Button b = Instantiate(levelSelectButtonPrefab);
       b.transform.SetParent(levelSelectButtonsPanel, false);
 

@@ -96,7 +96,7 @@ public class VIPLSelectLevelSceneScript : MonoBehaviour
         levelTexts = new List<GameObject>();
         btnToPreselectIdx = -1;
 
-        for (int i = 0; i <  14; i++)
+        for (int i = 0; i < VIPLConst.NUM_RESULT_LEVELS; i++)
         {
             Button b = Instantiate<Button>(levelSelectButtonPrefab);
             b.transform.SetParent(levelSelectButtonsPanel, false);

@@ -238,7 +238,7 @@ public class VIPLTrainingSceneScript : MonoBehaviour {
         if (DS.level < 0) {
             DS.level = 0;
         }
-        else if (DS.level >= 14) {
+        else if (DS.level >= VIPLConst.NUM_RESULT_LEVELS) {
             DS.level = 13;
         }
         levelInputField.text = (DS.level + 1).ToString();
