@@ -56,15 +56,13 @@ public static class CalendarDrawerScript
             return null;
         }
         List<Image> weekPanels = new List<Image>();
-        // Rows are counted from the number of weeks; week numbers are taken back from the last week,
-        // and rows before week 1 of a new year continue from the first week instead.
+        // Each row is one week on from the month's first week, so across a year end the week
+        // numbers go on at week 1.
+        DateTime firstMonday = aCal.FirstDateOfCW(aCal.FirstCWofMonth);
         for (int w = 0; w < numWeeks; w++)
         {
-            int i = aCal.LastCWofMonth - (numWeeks - 1 - w);
-            if (i < 1)
-            {
-                i = aCal.FirstCWofMonth + w;
-            }
+            DateTime dateOfCW = firstMonday.AddDays(7 * w);
+            int i = System.Globalization.ISOWeek.GetWeekOfYear(dateOfCW);
             // The transparent row only carries the horizontal layout; a flexible height of 3
             // against the headline's 1 makes each week row three times as tall.
             Image week = HA_UI_Helpers.CreateImage(aParent, "WeekPanel" + i, (Sprite)null, Vector2.zero, Vector2.one, new Color32(0, 0, 0, 0), true);
@@ -81,7 +79,6 @@ public static class CalendarDrawerScript
             Text tcw = HA_UI_Helpers.CreateText(cwPanel.gameObject, "cwText", string.Format(TextParser.Instance.GetValue("CalendarWeekShort"), i), Vector2.zero, Vector2.one, false, false, stdFontHeight / 48);
             texts.Add(tcw);
 
-            DateTime dateOfCW = aCal.FirstDateOfCW(i);
             for (int j = 0; j < 7; j++)
             {
                 Image dayPanel = HA_UI_Helpers.CreateImage(week.gameObject, "DayPanel" + j, stdImageName, Vector2.zero, Vector2.one, Color.white, false);
