@@ -2171,11 +2171,11 @@ public class VISETrainingSceneScript : MonoBehaviour {
         basicsDotPoss = new List<Vector3>();
         basicsClickedButtons = new List<Button>();
 
-        // Row count depends on the dot count; columns come from integer division.
+        // Row count depends on the dot count; columns are rounded up, so the last row may hold fewer.
         int numRows = 2;
         if (numDots > 6) numRows = 3;
         if (numDots > 21) numRows = 4;
-        int numCols = numDots / numRows;
+        int numCols = (numDots + numRows - 1) / numRows;
 
         float colDist = searchAreaSize.x / numCols;
         float rowDist = -searchAreaHeight / numRows;

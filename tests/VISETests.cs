@@ -43,6 +43,26 @@ public class VISETests
         Assert.Equal(8, sessions[0].Level);   // Easy, level 0
     }
 
+    [Fact]
+    public void BasicsLevelWithEightDots_AllDotsLieInTheSearchArea()
+    {
+        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
+        play.PatientUser.patient.CanStartAllDifficulties = true;
+        play.Player.LoadScene("VISEStartupScene");
+        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
+        play.Do("click VISEStartupSceneScript/Basics Button");
+        play.Do("call OnDifficultyButtonClicked");
+        play.WaitForScene("VISESelectLevelScene");
+        play.Do("click levelSelectButtonsPanel/levelSelectButtonPrefab(Clone)#4");
+        play.WaitForScene("VISETrainingScene");
+
+        // 8 dots in 3 rows: 3 columns, the last row holding 2.
+        Vector2 area = play.Field<Vector2>("searchAreaSize");
+        List<Vector3> dots = play.Field<List<Vector3>>("basicsDotPoss");
+        Assert.Equal(8, dots.Count);
+        Assert.All(dots, dot => Assert.InRange(dot.y, -area.y / 2, area.y / 2));
+    }
+
     private static void ClickPair(TrainingPlay play, int first, int second)
     {
         play.Do("click VISETrainingSceneScript/searchArea/" + first);
