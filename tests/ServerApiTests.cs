@@ -11,10 +11,11 @@ public class ServerApiTests : IDisposable
 {
     private readonly GameServer server;
     private readonly UserDataSaver saver;
+    private readonly string host;
 
     public ServerApiTests()
     {
-        server = StartProgramAndServer(out string host);
+        server = StartProgramAndServer(out host);
         APIServerAddrs.SwitchToThis(host);
         saver = new GameObject("UserDataSaver").AddComponent<UserDataSaver>();
     }
@@ -113,5 +114,24 @@ public class ServerApiTests : IDisposable
         Assert.Equal(1, InitializeFor(first));
         Assert.Equal(new[] { VISCConst.VISCScreenings.WordPairs1, VISCConst.VISCScreenings.WordPairs2 }, visc.current_VISC_Param.ScreeningsToUseList);
         Assert.Equal(0, InitializeFor(second));
+    }
+
+    [Fact]
+    public void ImageListThatIsNoJson_GivesAPoolThatHasTooFewImages()
+    {
+        server.Stop();
+        var imageServer = new Listeners(host, new[] { 5000 }, (i, context) => context.Response.OutputStream.Write("<html>Bad Gateway</html>"u8));
+        try
+        {
+            var param = new BuildImagePoolParams_SMEM_CMEM_ATFO_VISE { user = new HA_User(HA_UserKind.ukTherapist), trainModule = GlobalConst.HA_TrainModule.SMEM };
+            ImgPool_SMEM_CMEM_ATFO_VISE pool = null;
+            Run(ImgPool_SMEM_CMEM_ATFO_VISE_Online.BuildImagePool(param, new GetImgListRequestHelper_SMEM_CMEM_ATFO_VISE(), p => pool = p), () => pool != null);
+            bool tooFew = false;
+            Run(pool.GetImageTiles(4, 0, 0, ImageLabelStatus.All, "en-US", tiles => { }, () => tooFew = true), () => tooFew);
+        }
+        finally
+        {
+            imageServer.Stop();
+        }
     }
 }

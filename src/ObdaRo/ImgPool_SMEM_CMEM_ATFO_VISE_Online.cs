@@ -180,6 +180,13 @@ namespace ObdaRo
             }
 
             this.toFreeLater = new List<ImgTile>();
+            // Made before parsing, so that an answer that is not JSON leaves a pool with no images,
+            // whose tile requests report too few images.
+            this.perDifficultyData = new PerDifficultyData[diffiNames.Length];
+            for (int diffiIdx = 0; diffiIdx < diffiNames.Length; ++diffiIdx)
+            {
+                this.perDifficultyData[diffiIdx] = new PerDifficultyData(trainingCanHaveTileLabels);
+            }
 
             JsonData/*!*/ idsBJSON = null;
             try
@@ -192,12 +199,6 @@ namespace ObdaRo
                 return;
             }
             bool doKeepListOrdering = (bool)idsBJSON["doKeepListOrdering"];
-
-            this.perDifficultyData = new PerDifficultyData[diffiNames.Length];
-            for (int diffiIdx = 0; diffiIdx < diffiNames.Length; ++diffiIdx)
-            {
-                this.perDifficultyData[diffiIdx] = new PerDifficultyData(trainingCanHaveTileLabels);
-            }
 
             // Take the per-difficulty key values (string[]) and store the according values (id list) in this.ids => leave original API and make it comprehensible in the iPool
             int difficultyIdx = 0;
