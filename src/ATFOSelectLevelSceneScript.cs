@@ -225,7 +225,8 @@ public class ATFOSelectLevelSceneScript : MonoBehaviour
             // 90% of the panel width split across the columns, minus spacing. For example, 1000
             // width, 4 columns and spacing 10 give 215.
             float sizeHorizonal = gridPanelSize.x * 0.9f / glg.constraintCount - glg.spacing.x;
-            int rowsVertical = (levelSelectButtonsPanel.childCount) / glg.constraintCount;
+            // The buttons made, not childCount, which in the first frame still holds the destroyed ones.
+            int rowsVertical = numLevelPerDiff / glg.constraintCount;
             float sizeVertical = gridPanelSize.y * 0.9f / rowsVertical;
             float squareSize = Mathf.Min(sizeHorizonal, sizeVertical);
             glg.cellSize = new Vector2(squareSize, squareSize);

@@ -196,9 +196,10 @@ public class SMEMSelectLevelSceneScript : MonoBehaviour
             // Sizes square cells to fit 90% of the panel. Columns come from constraintCount, so
             // this assumes a fixed-column grid.
             float xFreeSpace = (gridPanelSize.x * 0.90f) / glg.constraintCount - glg.spacing.x;
-            int totalNumberChildren = levelSelectButtonsPanel.childCount;
-            // Integer division: a partial last row is not counted. A childCount below
-            // constraintCount gives 0 rows and divides by zero.
+            // The level buttons, not childCount: placeholders destroyed in Awake still count as
+            // children in the first frame.
+            int totalNumberChildren = levelButtons.Length;
+            // Integer division: a partial last row is not counted.
             int numRows = totalNumberChildren / glg.constraintCount;
             float yFreeSpace = (gridPanelSize.y * 0.90f) / numRows - glg.spacing.y;
 

@@ -208,7 +208,8 @@ public class VISESelectLevelSceneScript : MonoBehaviour
             // Square cells use 90% of the panel, choosing the smaller of the width and height
             // fits; e.g. 8 buttons with 4 columns give 2 rows.
             float setForX = (this.gridPanelSize.x * 0.9f) / glGroup.constraintCount - glGroup.spacing.x;
-            int numRows = this.levelSelectButtonsPanel.childCount / glGroup.constraintCount;
+            // The level buttons, not childCount, which in the first frame still holds the destroyed ones.
+            int numRows = this.levelButtons.Length / glGroup.constraintCount;
             float setForY = (this.gridPanelSize.y * 0.9f) / numRows - glGroup.spacing.y;
             float minForXandY = Mathf.Min(setForX, setForY);
             glGroup.cellSize = new Vector2(minForXandY, minForXandY);
