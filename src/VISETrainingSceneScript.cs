@@ -1384,7 +1384,8 @@ public class VISETrainingSceneScript : MonoBehaviour {
 
     /// <summary>
     /// Handles a click on a piece. The first click selects, a click on the same piece deselects,
-    /// and a second click on another piece checks the pair. In magnify mode the click magnifies the
+    /// and a second click on another piece checks the pair; once it is checked, a further click on a
+    /// piece goes on as the continue button does. In magnify mode the click magnifies the
     /// piece instead.
     /// </summary>
     public void OnPuzzlePieceClick() {
@@ -1400,7 +1401,7 @@ public class VISETrainingSceneScript : MonoBehaviour {
             bool isFirst = false;
             bool isSecond = false;
 
-            if (firstChoosenImage == nr) {
+            if (firstChoosenImage == nr && secondChoosenImage == -1) {
                 BrandButtonColors(pieceButtons[firstChoosenImage], HABranding.mainColor);
                 firstChoosenImage = -1;
             } else if (firstChoosenImage > -1) {

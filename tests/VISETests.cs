@@ -9,17 +9,7 @@ public class VISETests
     [Fact]
     public void PlayImagePairsFromStartupToSavedResult_WrongPairThenRightPairs()
     {
-        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
-        play.Player.LoadScene("VISEStartupScene");
-        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
-        play.Do("set percentageMathSlider 0");
-        play.Do("set percentageMoneySlider 0");
-        play.Do("set percentageRotationSlider 0");
-        play.Do("call OnPercentageSliderChanged 0");
-        play.Do("click VISEStartupSceneScript/Easy Button");
-        play.Do("call OnDifficultyButtonClicked");
-        play.WaitForScene("VISETrainingScene");
-        EngineHost.RunFor(3);   // the pieces fade in
+        using var play = StartEasyImagePairs();
         Assert.Equal(100, VISEDataSaver.instance.current_VISE_Param.PercentageImages);
 
         List<int> pairOf = play.Field<List<int>>("pieceNo");
@@ -61,6 +51,36 @@ public class VISETests
         List<Vector3> dots = play.Field<List<Vector3>>("basicsDotPoss");
         Assert.Equal(8, dots.Count);
         Assert.All(dots, dot => Assert.InRange(dot.y, -area.y / 2, area.y / 2));
+    }
+
+    [Fact]
+    public void RightPairThenItsFirstPieceClickedAgain_GoesOnWithThePuzzle()
+    {
+        using var play = StartEasyImagePairs();
+        List<int> pairOf = play.Field<List<int>>("pieceNo");
+        ClickPair(play, 0, pairOf.IndexOf(pairOf[0], 1));
+        play.Do("click VISETrainingSceneScript/searchArea/0");
+        EngineHost.RunFor(5);
+
+        // The pair is taken away and the last one finishes the puzzle: 4*2 for the pair and 4*2 for the puzzle.
+        Assert.Equal(16, VISEDataSaver.instance.GamePoints);
+    }
+
+    /// <summary>The startup scene with picture pairs only, and the training at Easy's first level, its pieces faded in.</summary>
+    private static TrainingPlay StartEasyImagePairs()
+    {
+        var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
+        play.Player.LoadScene("VISEStartupScene");
+        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
+        play.Do("set percentageMathSlider 0");
+        play.Do("set percentageMoneySlider 0");
+        play.Do("set percentageRotationSlider 0");
+        play.Do("call OnPercentageSliderChanged 0");
+        play.Do("click VISEStartupSceneScript/Easy Button");
+        play.Do("call OnDifficultyButtonClicked");
+        play.WaitForScene("VISETrainingScene");
+        EngineHost.RunFor(3);   // the pieces fade in
+        return play;
     }
 
     private static void ClickPair(TrainingPlay play, int first, int second)
