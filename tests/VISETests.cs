@@ -36,10 +36,7 @@ public class VISETests
     [Fact]
     public void BasicsLevelWithEightDots_AllDotsLieInTheSearchArea()
     {
-        using var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
-        play.PatientUser.patient.CanStartAllDifficulties = true;
-        play.Player.LoadScene("VISEStartupScene");
-        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
+        using var play = OpenStartup(canStartAllDifficulties: true);
         play.Do("click VISEStartupSceneScript/Basics Button");
         play.Do("call OnDifficultyButtonClicked");
         play.WaitForScene("VISESelectLevelScene");
@@ -69,9 +66,7 @@ public class VISETests
     /// <summary>The startup scene with picture pairs only, and the training at Easy's first level, its pieces faded in.</summary>
     private static TrainingPlay StartEasyImagePairs()
     {
-        var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
-        play.Player.LoadScene("VISEStartupScene");
-        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
+        var play = OpenStartup(canStartAllDifficulties: false);
         play.Do("set percentageMathSlider 0");
         play.Do("set percentageMoneySlider 0");
         play.Do("set percentageRotationSlider 0");
@@ -80,6 +75,16 @@ public class VISETests
         play.Do("call OnDifficultyButtonClicked");
         play.WaitForScene("VISETrainingScene");
         EngineHost.RunFor(3);   // the pieces fade in
+        return play;
+    }
+
+    /// <summary>The startup scene for the patient, its image pools built.</summary>
+    private static TrainingPlay OpenStartup(bool canStartAllDifficulties)
+    {
+        var play = new TrainingPlay(GlobalConst.HA_TrainModule.VISE);
+        play.PatientUser.patient.CanStartAllDifficulties = canStartAllDifficulties;
+        play.Player.LoadScene("VISEStartupScene");
+        Assert.True(EngineHost.RunUntil(() => VISEDataSaver.instance.current_VISE_Param != null && VISEDataSaver.instance.imagesForCrazyPool != null, 60));
         return play;
     }
 
